@@ -1,0 +1,83 @@
+using ProyectoCalidad.Domain.Concrete;
+using ProyectoCalidad.Domain.Entities;
+using System.Data.Entity;
+using System.Linq;
+using System.Web.Mvc;
+
+namespace ProyectoCalidad.WebUI.Controllers
+{
+    public class AuthController : Controller
+    {
+        PusherServer.Pusher pusher;
+
+        public AuthController()
+        {
+            PusherServer.PusherOptions options = new PusherServer.PusherOptions();
+            options.Cluster = "PUSHER_APP_CLUSTER";
+            pusher = new PusherServer.Pusher("PUSHER_APP_ID", "PUSHER_APP_KEY", "PUSHER_APP_SECRET", options);
+            
+        }
+
+
+        [HttpPost]
+        public ActionResult Login()
+        {
+            var user_name = Request.Form["username"];
+
+            if (user_name == null || user_name.Trim() == "")
+            {
+                return Redirect("/");
+            }
+
+            using (EFDbContext db = new EFDbContext())
+            {
+                var _user = db.UsuarioChat.FirstOrDefault(u => u.UserName == user_name);
+
+                if (_user == null)
+                {
+                    _user = new UsuarioChat { UserName = user_name };
+                    db.UsuarioChat.Add(_user);
+                    db.SaveChanges();
+                }
+
+                Session["UsuarioChat"] = _user;
+            }
+
+            return Redirect("/chat");
+        }
+
+        public JsonResult AuthForChannel(string channel_name, string socket_id)
+        {
+
+            if (Session["UsuarioChat"] == null)
+            {
+                return Json(new { error = "User is not logged in" });
+            }
+            var user = (UsuarioChat)Session["UsuarioChat"];
+            
+            if (channel_name.IndexOf("presence") >= 0) // If this is a presence channel
+            {
+                var presenceData = new PusherServer.PresenceChannelData
+                {
+                    user_id = user.ConnectionId.ToString(),
+                    user_info = new
+                    {
+                        name = user.ConnectionId,
+                        twitter_id = user.UserName
+                    }
+                };
+
+                var presenceAuth = pusher.Authenticate(channel_name, socket_id, presenceData);
+                return Json(presenceAuth);
+            }
+
+            if (channel_name.IndexOf(user.ConnectionId.ToString()) == -1)
+            {
+                return Json(new { error = "User cannot join channel" });
+            }
+            var auth = pusher.Authenticate(channel_name, socket_id);
+
+            return Json(auth);
+        }
+    }
+}

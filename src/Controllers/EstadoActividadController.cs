@@ -1,0 +1,121 @@
+using System;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+using ProyectoCalidad.Domain.Abstract;
+using ProyectoCalidad.Domain.Entities;
+using Microsoft.AspNet.Identity;
+using Microsoft.AspNet.Identity.EntityFramework;
+using System.Data.Entity;
+using ProyectoCalidad.WebUI.Models;
+using System.Data.OleDb;
+using System.Data;
+using PusherServer;
+using System.Web.Configuration;
+using ProyectoCalidad.Domain.Extras;
+using ProyectoCalidad.WebUI.Hubs;
+using Microsoft.AspNet.SignalR;
+using ProyectoCalidad.Domain.Services;
+using ProyectoCalidad.Domain.Enums;
+using Microsoft.Win32.SafeHandles;
+using ProyectoCalidad.Models.ViewModels;
+using ProyectoCalidad.Models.Paging;
+
+namespace ProyectoCalidad.WebUI.Controllers
+{
+    public class EstadoActividadController : Controller
+    {
+        private IEstadoActividadRepository estodActividadRepository;
+
+        const int defaultPageSize = 10;
+        public int PageSize = 4;
+
+        public EstadoActividadController(IEstadoActividadRepository estadoActividadRepo)
+        {
+            this.estodActividadRepository = estadoActividadRepo;
+        }
+
+        public ViewResult Index(int?page, string Busqueda)
+        {
+            
+            int intPage = page.HasValue ? page.Value - 1 : 0;
+            if (Busqueda != null)
+                intPage = 0;
+            ViewBag.CurrentFilter = Busqueda;
+
+
+            string id = User.Identity.GetUserId();
+
+            var Estado = this.estodActividadRepository.EstadoActividad.OrderBy(a => a.Descripcion);
+            if (!String.IsNullOrEmpty(Busqueda))
+            {
+                Estado = Estado.Where(a => a.Descripcion.ToUpper().Contains(Busqueda.ToUpper())).OrderByDescending(a => a.Descripcion);
+            }
+
+            return View(Estado.ToList().ToPagedList(intPage, defaultPageSize));
+
+        }
+
+        public ViewResult EditarEstadoActividad(int estadoActividadID)
+        {
+            var estadoActividadRepo = this.estodActividadRepository.EstadoActividad.FirstOrDefault(p => p.EstadoActividadID == estadoActividadID);
+            string now = DateTime.Now.ToString();
+            ViewBag.FechaCreada = now;
+            string time = DateTime.Now.ToString();
+            ViewBag.FechaModificada = time;
+            
+            return View(estadoActividadRepo);
+        }
+
+        [HttpPost]
+        public ActionResult EditarEstadoActividad(EstadoActividad estadoActividad)
+        {
+            if (ModelState.IsValid)
+            {
+                
+                estodActividadRepository.GuardarEstadoActividad(estadoActividad);
+                TempData["message"] = string.Format("El {0} ha sido actualizado correctamente", estadoActividad.Descripcion);
+
+                return RedirectToAction("Index");
+            }
+            else
+            {
+                TempData["message"] = string.Format("Ha sucedido un inconveniente al intentar actualizar el Criterio");
+                return View(estadoActividad);
+            }
+
+        }
+
+        public ViewResult CrearEstadoActividad()
+        {
+            string now = DateTime.Now.ToString();
+            ViewBag.FechaCreada = now;
+            string time = DateTime.Now.ToString();
+            ViewBag.FechaModificada = time;
+            return View("EditarEstadoActividad", new EstadoActividad());
+        }
+
+        public ActionResult InactivarEstadoActividad(int estadoActividadID)
+        {
+           
+
+            if (ModelState.IsValid)
+            {
+                
+                estodActividadRepository.InactivarEstadoActividad(estadoActividadID);
+                TempData["message"] = string.Format("El Estado {0} ha sido actualizada correctamente", estadoActividadID);
+            }
+            else
+            {
+                TempData["message"] = string.Format("El Estado {0} no ha podido ser actualizada", estadoActividadID);
+            }
+            
+            return RedirectToAction("Index"); 
+        }
+
+
+
+
+
+    }
+}

@@ -1,0 +1,11 @@
+using ProyectoCalidad.Domain.Concrete.Entities;
+using ProyectoCalidad.Domain.Entities;
+using System.Web;
+
+namespace ProyectoCalidad.WebUI.Models
+{
+    public class ConsideracionesFinales
+    {
+       
+    }
+}

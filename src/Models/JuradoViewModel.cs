@@ -1,0 +1,18 @@
+using ProyectoCalidad.Domain.Entities;
+using ProyectoCalidad.WebUI.Models.Pimp;
+using System.Collections.Generic;
+using System.Web;
+
+namespace ProyectoCalidad.WebUI.Models
+{
+    /// <summary>
+    /// One juror with the applicant institutions assigned to it.
+    /// </summary>
+    public class JuradoViewModel
+    {
+        
+        public Jurado Jurados { get; set; }
+        public List<InstitucionPostulante> InstitucionesPostulantes { get; set; }
+    }
+
+}
