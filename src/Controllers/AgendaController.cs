@@ -11,7 +11,6 @@ using System.Web;
 using System.Web.Mvc;
 using System.Web.Security.AntiXss;
 using System.Web.UI.WebControls;
-using WebGrease.Css.Extensions;
 using System.Globalization;
 
 namespace ProyectoCalidad.WebUI.Controllers

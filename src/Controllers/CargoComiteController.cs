@@ -51,7 +51,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 cargoComiteRepository.GuardarCargoComite(cargoComite);
                 
                 
-                return View("Index");
+                return RedirectToAction("Index");
 
             }
             else

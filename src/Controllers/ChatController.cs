@@ -11,7 +11,6 @@ using System.Web.Mvc;
 using Microsoft.AspNet.Identity;
 using Microsoft.AspNet.Identity.Owin;
 using System.Text;
-using ProyectoCalidad.Controllers;
 using ProyectoCalidad.Domain.Abstract;
 using System.Configuration;
 

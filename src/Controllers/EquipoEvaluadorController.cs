@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using System.Data.SqlClient;
+using Npgsql;
 using ProyectoCalidad.Domain.Abstract;
 using ProyectoCalidad.Domain.Concrete;
 using ProyectoCalidad.Domain.Entities;
@@ -621,8 +621,8 @@ namespace ProyectoCalidad.WebUI.Controllers
         }
         private void sp_CalculoPuntuacion(int premioId, int institucionId)
         {
-            SqlParameter param = new SqlParameter("@premioID", premioId);
-            SqlParameter param2 = new SqlParameter("@institucionid", institucionId);
+            NpgsqlParameter param = new NpgsqlParameter("@premioID", premioId);
+            NpgsqlParameter param2 = new NpgsqlParameter("@institucionid", institucionId);
             Puntuacion = db.Database.SqlQuery<sp_CalculoPuntuacion>("EXEC sp_CalcularPuntuacion @premioID, @institucionid", param, param2).ToList();
 
         }

@@ -12,13 +12,8 @@ using System.Data.OleDb;
 using System.Data;
 using PusherServer;
 using System.Web.Configuration;
-using ProyectoCalidad.Domain.Extras;
-using ProyectoCalidad.WebUI.Hubs;
 using Microsoft.AspNet.SignalR;
-using ProyectoCalidad.Domain.Services;
-using ProyectoCalidad.Domain.Enums;
 using Microsoft.Win32.SafeHandles;
-using ProyectoCalidad.Models.ViewModels;
 using ProyectoCalidad.Models.Paging;
 
 namespace ProyectoCalidad.WebUI.Controllers

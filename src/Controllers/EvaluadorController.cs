@@ -6,7 +6,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Entity.SqlServer;
-using System.Data.SqlClient;
+using Npgsql;
+using NpgsqlTypes;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -15,14 +16,12 @@ using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using ProyectoCalidad.WebUI.Models;
-using ProyectoCalidad.Domain.Entities.ExternalClasses;
 using Microsoft.AspNet.Identity;
 using Microsoft.AspNet.Identity.Owin;
 using Microsoft.AspNet.Identity.EntityFramework;
 using System.Configuration;
 using Microsoft.Win32;
 using System.Security.Permissions;
-using ProyectoCalidad.Reports;
 using System.Data.Entity.Infrastructure;
 using Newtonsoft.Json;
 
@@ -201,14 +200,14 @@ namespace ProyectoCalidad.WebUI.Controllers
             try
             {
 
-                using (SqlConnection con = new SqlConnection(ConfigurationManager.ConnectionStrings["EFDbContext"].ConnectionString))
+                using (NpgsqlConnection con = new NpgsqlConnection(ConfigurationManager.ConnectionStrings["EFDbContext"].ConnectionString))
                 {
 
-                    using (SqlCommand cmd = new SqlCommand("dbo.sp_RemoverEvaluadorGuiaPostulantesPuntuacion", con))
+                    using (NpgsqlCommand cmd = new NpgsqlCommand("dbo.sp_RemoverEvaluadorGuiaPostulantesPuntuacion", con))
                     {
                         cmd.CommandType = CommandType.StoredProcedure;
-                        cmd.Parameters.Add("@evaluadorId", SqlDbType.Int).Value = id ;
-                        cmd.Parameters.Add("@equipoId", SqlDbType.Int).Value = eeid ;
+                        cmd.Parameters.Add("@evaluadorId", NpgsqlDbType.Integer).Value = id ;
+                        cmd.Parameters.Add("@equipoId", NpgsqlDbType.Integer).Value = eeid ;
                         con.Open();
                         cmd.ExecuteNonQuery();
                         con.Close();

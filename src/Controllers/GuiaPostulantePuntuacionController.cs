@@ -3,7 +3,7 @@ using ProyectoCalidad.Domain.Concrete;
 using ProyectoCalidad.Domain.Entities;
 using ProyectoCalidad.WebUI.Models;
 using System.Collections.Generic;
-using System.Data.SqlClient;
+using Npgsql;
 using System.Linq;
 using System.Web.Mvc;
 using System;
@@ -131,8 +131,8 @@ namespace ProyectoCalidad.WebUI.Controllers
         private void PuntuacionesTotales(int premioId, int institucionId)
         {
              db.Database.SqlQuery<sp_CalculoPuntuacion>("sp_CalcularPuntuacion");
-            var premioIdSParam = new SqlParameter("@premioID", premioId);
-            var institucionIdSParam = new SqlParameter("@institucionid", institucionId);
+            var premioIdSParam = new NpgsqlParameter("@premioID", premioId);
+            var institucionIdSParam = new NpgsqlParameter("@institucionid", institucionId);
 
             result = db.Database.SqlQuery<sp_CalculoPuntuacion>("EXEC sp_CalcularPuntuacion @premioID, @institucionid", premioIdSParam, institucionIdSParam).ToList();
         }
@@ -140,8 +140,8 @@ namespace ProyectoCalidad.WebUI.Controllers
         private void PuntuacionesTotalesSubCriterios(int premioId, int institucionId)
         {
             db.Database.SqlQuery<sp_CalcularPuntuacionSubCriterios>("sp_CalcularPuntuacionSubCriterios");
-            var premioIdSParam = new SqlParameter("@premioID", premioId);
-            var institucionIdSParam = new SqlParameter("@institucionid", institucionId);
+            var premioIdSParam = new NpgsqlParameter("@premioID", premioId);
+            var institucionIdSParam = new NpgsqlParameter("@institucionid", institucionId);
 
             resultSubCriterios = db.Database.SqlQuery<sp_CalcularPuntuacionSubCriterios>("EXEC sp_CalcularPuntuacionSubCriterios @premioID, @institucionid", premioIdSParam, institucionIdSParam).ToList();
         }

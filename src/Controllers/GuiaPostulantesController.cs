@@ -4,7 +4,7 @@ using ProyectoCalidad.Domain.Entities;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.SqlClient;
+using Npgsql;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -12,7 +12,6 @@ using System.Web;
 using System.Web.Mvc;
 using Newtonsoft.Json;
 using Microsoft.AspNet.Identity;
-using ProyectoCalidad.WebUI.Hubs;
 using ProyectoCalidad.WebUI.Models;
 using System.Data.Entity;
 
@@ -656,23 +655,23 @@ namespace ProyectoCalidad.WebUI.Controllers
         private void PuntuacionesTotales(int premioId, int institucionId)
         {
             db.Database.SqlQuery<sp_CalculoPuntuacion>(@"sp_CalcularPuntuacion");
-            SqlParameter premio = new SqlParameter("@premioID", premioId);
-            SqlParameter inst = new SqlParameter("@institucionid", institucionId);
+            NpgsqlParameter premio = new NpgsqlParameter("@premioID", premioId);
+            NpgsqlParameter inst = new NpgsqlParameter("@institucionid", institucionId);
             resultCriterio  = db.Database.SqlQuery<sp_CalculoPuntuacion>("EXEC sp_CalcularPuntuacion @premioID, @institucionid",premio, inst).ToList();
 
         }
         private void PuntuacionesTotalesSubCriterios(int premioId, int institucionId)
         {
             db.Database.SqlQuery<sp_CalcularPuntuacionSubCriterios>(@"sp_CalcularPuntuacionSubCriterios");
-            SqlParameter premio = new SqlParameter("@premioID", premioId);
-            SqlParameter inst = new SqlParameter("@institucionid", institucionId);
+            NpgsqlParameter premio = new NpgsqlParameter("@premioID", premioId);
+            NpgsqlParameter inst = new NpgsqlParameter("@institucionid", institucionId);
             result = db.Database.SqlQuery<sp_CalcularPuntuacionSubCriterios>("EXEC sp_CalcularPuntuacionSubCriterios @premioID, @institucionid", premio, inst).ToList();
         }        
         private void PuntuacionesTotalesSubCriteriosPostVisita(int premioId, int institucionId)
         {
             db.Database.SqlQuery<sp_CalcularPuntuacionSubCriteriosPostVisita>(@"sp_CalcularPuntuacionSubCriteriosPostVisita");
-            SqlParameter premio = new SqlParameter("@premioID", premioId);
-            SqlParameter inst = new SqlParameter("@institucionid", institucionId);
+            NpgsqlParameter premio = new NpgsqlParameter("@premioID", premioId);
+            NpgsqlParameter inst = new NpgsqlParameter("@institucionid", institucionId);
             resultPostVisita = db.Database.SqlQuery<sp_CalcularPuntuacionSubCriteriosPostVisita>("EXEC sp_CalcularPuntuacionSubCriteriosPostVisita @premioID, @institucionid", premio, inst).ToList();
         }
     }

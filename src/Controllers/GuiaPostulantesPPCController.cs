@@ -16,7 +16,7 @@ using ProyectoCalidad.WebUI.Models;
 using Newtonsoft.Json;
 using System.Data.Entity.Infrastructure;
 using System.Security.AccessControl;
-using System.Data.SqlClient;
+using Npgsql;
 
 namespace ProyectoCalidad.WebUI.Controllers
 {
@@ -976,24 +976,24 @@ namespace ProyectoCalidad.WebUI.Controllers
 
        private void PuntuacionesTotales(int premioId, int institucionId)
         {
-            SqlParameter p1 = new SqlParameter("@premioID", premioId);
-            SqlParameter p2 = new SqlParameter("@institucionid", institucionId);
+            NpgsqlParameter p1 = new NpgsqlParameter("@premioID", premioId);
+            NpgsqlParameter p2 = new NpgsqlParameter("@institucionid", institucionId);
 
             resultCriterio = db.Database.SqlQuery<sp_CalculoPuntuacion>("EXEC sp_CalcularPuntuacion @premioID, @institucionid", p1, p2).ToList();
         }
 
         private void PuntuacionesTotalesSubCriterios(int premioId, int institucionId)
         {
-            SqlParameter p1 = new SqlParameter("@premioID", premioId);
-            SqlParameter p2 = new SqlParameter("@institucionid", institucionId);
+            NpgsqlParameter p1 = new NpgsqlParameter("@premioID", premioId);
+            NpgsqlParameter p2 = new NpgsqlParameter("@institucionid", institucionId);
 
             result = db.Database.SqlQuery<sp_CalcularPuntuacionSubCriterios>("EXEC sp_CalcularPuntuacionSubCriterios @premioID, @institucionid", p1, p2).ToList();
         }
 
         private void PuntuacionesTotalesSubCriteriosPostVisita(int premioId, int institucionId)
         {
-            SqlParameter p1 = new SqlParameter("@premioID", premioId);
-            SqlParameter p2 = new SqlParameter("@institucionid", institucionId);
+            NpgsqlParameter p1 = new NpgsqlParameter("@premioID", premioId);
+            NpgsqlParameter p2 = new NpgsqlParameter("@institucionid", institucionId);
 
             resultPostVisita= db.Database.SqlQuery<sp_CalcularPuntuacionSubCriteriosPostVisita>("EXEC sp_CalcularPuntuacionSubCriteriosPostVisita @premioID, @institucionid", p1, p2).ToList();
         }

@@ -8,7 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Entity;
-using System.Data.SqlClient;
+using Npgsql;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -725,22 +725,22 @@ namespace ProyectoCalidad.WebUI.Controllers
 
         private void PuntuacionesTotales(int premioId, int institucionId)
         {
-            SqlParameter param1 = new SqlParameter("@premioID", premioId);
-            SqlParameter param2 = new SqlParameter("@institucionid", institucionId);
+            NpgsqlParameter param1 = new NpgsqlParameter("@premioID", premioId);
+            NpgsqlParameter param2 = new NpgsqlParameter("@institucionid", institucionId);
             resultCriterio = db.Database.SqlQuery<sp_CalculoPuntuacion>("EXEC sp_CalcularPuntuacion @premioID, @institucionid", param1, param2).ToList();
         }
 
         private void PuntuacionesTotalesSubCriterios(int premioId, int institucionId)
         {
-            SqlParameter param1 = new SqlParameter("@premioID", premioId);
-            SqlParameter param2 = new SqlParameter("@institucionid", institucionId);
+            NpgsqlParameter param1 = new NpgsqlParameter("@premioID", premioId);
+            NpgsqlParameter param2 = new NpgsqlParameter("@institucionid", institucionId);
             result = db.Database.SqlQuery<sp_CalcularPuntuacionSubCriterios>("EXEC sp_CalcularPuntuacionSubCriterios @premioID, @institucionid", param1, param2).ToList();
         }
 
         private void PuntuacionesTotalesSubCriteriosPostVisita(int premioId, int institucionId)
         {
-            SqlParameter param1 = new SqlParameter("@premioID", premioId);
-            SqlParameter param2 = new SqlParameter("@institucionid", institucionId);
+            NpgsqlParameter param1 = new NpgsqlParameter("@premioID", premioId);
+            NpgsqlParameter param2 = new NpgsqlParameter("@institucionid", institucionId);
             resultPostVisita = db.Database.SqlQuery<sp_CalcularPuntuacionSubCriteriosPostVisita>("EXEC sp_CalcularPuntuacionSubCriteriosPostVisita @premioID, @institucionid", param1, param2).ToList();
         }
     }

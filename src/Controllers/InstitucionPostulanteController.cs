@@ -3,7 +3,8 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
 using System.Data.Entity;
-using System.Data.SqlClient;
+using Npgsql;
+using NpgsqlTypes;
 using System.IO;
 using System.Linq;
 using System.Web;
@@ -14,7 +15,6 @@ using ProyectoCalidad.Domain.Abstract;
 using ProyectoCalidad.Domain.Concrete;
 using ProyectoCalidad.Domain.Entities;
 using ProyectoCalidad.Models;
-using WebPublico.WebUI.Models;
 using ProyectoCalidad.WebUI.Models;
 
 namespace ProyectoCalidad.WebUI.Controllers
@@ -1522,8 +1522,8 @@ namespace ProyectoCalidad.WebUI.Controllers
         private void PuntuacionesTotales(int premioId, int institucionId)
         {
             var foo = db.Database.SqlQuery<sp_CalculoPuntuacion>("sp_CalcularPuntuacion");
-            var res1 = new SqlParameter("@premioID", premioId);
-            var res2 = new SqlParameter("@institucionid", institucionId);
+            var res1 = new NpgsqlParameter("@premioID", premioId);
+            var res2 = new NpgsqlParameter("@institucionid", institucionId);
             result = db.Database.SqlQuery<sp_CalculoPuntuacion>("EXEC sp_CalcularPuntuacion @premioID, @institucionid", res1, res2).ToList();
         }
         string replaceTextInEmailTemplate(string emailBody, Organismo org, string motivo)
@@ -1560,12 +1560,12 @@ namespace ProyectoCalidad.WebUI.Controllers
 
         public bool RemoverDatosMemoriaFromEquipoAndEvaluador(int id, int eeid)
         {
-            using (SqlConnection cn = new SqlConnection(ConfigurationManager.ConnectionStrings["EFDbContext"].ConnectionString))
+            using (NpgsqlConnection cn = new NpgsqlConnection(ConfigurationManager.ConnectionStrings["EFDbContext"].ConnectionString))
             {
-                using (SqlCommand cmd = new SqlCommand("dbo.sp_RemoverGuiaPostulantesPuntuacion", cn))
+                using (NpgsqlCommand cmd = new NpgsqlCommand("dbo.sp_RemoverGuiaPostulantesPuntuacion", cn))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
-                    cmd.Parameters.Add("@institucionId", SqlDbType.Int).Value = id;
+                    cmd.Parameters.Add("@institucionId", NpgsqlDbType.Integer).Value = id;
                     cn.Open();
                     cmd.ExecuteNonQuery();
                     cn.Close();
@@ -1584,8 +1584,8 @@ namespace ProyectoCalidad.WebUI.Controllers
         void sp_CalculoPuntuacion(int premioId, int institucionId)
         {
             var foo = db.Database.SqlQuery<sp_CalculoPuntuacion>("sp_CalculoPuntuacion");
-            var res1 = new SqlParameter("@premioID", premioId);
-            var res2 = new SqlParameter("@institucionid", institucionId);
+            var res1 = new NpgsqlParameter("@premioID", premioId);
+            var res2 = new NpgsqlParameter("@institucionid", institucionId);
             Puntuacion = db.Database.SqlQuery<sp_CalculoPuntuacion>("EXEC sp_CalcularPuntuacion @premioID, @institucionid", res1, res2).ToList();
         }
     }

@@ -1,7 +1,6 @@
 using ProyectoCalidad.Domain.Abstract;
 using ProyectoCalidad.Domain.Entities;
 using ProyectoCalidad.Domain.Utilities;
-using ProyectoCalidad.Domain.Utilities.IdentityModels;
 using ProyectoCalidad.WebUI.Models;
 using System;
 using System.Linq;

@@ -8,12 +8,11 @@ using ProyectoCalidad.Domain.Concrete;
 using ProyectoCalidad.Domain.Entities;
 using ProyectoCalidad.Models;
 using ProyectoCalidad.WebUI.Models;
-using ProyectoCalidad.WebUI.Services;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Data.Entity;
-using System.Data.SqlClient;
+using Npgsql;
 using System.IO;
 using System.Linq;
 using System.Net.Mail;
@@ -491,8 +490,8 @@ namespace ProyectoCalidad.WebUI.Controllers
         private void sp_CalculoPuntuacion(int premioId, int institucionId)
         {
             db.Database.SqlQuery<sp_CalculoPuntuacion>("sp_CalculoPuntuacion");
-            SqlParameter sql_PremioId = new SqlParameter("@premioID", premioId);
-            SqlParameter sql_InstitucionId = new SqlParameter("@institucionid", institucionId);
+            NpgsqlParameter sql_PremioId = new NpgsqlParameter("@premioID", premioId);
+            NpgsqlParameter sql_InstitucionId = new NpgsqlParameter("@institucionid", institucionId);
 
             Puntuacion = db.Database.SqlQuery<sp_CalculoPuntuacion>("EXEC sp_CalcularPuntuacion @premioID, @institucionid", sql_PremioId, sql_InstitucionId).ToList();
 

@@ -8,9 +8,8 @@ using ProyectoCalidad.Domain.Entities;
 using ProyectoCalidad.Domain.Concrete;
 using Microsoft.AspNet.Identity;
 using ProyectoCalidad.WebUI.Models;
-using System.Data.SqlClient;
+using Npgsql;
 using System.Data;
-using SendGrid;
 using ProyectoCalidad.WebUI.Infrastructure;
 using System.Net.Mail;
 using System.Linq.Expressions;
@@ -685,8 +684,8 @@ namespace ProyectoCalidad.WebUI.Controllers
         private void PuntuacionesTotalesSubCriterios(int premioId, int institucionId)
         {
             db.Database.SqlQuery<sp_CalcularPuntuacionSubCriterios>("sp_CalcularPuntuacionSubCriterios");
-            var aa = new SqlParameter("@premioID", premioId);
-            var bb = new SqlParameter("@institucionid", institucionId);
+            var aa = new NpgsqlParameter("@premioID", premioId);
+            var bb = new NpgsqlParameter("@institucionid", institucionId);
             resultadoPreliminar = db.Database.SqlQuery<sp_CalcularPuntuacionSubCriterios>
                 ("EXEC sp_CalcularPuntuacionSubCriterios @premioID, @institucionid", aa, bb).ToList();
         }
@@ -694,8 +693,8 @@ namespace ProyectoCalidad.WebUI.Controllers
         private void sp_CalculoPuntuacion(int premioId, int institucionId)
         {
             db.Database.SqlQuery<sp_CalculoPuntuacion>("sp_CalculoPuntuacion");
-            var aa = new SqlParameter("@premioID", premioId);
-            var bb = new SqlParameter("@institucionid", institucionId);
+            var aa = new NpgsqlParameter("@premioID", premioId);
+            var bb = new NpgsqlParameter("@institucionid", institucionId);
             Puntuacion = db.Database.SqlQuery<sp_CalculoPuntuacion>
                 ("EXEC sp_CalcularPuntuacion @premioID, @institucionid", aa, bb).ToList();
         }
@@ -703,8 +702,8 @@ namespace ProyectoCalidad.WebUI.Controllers
         private void CalcularPuntuacionTotalEvaluador(int premioId, int institucionId)
         {
             db.Database.SqlQuery<sp_CalcularPuntuacionTotalEvaluador>("sp_CalcularPuntuacionTotalEvaluador");
-            var aa = new SqlParameter("@premioID", premioId);
-            var bb = new SqlParameter("@institucionid", institucionId);
+            var aa = new NpgsqlParameter("@premioID", premioId);
+            var bb = new NpgsqlParameter("@institucionid", institucionId);
             db.Database.CommandTimeout = 180;
             calculoTotalEvaluador = db.Database.SqlQuery<sp_CalcularPuntuacionTotalEvaluador>
                 ("EXEC sp_CalcularPuntuacionTotalEvaluador @premioID, @institucionid", aa, bb).ToList();
@@ -713,7 +712,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         private void PuntuacionesTotalesPremio(int premioId)
         {
             db.Database.SqlQuery<sp_CalcularPuntuacionPremio>("sp_CalcularPuntuacionPremio");
-            var aa = new SqlParameter("@premioID", premioId);
+            var aa = new NpgsqlParameter("@premioID", premioId);
             resultado = db.Database.SqlQuery<sp_CalcularPuntuacionPremio>
                 ("EXEC sp_CalcularPuntuacionPremio @premioID", aa).ToList();
         }

@@ -3,8 +3,6 @@ using ProyectoCalidad.Domain.Concrete;
 using Ninject;
 using System.Web.Mvc;
 using System.Web.Routing;
-using Microsoft.AspNet.SignalR.Infrastructure;
-using Microsoft.AspNet.SignalR.Transports;
 
 namespace ProyectoCalidad.WebUI.Infrastructure
 {

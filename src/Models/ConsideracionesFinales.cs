@@ -1,4 +1,3 @@
-using ProyectoCalidad.Domain.Concrete.Entities;
 using ProyectoCalidad.Domain.Entities;
 using System.Web;
 

@@ -1,6 +1,4 @@
-using ProyectoCalidad.Domain.Concrete.Entities;
 using ProyectoCalidad.Domain.Entities;
-using ProyectoCalidad.WebUI.Models.Pimp;
 using System.Collections.Generic;
 using System.Web;
 

@@ -1,5 +1,4 @@
 using ProyectoCalidad.Domain.Entities;
-using ProyectoCalidad.WebUI.Models.Pimp;
 using System.Collections.Generic;
 using System.Web;
 

@@ -8,7 +8,6 @@ using System.IO;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using WebPublico.WebUI.Models;
 
 namespace WebPublico.WebUI.Controllers
 {

@@ -1,0 +1,1 @@
+-- Stored procedures as PostgreSQL functions (filled by the scoring work).

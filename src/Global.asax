@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="ProyectoCalidad.WebUI.MvcApplication" Language="C#" %>

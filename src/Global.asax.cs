@@ -1,0 +1,20 @@
+using System.Web;
+using System.Web.Mvc;
+using System.Web.Routing;
+using ProyectoCalidad.WebUI.Infrastructure;
+
+namespace ProyectoCalidad.WebUI
+{
+    public class MvcApplication : HttpApplication
+    {
+        protected void Application_Start()
+        {
+            ViewEngines.Engines.Clear();
+            ViewEngines.Engines.Add(new RazorViewEngine());
+            RouteTable.Routes.IgnoreRoute("{resource}.axd/{*pathInfo}");
+            RouteTable.Routes.MapRoute("Default", "{controller}/{action}/{id}",
+                new { controller = "Home", action = "Index", id = UrlParameter.Optional });
+            ControllerBuilder.Current.SetControllerFactory(new NinjectControllerFactory());
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using System.Linq;
+using ProyectoCalidad.Domain.Entities;
+
+namespace ProyectoCalidad.Domain.Abstract
+{
+    public interface IRegistroOrganismoRepository : IDisposable
+    {
+        IQueryable<RegistroOrganismo> RegitroOrganismoLista { get; }
+        RegistroOrganismo GetrRegistroOrganismoById(int id);
+        void GuardarRegistroOrganismo(RegistroOrganismo registro);
+        void CambiarEstadoOrganismo(int registroOrganismoId, string estado, string userId);
+    }
+}

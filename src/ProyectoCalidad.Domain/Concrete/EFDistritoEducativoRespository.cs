@@ -1,0 +1,13 @@
+using System.Linq;
+using ProyectoCalidad.Domain.Abstract;
+using ProyectoCalidad.Domain.Entities;
+
+namespace ProyectoCalidad.Domain.Concrete
+{
+    public class EFDistritoEducativoRespository : IDistritoEducativoRepository
+    {
+        private EFDbContext context = new EFDbContext();
+
+        public IQueryable<DistritoEducativo> DistritosEducativos => context.DistritoEducativo;
+    }
+}

@@ -1,0 +1,27 @@
+using System.Linq;
+using ProyectoCalidad.Domain.Abstract;
+using ProyectoCalidad.Domain.Entities;
+
+namespace ProyectoCalidad.Domain.Concrete
+{
+    public class EFPostulanteAgendaRepository : IPostulanteAgendaRepository
+    {
+        private EFDbContext context = new EFDbContext();
+
+        public IQueryable<PostulantesAgenda> PostulantesAgenda => context.PostulantesAgenda;
+
+        public IQueryable<Agendas> Agendas => context.Agendas;
+
+        public IQueryable<InstitucionPostulante> Postulantes => context.InstitucionPostulante;
+
+        public void InactivarPostulantesAgenda(int postulanteAgendaId)
+        {
+            PostulantesAgenda dbEntry = context.PostulantesAgenda.Find(postulanteAgendaId);
+            if (dbEntry != null)
+            {
+                context.PostulantesAgenda.Remove(dbEntry);
+                context.SaveChanges();
+            }
+        }
+    }
+}
