@@ -9,6 +9,7 @@ namespace ProyectoCalidad.WebUI
     {
         protected void Application_Start()
         {
+            GlobalFilters.Filters.Add(new AuthorizeAttribute());
             ViewEngines.Engines.Clear();
             ViewEngines.Engines.Add(new RazorViewEngine());
             RouteTable.Routes.IgnoreRoute("{resource}.axd/{*pathInfo}");

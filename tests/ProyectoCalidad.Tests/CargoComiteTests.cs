@@ -9,6 +9,7 @@ namespace ProyectoCalidad.Tests
         public void CrearCargoLoMuestraEnLaListaYLoGuarda()
         {
             var c = Sitio.Cliente();
+            c.Sesion("ADMIN");
             var nombre = "Cargo " + Guid.NewGuid().ToString("N").Substring(0, 8);
             Assert.Contains("Guardar", c.Get("CargoComite/CrearNuevoCargoComite"));
             var r = c.Post("CargoComite/EditarCargoComite", "CargoComiteID", "0", "Descripcion", nombre);
