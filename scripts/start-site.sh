@@ -4,6 +4,7 @@
 set -e
 raiz=$(cd "$(dirname "$0")/.." && pwd)
 dotnet build "$raiz/src/ProyectoCalidad.WebUI.csproj" -nologo -v q
+[ -d "$raiz/src/Scripts/node_modules" ] || npm install --prefix "$raiz/src/Scripts" --no-audit --no-fund
 pg_ctlcluster 15 main start 2>/dev/null || true
 until pg_isready -h 127.0.0.1 -q; do sleep 1; done
 su postgres -c "psql -tAc \"SELECT 1 FROM pg_roles WHERE rolname='proyectocalidad'\"" | grep -q 1 ||

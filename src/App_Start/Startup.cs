@@ -18,6 +18,7 @@ namespace ProyectoCalidad.WebUI
                 AuthenticationType = "ApplicationCookie",
                 LoginPath = new PathString("/Account/Login")
             });
+            app.MapSignalR();
         }
     }
 }

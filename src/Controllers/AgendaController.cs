@@ -104,7 +104,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             /// <param name="model">Evento del calendario</param>
 
             [HttpPost]
-        public JsonResult SaveEventOnDrop([Bind(Include = "title, className, dateUnix")] CalendarViewModel model)
+        public JsonResult SaveEventOnDrop([Bind(Include = "title, className, dateUnix, PremioID")] CalendarViewModel model)
         {
             var fecha = FromUnixTime(model.dateUnix);
             Agendas agenda = new Agendas();
@@ -115,6 +115,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 agenda.ClassName = model.className;
                 agenda.FechaHoraInicio = fecha;
                 agenda.FechaHoraFinal = fecha;
+                agenda.PremioID = model.PremioID;
                 agenda.IsActive = true;
 
                 agendasRepository.GuardarAgenda(agenda, User.Identity.GetUserId());
@@ -131,7 +132,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
 
         [HttpPost]
-        public JsonResult SaveEvent([Bind(Include = "title, start, end, description, className, timeStart, timeEnd, dateUnix, PremioID")] CalendarViewModel model)
+        public JsonResult SaveEvent([Bind(Include = "AgendaId, title, start, end, description, className, timeStart, timeEnd, dateUnix, PremioID")] CalendarViewModel model)
         {
             var fecha = FromUnixTime(model.dateUnix);
             
@@ -199,7 +200,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 agenda.Actividad = model.title;
                 agenda.Descripcion = model.description;
                 agenda.IsActive = true;
-                
+                success = true;
 
                 agendasRepository.GuardarAgenda(agenda, User.Identity.GetUserId());
             }

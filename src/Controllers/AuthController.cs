@@ -40,10 +40,11 @@ namespace ProyectoCalidad.WebUI.Controllers
                     db.SaveChanges();
                 }
 
+                _user.ConnectionId = _user.ConnectionId ?? _user.UsuarioChatID.ToString();
                 Session["UsuarioChat"] = _user;
             }
 
-            return Redirect("/chat");
+            return Redirect("/Chat/Mensajes");
         }
 
         public JsonResult AuthForChannel(string channel_name, string socket_id)

@@ -67,7 +67,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             Session["ChatUserID"] = usuario.Id;
             Session["UserName"] = usuario.NombreApellido;
             Session["Email"] = usuario.Email;
-            Session["RoomID"] = evaluador.EquipoID;
+            Session["RoomID"] = id;
 
             GetRoomInformation(id);
             GetLoggedInUsers(room.EquipoID);

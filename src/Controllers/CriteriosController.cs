@@ -116,7 +116,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             {
                 criteriosRepository.GuardarCriterio(criterio, User.Identity.GetUserId());
                 TempData["message"] = string.Format("El {0} ha sido actualizado correctamente", criterio.Descripcion);
-                return RedirectToAction("Index","Guia",new { id=criterio.GuiaID , seleccionado = criterio.CriterioID});
+                return RedirectToAction("Index","Guia",new { id=criterio.GuiaID , criterioId = criterio.CriterioID});
             }
             else
             {

@@ -133,7 +133,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
             Ejemplo e = new Ejemplo();
             if (id.HasValue)
-                e.EjemploID = id.Value;
+                e.SubCriterioID = id.Value;
 
             e.Estado = true;
 
@@ -163,7 +163,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 return RedirectToAction("Index", "Guia", new RouteValueDictionary(
                     new
                     {
-                        guiaID = crit.GuiaID,
+                        id = crit.GuiaID,
                         criterioid = crit.CriterioID,
                         subcriterioid = ejemplo.SubCriterioID
                     }));

@@ -135,7 +135,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                                             .ToArray();
 
             PremiosActivosDropDownList(equipoEvaluadores.First().PremioID);
-            EquipoDropDownList(equipoEvaluadores.First().EquipoID);
+            EquipoDropDownList(premioID, equipoEvaluadores.First().EquipoID);
 
             // busca las instituciones del premio que se encuentran en estado postulando
             List<InstitucionPostulante> institucionPostulantes = InstitucionPostulanteRepository.InstitucionPostulantes
@@ -369,7 +369,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         {
             EquipoEvaluadorRepository.InactivarEquipoEvaluador(id, User.Identity.GetUserId());
 
-            return RedirectToAction("Index");
+            return RedirectToAction("Index", new { Id = EquipoEvaluadorRepository.GetEquipoEvaluadorById(id).PremioID });
         }
 
         [HttpPost]
@@ -384,14 +384,14 @@ namespace ProyectoCalidad.WebUI.Controllers
             if (equipoEvaluador == null)
             {
 
-                return RedirectToAction("EditarEvaluador", "Evaluador", new { evaluadorID = evaluadorID, title, redirect, message });
+                return RedirectToAction("EditarEvaluador", "Evaluador", new { eID = evaluadorID, mensaje = title, tipo = redirect, texto = message });
             }
 
             InstitucionPostulante institucionPostulante = InstitucionPostulanteRepository.GetInstitucionPostulanteById(equipoEvaluador.InstitucionPostulanteID);
             if (institucionPostulante == null)
             {
                 message = "No se pudo encontrar una Institución con el ID: " + equipoEvaluador.InstitucionPostulanteID;
-                return RedirectToAction("EditarEvaluador", "Evaluador", new { evaluadorID = evaluadorID, title, redirect, message });
+                return RedirectToAction("EditarEvaluador", "Evaluador", new { eID = evaluadorID, mensaje = title, tipo = redirect, texto = message });
 
             }
 
@@ -399,7 +399,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             if (organismo == null)
             {
                 message = "No se pudo encontrar un Organismom con el ID: " + institucionPostulante.InstitucionID;
-                return RedirectToAction("EditarEvaluador", "Evaluador", new { evaluadorID = evaluadorID, title, redirect, message });
+                return RedirectToAction("EditarEvaluador", "Evaluador", new { eID = evaluadorID, mensaje = title, tipo = redirect, texto = message });
 
             }
 

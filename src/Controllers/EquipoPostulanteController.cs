@@ -215,7 +215,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         {
             // Inactiva el equipo, ingresa el id del usuario que realiza la acción
             EquipoPostulanteRepository.InactivarEquipoEvaluador(id, User.Identity.GetUserId());
-            return RedirectToAction("Index");
+            return RedirectToAction("Index", new { Id = EquipoPostulanteRepository.GetEquipoEvaluadorById(id).PremioID });
         }
         //Crear los selectlist para los distintos desplegables
 

@@ -34,7 +34,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         {
             
             int intPage = page.HasValue ? page.Value - 1 : 0;
-            if (Busqueda != null)
+            if (Busqueda != null && page == null)
                 intPage = 0;
             ViewBag.CurrentFilter = Busqueda;
 

@@ -224,7 +224,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
         }
 
-        public ActionResult EvaluadoresSinAginacion(int ID, string m, string t, string h)
+        public ActionResult EvaluadoresSinAginacion(int? ID, string m, string t, string h)
         { 
             var evaluadorPremio = EvaluadorPremioRepository.EvaluadoresPorPremio.Where(x => x.EquipoID == null && x.IsActive == true && x.PremioID == ID).ToList();
 
@@ -267,9 +267,9 @@ namespace ProyectoCalidad.WebUI.Controllers
             return View(premios);
         }
 
-        public ActionResult AgregarEquipoEvaluador()
+        public ActionResult AgregarEquipoEvaluador(int ID)
         {
-            return RedirectToAction("Index");
+            return RedirectToAction("Index", new { ID });
         }
 
         public ActionResult EquipoPostulaciones(int equipoID)
@@ -468,7 +468,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 msgtype = "error";
                 msg = "Proceso incompleto";
                 msgtext = "No se pudo encontrar un usuario con el ID: " + evaluadorPremio.UsuarioID;
-                return RedirectToAction("EvaluadoresSinAginacion", new { m = msg, t = msgtype, h = msgtext });
+                return RedirectToAction("EvaluadoresSinAginacion", new { ID = evaluadorPremio.PremioID, m = msg, t = msgtype, h = msgtext });
             }
             else
             {
@@ -586,7 +586,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         {
             EvaluadorPremioRepository.InactivarEvaluadorPremio(id, User.Identity.GetUserId());
 
-            return RedirectToAction("Index");
+            return RedirectToAction("Index", new { ID = EvaluadorPremioRepository.GetEvaluadorPremioById(id).PremioID });
         }
 
 
@@ -595,7 +595,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         {
             EvaluadorPremioRepository.InactivarEvaluadorPremio(id, User.Identity.GetUserId());
             var evaluador = EvaluadorPremioRepository.GetEvaluadorPremioById(id);
-            if (evaluador.IsActive)
+            if (!evaluador.IsActive)
             {
                 return true;
             }

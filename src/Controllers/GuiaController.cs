@@ -94,8 +94,8 @@ namespace ProyectoCalidad.WebUI.Controllers
 
         public ViewResult CrearGuia()
         {
-            ViewBag.FechaHoraInicio = System.DateTime.Now.ToString();
-            ViewBag.FechaHoraFin = System.DateTime.Now.ToString();
+            ViewBag.FechaCreada = System.DateTime.Now.ToString();
+            ViewBag.FechaModificada = System.DateTime.Now.ToString();
             return View("EditarGuia", new Guia());
         }
 

@@ -49,7 +49,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 if (gpp.PuntuacionP > 0 || gpp.PuntuacionA > 0 || gpp.PuntuacionC > 0 || gpp.PuntuacionD > 0)
                 {
                     var criterio = CriterioResRepository.Criterios.FirstOrDefault(x => x.CriterioID.ToString() == criterioSelecionado);
-                    return RedirectToAction("puntuarSubCriterio", "GuiaPostulantes", new { id = gpp.GuiaPostulantePuntuacionID, criterio = criterio.CriterioID, body = "Campo Requerido", description = "El campo <b><u>Comentarios Finales del Subcriterio </u></b> es requerido", type = "error" });
+                    return RedirectToAction("puntuarSubCriterio", "GuiaPostulantes", new { GuiaPostulantePuntuacionID = gpp.GuiaPostulantePuntuacionID, criterioID = criterio.CriterioID, vista, mensaje = "Campo Requerido", texto = "El campo <b><u>Comentarios Finales del Subcriterio </u></b> es requerido", tipo = "error" });
                 }
             }
 
@@ -58,7 +58,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             {
                 if (values[i] < 0 || values[i] > 100) {
                     var criterioCode = GuiaPostulante.GuiaPostulantes.Where(x => x.SubCriterioID == gpp.SubCriterioID).Select(x => x.CriterioCodigo).FirstOrDefault();
-                    return RedirectToAction("puntuarSubCriterio", "GuiaPostulantes", new { id = gpp.GuiaPostulantePuntuacionID, criterio = criterioCode, body = "Puntuación Incorrecta", description = "El valor de puntuación debe ser entre '0' - '100'.", type = "warning"});
+                    return RedirectToAction("puntuarSubCriterio", "GuiaPostulantes", new { GuiaPostulantePuntuacionID = gpp.GuiaPostulantePuntuacionID, criterioID = criterioCode, vista, mensaje = "Puntuación Incorrecta", texto = "El valor de puntuación debe ser entre '0' - '100'.", tipo = "warning"});
 
                 }
             }

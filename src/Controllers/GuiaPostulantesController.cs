@@ -79,13 +79,13 @@ namespace ProyectoCalidad.WebUI.Controllers
                     var equipoevaluador= EquipoEvaluadorRepository.EquipoEvaluador.FirstOrDefault(x => x.InstitucionPostulanteID == InstitucionPostulanteID && x.EquipoID == equipo.EquipoID && x.Estado == true);
                     if (ip == null)
                     {
-                        return RedirectToAction("Index", "InstitucionPostulante", new { premioid = evaluador.PremioID, titulo = "Solicitud Inválida", mensaje = "No se pudo encontrar la insitución seleccionada, ID?", tipo = "error" });
+                        return RedirectToAction("Index", "InstitucionPostulante", new { premioid = evaluador.PremioID, mensaje = "Solicitud Inválida", texto = "No se pudo encontrar la insitución seleccionada, ID?", tipo = "error" });
                     }
 
                     var mem = MemoriaGuiaPostulanteRepository.GetMemoriaByPostulanteId(ip.InstitucionPostulanteID);
                     if (mem != null)
                     {
-                        if (System.IO.File.Exists(mem.RutaMemoria))
+                        if (System.IO.File.Exists(Server.MapPath("~/Memorias/" + mem.RutaMemoria)))
                         {
                             ViewBag.memoria = true;
                         }
@@ -139,13 +139,13 @@ namespace ProyectoCalidad.WebUI.Controllers
                     var equipoevaluador = EquipoEvaluadorRepository.EquipoEvaluador.FirstOrDefault(x => x.InstitucionPostulanteID == InstitucionPostulanteID && x.EquipoID == equipo.EquipoID);
                     if (ip == null)
                     {
-                        return RedirectToAction("Index", "InstitucionPostulante", new { premioid = evaluador.PremioID, titulo = "Solicitud Inválida", mensaje = "No se pudo encontrar la insitución seleccionada, ID?", tipo = "error" });
+                        return RedirectToAction("Index", "InstitucionPostulante", new { premioid = evaluador.PremioID, mensaje = "Solicitud Inválida", texto = "No se pudo encontrar la insitución seleccionada, ID?", tipo = "error" });
                     }
 
                     var mem = MemoriaGuiaPostulanteRepository.GetMemoriaByPostulanteId(ip.InstitucionPostulanteID);
                     if (mem != null)
                     {
-                        if (System.IO.File.Exists(mem.RutaMemoria))
+                        if (System.IO.File.Exists(Server.MapPath("~/Memorias/" + mem.RutaMemoria)))
                         {
                             ViewBag.memoria = true;
                         }
@@ -199,8 +199,8 @@ namespace ProyectoCalidad.WebUI.Controllers
         [AllowAnonymous]
         public ActionResult SiguienteEjemplo(int guiaPostulanteID, int institucionPostulanteID, string criterioSelecionado)
         {
-            var list = guiapostulantesRepository.GuiaPostulantes.Where(x => x.InstitucionPostulanteID == institucionPostulanteID).OrderBy(x => x.CriterioCodigo).ThenBy(x => x.SubCriterioCodigo).ThenBy(x => x.SubCriterioID).ToList();
-            var next = list.SkipWhile(x => x.GuiaPostulanteID != guiaPostulanteID).Skip(1).FirstOrDefault();
+            var list = guiapostulantesRepository.GuiaPostulantes.Where(x => x.InstitucionPostulanteID == institucionPostulanteID).OrderBy(x => x.CriterioCodigo).ThenBy(x => x.SubCriterioCodigo).ThenBy(x => x.EmeploCodigo).ToList();
+            var next = list.SkipWhile(x => x.GuiaPostulanteID != guiaPostulanteID).Skip(1).FirstOrDefault() ?? list.FirstOrDefault(x => x.GuiaPostulanteID == guiaPostulanteID);
             if (next == null)
             {
                 return RedirectToAction("GenerarComentarios", new { id = next.EjemploID, guiaPostulanteID = guiaPostulanteID, InstitucionPostulanteID = institucionPostulanteID, criterioSeleccionado = next.CriterioID.ToString() });
@@ -211,7 +211,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         public string GuardarAndSiguienteEjemplo(int guiaPostulanteID, int institucionPostulanteID, string criterioSelecionado)
         {
             var list = guiapostulantesRepository.GuiaPostulantes.Where(x => x.InstitucionPostulanteID == institucionPostulanteID).OrderBy(x => x.CriterioCodigo).ThenBy(x => x.SubCriterioCodigo).ThenBy(x => x.EmeploCodigo).ToList();
-            var next = list.SkipWhile(x => x.GuiaPostulanteID != guiaPostulanteID).Skip(1).FirstOrDefault();
+            var next = list.SkipWhile(x => x.GuiaPostulanteID != guiaPostulanteID).Skip(1).FirstOrDefault() ?? list.FirstOrDefault(x => x.GuiaPostulanteID == guiaPostulanteID);
             if (next == null)
             {
                 return Url.Action("GenerarComentarios", new { id = next.EjemploID, guiaPostulanteID = guiaPostulanteID, InstitucionPostulanteID = institucionPostulanteID, criterioSeleccionado = next.CriterioID.ToString() });
@@ -223,7 +223,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         {
             var list = guiapostulantesRepository.GuiaPostulantes.Where(x => x.InstitucionPostulanteID == institucionPostulanteID).OrderBy(x => x.CriterioCodigo).ThenBy(x => x.SubCriterioCodigo).ThenBy(x => x.EmeploCodigo).ToList();
             list.Reverse();
-            var next = list.SkipWhile(x => x.GuiaPostulanteID != guiaPostulanteID).Skip(1).FirstOrDefault();
+            var next = list.SkipWhile(x => x.GuiaPostulanteID != guiaPostulanteID).Skip(1).FirstOrDefault() ?? list.FirstOrDefault(x => x.GuiaPostulanteID == guiaPostulanteID);
             if (next == null)
             {
                 return RedirectToAction("GenerarComentarios", new { id = next.EjemploID, guiaPostulanteID = guiaPostulanteID, InstitucionPostulanteID = institucionPostulanteID, criterioSeleccionado = next.CriterioID.ToString() });
@@ -585,7 +585,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 }
                     guiapostulantesRepository.GuardarGuiaPostulante(guiapostulante, User.Identity.GetUserId());
                     TempData["message"] = string.Format("El {0} ha sido actualizado correctamente", guiapostulante.GuiaPostulanteID);
-                return RedirectToAction("GuiaInstitucion", new { InstitucionPublicaID = guiapostulante.InstitucionPostulanteID });
+                return RedirectToAction("GuiaInstitucion", new { InstitucionPublicaID = ip.InstitucionID });
 
             }
             else

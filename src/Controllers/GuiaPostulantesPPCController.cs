@@ -101,7 +101,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                     EquipoEvaluador equipoEvaluador = EquipoEvaluadorRepository.EquipoEvaluador.FirstOrDefault( x => x.InstitucionPostulanteID ==  InstitucionPostulanteID && x.EquipoID == equipo.EquipoID && x.Estado == true);
                     if (ip == null)
                     {
-                        return RedirectToAction("Index", "InstitucionPostulante", new { premioId = evaluador.PremioID, msg = "Solicitud Inválida", texto = "No se pudo encontrar la insitución seleccionada, ID?", tipo = "error" });
+                        return RedirectToAction("Index", "InstitucionPostulante", new { premioId = evaluador.PremioID, mensaje = "Solicitud Inválida", texto = "No se pudo encontrar la insitución seleccionada, ID?", tipo = "error" });
                     }
                     
                     
@@ -110,7 +110,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
                     if (memoria != null)
                     {
-                        if (System.IO.File.Exists(memoria.RutaMemoria))
+                        if (System.IO.File.Exists(Server.MapPath("~/Memorias/" + memoria.RutaMemoria)))
                         {
                             ViewBag.memoria = true;
                         }
@@ -134,7 +134,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                     List<GuiaPostulantePuntuacion> PGPInstitucion = GuiaPostulantePuntuacionRepository.GuiaPostulantePuntuacion.Where(x => x.InstitucionPostulanteID == InstitucionPostulanteID && x.Estado).ToList();
 
 
-                    var CriteriosPost = GuiaPPC.Lista;
+                    var CriteriosPost = GuiaPPC.Lista.Where(x => x.InstitucionPostulanteID == InstitucionPostulanteID);
 
 
                     var evaluadoresequipo = EvaluadorPremioRepository.EvaluadoresPorPremio.Where(x => x.EquipoID == equipo.EquipoID).ToList();
@@ -301,14 +301,14 @@ namespace ProyectoCalidad.WebUI.Controllers
 
                     if (ip == null)
                     {
-                        return RedirectToAction("Index", "InstitucionPostulante", new { premioId = evaluador.PremioID, msg = "Solicitud Inválida", texto = "No se pudo encontrar la insitución seleccionada, ID?", tipo = "error" });
+                        return RedirectToAction("Index", "InstitucionPostulante", new { premioId = evaluador.PremioID, mensaje = "Solicitud Inválida", texto = "No se pudo encontrar la insitución seleccionada, ID?", tipo = "error" });
                     }
                     MemoriaGuiaPostulante memoria = MemoriaGuiaPostulanteRepository.GetMemoriaByPostulanteId(ip.InstitucionPostulanteID);
 
 
                     if (memoria != null)
                     {
-                        if (System.IO.File.Exists(memoria.RutaMemoria))
+                        if (System.IO.File.Exists(Server.MapPath("~/Memorias/" + memoria.RutaMemoria)))
                         {
                             ViewBag.memoria = true;
 
@@ -385,9 +385,9 @@ namespace ProyectoCalidad.WebUI.Controllers
                 .Where(x => x.InstitucionPostulanteID == institucionPostulanteID)
                 .OrderBy(x => x.CriterioCodigo)
                 .ThenBy(x => x.SubCriterioCodigo)
-                .ThenBy(x => x.SubCriterioID).ToList()
+                .ThenBy(x => x.EmeploCodigo).ToList()
                 .SkipWhile(x => x.GuiaPostulanteID != guiaPostulanteID)
-                .Skip(1).FirstOrDefault();
+                .Skip(1).FirstOrDefault() ?? guiapostulantesRepository.GuiaPostulantes.FirstOrDefault(x => x.GuiaPostulanteID == guiaPostulanteID);
                 
             if(uno == null)
             {
@@ -405,7 +405,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                             .ThenBy(x => x.SubCriterioCodigo)
                             .ThenBy(x => x.EmeploCodigo).ToList()
                             .SkipWhile(x => x.GuiaPostulanteID != guiaPostulanteID)
-                            .Skip(1).FirstOrDefault();
+                            .Skip(1).FirstOrDefault() ?? guiapostulantesRepository.GuiaPostulantes.FirstOrDefault(x => x.GuiaPostulanteID == guiaPostulanteID);
 
             if (uno == null)
             {
@@ -428,7 +428,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
             var dos = guiaPostulanteEjemplo
                 .SkipWhile(x => x.GuiaPostulanteID != guiaPostulanteID)
-                .Skip(1).FirstOrDefault();
+                .Skip(1).FirstOrDefault() ?? guiaPostulanteEjemplo.FirstOrDefault(x => x.GuiaPostulanteID == guiaPostulanteID);
 
             if (dos == null)
             {
@@ -907,7 +907,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 guiapostulantesRepository.GuardarGuiaPostulante(guiapostulante, User.Identity.GetUserId());
 
                 TempData["message"] = string.Format("El {0} ha sido actualizado correctamente", guiapostulante.GuiaPostulanteID);
-               return RedirectToAction("GuiaInstitucion", new { InstitucionPublicaID = guiapostulante.InstitucionPostulanteID});
+               return RedirectToAction("GuiaInstitucion", new { InstitucionPublicaID = ip.InstitucionID});
             }
             else
             {

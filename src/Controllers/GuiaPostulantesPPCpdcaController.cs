@@ -84,13 +84,13 @@ namespace ProyectoCalidad.WebUI.Controllers
 
                         if (ip == null)
                         {
-                            return RedirectToAction("Index", "InstitucionPostulante", new { premioId = evaluador.PremioID, title = "Solicitud Inválida", message = "No se pudo encontrar la insitución seleccionada, ID?", type = "error" });
+                            return RedirectToAction("Index", "InstitucionPostulante", new { premioId = evaluador.PremioID, mensaje = "Solicitud Inválida", texto = "No se pudo encontrar la insitución seleccionada, ID?", tipo = "error" });
                         }
                         MemoriaGuiaPostulante m = MemoriaGuiaPostulanteRepository.GetMemoriaByPostulanteId(ip.InstitucionPostulanteID);
 
                         if (m != null)
                         {
-                            if (System.IO.File.Exists(m.RutaMemoria))
+                            if (System.IO.File.Exists(Server.MapPath("~/Memorias/" + m.RutaMemoria)))
                             {
                                 ViewBag.memoria = true;
                             }
@@ -150,13 +150,13 @@ namespace ProyectoCalidad.WebUI.Controllers
 
                         if (ip == null)
                         {
-                            return RedirectToAction("Index", "InstitucionPostulante", new { premioId = evaluador.PremioID, title = "Solicitud Inválida", message = "No se pudo encontrar la insitución seleccionada, ID?", type = "error" });
+                            return RedirectToAction("Index", "InstitucionPostulante", new { premioId = evaluador.PremioID, mensaje = "Solicitud Inválida", texto = "No se pudo encontrar la insitución seleccionada, ID?", tipo = "error" });
                         }
                         MemoriaGuiaPostulante m = MemoriaGuiaPostulanteRepository.GetMemoriaByPostulanteId(ip.InstitucionPostulanteID);
 
                         if (m != null)
                         {
-                            if (System.IO.File.Exists(m.RutaMemoria))
+                            if (System.IO.File.Exists(Server.MapPath("~/Memorias/" + m.RutaMemoria)))
                             {
                                 ViewBag.memoria = true;
                             }
@@ -218,8 +218,8 @@ namespace ProyectoCalidad.WebUI.Controllers
         [AllowAnonymous]
         public ActionResult SiguienteEjemplo(int guiaPostulanteID, int institucionPostulanteID, string criterioSelecionado)
         {
-            GuiaPostulantes returnGuiaPostulante = this.guiapostulantesRepository.GuiaPostulantes.Where(x => x.InstitucionPostulanteID == institucionPostulanteID).OrderBy(x => x.CriterioCodigo).ThenBy(x => x.SubCriterioCodigo).ThenBy(x => x.SubCriterioID).ToList()
-                .SkipWhile(x => x.GuiaPostulanteID != guiaPostulanteID).Skip(1).FirstOrDefault();
+            GuiaPostulantes returnGuiaPostulante = this.guiapostulantesRepository.GuiaPostulantes.Where(x => x.InstitucionPostulanteID == institucionPostulanteID).OrderBy(x => x.CriterioCodigo).ThenBy(x => x.SubCriterioCodigo).ThenBy(x => x.EmeploCodigo).ToList()
+                .SkipWhile(x => x.GuiaPostulanteID != guiaPostulanteID).Skip(1).FirstOrDefault() ?? this.guiapostulantesRepository.GuiaPostulantes.FirstOrDefault(x => x.GuiaPostulanteID == guiaPostulanteID);
 
             if (returnGuiaPostulante == null)
             {
@@ -232,7 +232,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         public string GuardarAndSiguienteEjemplo(int guiaPostulanteID, int institucionPostulanteID, string criterioSelecionado)
         {
             GuiaPostulantes returnGuiaPostulante = this.guiapostulantesRepository.GuiaPostulantes.Where(x => x.InstitucionPostulanteID == institucionPostulanteID).OrderBy(x => x.CriterioCodigo).ThenBy(x => x.SubCriterioCodigo).ThenBy(x => x.EmeploCodigo).ToList()
-                .SkipWhile(x => x.GuiaPostulanteID != guiaPostulanteID).Skip(1).FirstOrDefault();
+                .SkipWhile(x => x.GuiaPostulanteID != guiaPostulanteID).Skip(1).FirstOrDefault() ?? this.guiapostulantesRepository.GuiaPostulantes.FirstOrDefault(x => x.GuiaPostulanteID == guiaPostulanteID);
 
             if (returnGuiaPostulante == null)
             {
@@ -249,7 +249,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             List<GuiaPostulantes> guiasPostulantes = this.guiapostulantesRepository.GuiaPostulantes.Where(x => x.InstitucionPostulanteID == institucionPostulanteID).OrderBy(x => x.CriterioCodigo).ThenBy(x => x.SubCriterioCodigo).ThenBy(x => x.EmeploCodigo).ToList();
             guiasPostulantes.Reverse();
 
-            GuiaPostulantes returnGuiaPostulante = guiasPostulantes.SkipWhile(x => x.GuiaPostulanteID != guiaPostulanteID).Skip(1).FirstOrDefault();
+            GuiaPostulantes returnGuiaPostulante = guiasPostulantes.SkipWhile(x => x.GuiaPostulanteID != guiaPostulanteID).Skip(1).FirstOrDefault() ?? guiasPostulantes.FirstOrDefault(x => x.GuiaPostulanteID == guiaPostulanteID);
 
             if (returnGuiaPostulante == null)
             {
@@ -653,7 +653,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 guiapostulantesRepository.GuardarGuiaPostulante(guiapostulante, User.Identity.GetUserId());
 
                 TempData["message"] = string.Format("El {0} ha sido actualizado correctamente", guiapostulante.GuiaPostulanteID);
-                return RedirectToAction("GuiaInstitucion", new { InstitucionPostulanteID = guiapostulante.InstitucionPostulanteID });
+                return RedirectToAction("GuiaInstitucion", new { InstitucionPublicaID = ip.InstitucionID });
             }
             else
             {

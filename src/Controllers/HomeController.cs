@@ -44,8 +44,9 @@ namespace ProyectoCalidad.WebUI.Controllers
             // match a stored user.
             ApplicationUser user = UsuarioRepository.GetUsuariosById(User.Identity.GetUserId());
             // The role check is case-insensitive and matches substrings, so any role containing
-            // "evaluador" or "jurado" is redirected with the incoming message fields passed along.
-            if (user.Role.ToLower().Contains("evaluador") || user.Role.ToLower().Contains("jurado"))
+            // "evaluador" or "jurado" is redirected with the incoming message fields passed along,
+            // unless it comes with the no-team flag.
+            if (valor != "sinequipo" && (user.Role.ToLower().Contains("evaluador") || user.Role.ToLower().Contains("jurado")))
             {
                 return RedirectToAction("Index", "InstitucionPostulante", new { PremioID = PremioID, user.Id, mensaje, texto, tipo });
             }
@@ -377,9 +378,9 @@ namespace ProyectoCalidad.WebUI.Controllers
                 Response.AddHeader("Content-Disposition", "inline; filename=TablaDePuntuación");
                 return File(fullPath, "application/pdf");
             }
-            // When the file is absent, the user returns to the applicant guide for the same
-            // edition with a warning message instead of an error.
-            return RedirectToAction("Index", "GuiaPostulantes", new { premioID = premioID, tipo = "warning", mensaje = "Documento no encontrado", texto = "El documento que busca no existe en el servidor" });
+            // When the file is absent, the user returns to Home for the same edition with a
+            // warning message instead of an error.
+            return RedirectToAction("Index", "Home", new { premioID = premioID, tipo = "warning", mensaje = "Documento no encontrado", texto = "El documento que busca no existe en el servidor" });
         }
     }
 }

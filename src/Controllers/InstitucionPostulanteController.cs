@@ -92,8 +92,9 @@ namespace ProyectoCalidad.WebUI.Controllers
 
         }
 
-        public ActionResult Index(int? page, string siglas, string Busqueda, int? PremioID, string userID, string mensaje = "", string texto = "", string tipo ="")
+        public ActionResult Index(int? page, string siglas, string Busqueda, int? PremioID, string userID, string mensaje = "", string texto = "", string tipo ="", string id = null)
         {
+            userID = userID ?? id;
             var result = postulantesRepository.InstitucionPostulantes.ToList();
             Mensajes men = new Mensajes { mensaje = mensaje, tipo = tipo, texto = texto };
             List<Organismo> organismos = new List<Organismo>();
@@ -133,7 +134,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                         if (equipo == null)
                         {
                             ViewBag.sinequipo = "sinequipo";
-                            return RedirectToAction("Index", "Home", new { guardo = "sinequipo" });
+                            return RedirectToAction("Index", "Home", new { valor = "sinequipo" });
                         }
                         var q = new List<InstitucionPostulante>();
                         var PuntuacionTotal = new List<PuntuacionTotalPorInstitucion>();
@@ -283,7 +284,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                         if (equipoEvaluador == null)
                         {
                             ViewBag.sinequipo = "sinequipo";
-                            return RedirectToAction("Index", "Home", new { guardo = "sinequipo" });
+                            return RedirectToAction("Index", "Home", new { valor = "sinequipo" });
                         }
                         var queryInstitucionPostulante = postulantesRepository.InstitucionPostulantes.Where(x => x
                         .InstitucionPostulanteID == equipoEvaluador.InstitucionPostulanteID);
@@ -391,8 +392,9 @@ namespace ProyectoCalidad.WebUI.Controllers
             return PartialView("_versionespimp", Premios);
         }
 
-        public ActionResult Perfil(int InstitucionPostulanteID, int? retorno, string mensaje, string texto, string tipo, int? premioID)
+        public ActionResult Perfil(int InstitucionPostulanteID = 0, int? retorno = null, string mensaje = null, string texto = null, string tipo = null, int? premioID = null, int? id = null)
         {
+            InstitucionPostulanteID = id ?? InstitucionPostulanteID;
             Mensajes men = new Mensajes();
             if (!String.IsNullOrEmpty(tipo))
             {
@@ -404,7 +406,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             if (InstitucionPostulanteID != 0)
             {
                 var queryInstitucionPostulante = postulantesRepository.InstitucionPostulantes.FirstOrDefault(x => x
-                .InstitucionPostulanteID == InstitucionPostulanteID && x.PremioID == premioID);
+                .InstitucionPostulanteID == InstitucionPostulanteID && (premioID == null || x.PremioID == premioID));
                 var postulantes = PostulanteRepository.PostulantesByPremioIdAndInstitucionId(premioID, queryInstitucionPostulante.InstitucionID).ToList();
                 if (postulantes.Any())
                 {
@@ -519,7 +521,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                     {
 
                         string extension = System.IO.Path.GetExtension(InformeRetorno.FileName);
-                        if (extension.ToUpper() == ".PDF" || extension.ToUpper() == ".DOC" || extension.ToUpper() == ".DOCX")
+                        if (extension.ToUpper() == ".PDF")
                         {
                             var path = Server.MapPath("~/Informes");
                             Directory.CreateDirectory(path);
@@ -616,7 +618,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                     {
 
                         string extension = System.IO.Path.GetExtension(InformeRetorno.FileName);
-                        if (extension.ToUpper() == ".PDF" || extension.ToUpper() == ".DOC" || extension.ToUpper() == ".DOCX")
+                        if (extension.ToUpper() == ".PDF")
                         {
                             var path = Server.MapPath("~/Informes");
                             Directory.CreateDirectory(path);
@@ -624,7 +626,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                             InformeRetorno.SaveAs(rutaArchivo);
                             if (System.IO.File.Exists(rutaArchivo))
                             {
-                                result.ComentarioCoordinador = nombre + ".pdf";
+                                result.ComentarioCoordinador = nombre + "-" + result.InstitucionPostulanteID.ToString() + ".pdf";
                                 try
                                 {
                                     postulantesRepository.GuardarInstitucionPostulante(result);
@@ -708,7 +710,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                     {
 
                         string extension = System.IO.Path.GetExtension(historico.FileName);
-                        if (extension.ToUpper() == ".PDF" || extension.ToUpper() == ".DOC" || extension.ToUpper() == ".DOCX")
+                        if (extension.ToUpper() == ".PDF")
                         {
                             var path = Server.MapPath("~/Reporte/Historico/");
                             Directory.CreateDirectory(path);
@@ -867,7 +869,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             {
                 return RedirectToAction("Perfil", new { InstitucionPostulanteID = InstitucionPostulanteID, premioID = premioID, retorno = 1 });
             }
-            var archivo = Server.MapPath("~/Informes/") + queryInstitucionPostulante.ComentarioJurado;
+            var archivo = Server.MapPath("~/Informes/") + queryInstitucionPostulante.ComentarioCoordinador;
             if (!System.IO.File.Exists(archivo))
             {
                 var men = new Mensajes

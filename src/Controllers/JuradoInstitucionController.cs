@@ -288,7 +288,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             { 
                 if (ListaPostulantes.Length == 0)
                 {
-                    return RedirectToAction("ErrorPage", "Home", new { error = "No seleccionó nada en la lista" });
+                    return RedirectToAction("ErrorPage", "Home", new { ex = "No seleccionó nada en la lista" });
                 }
 
                 var listaActualizada = new List<JuradoInstitucion>();
@@ -322,7 +322,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                         catch (Exception ex)
                         {
                             Console.WriteLine(ex);
-                            return RedirectToAction("ErrorPage", "Home", new { error = ex.Message });
+                            return RedirectToAction("ErrorPage", "Home", new { ex = ex.Message });
                         }
                     }
                     else

@@ -63,14 +63,14 @@ namespace ProyectoCalidad.WebUI.Controllers
 
             if(InstitucionDB == null)
             {
-                return RedirectToAction("Perfil", "InstitucionPostulante", new { mensaje = "institucionNoExiste" });
+                return RedirectToAction("Index", new { mensaje = "institucionNoExiste" });
             }
 
             var organismo = InstitucionPublicaRepository.GetInstitucionById(InstitucionDB.OrganismoID);
 
             if(organismo == null)
             {
-                return RedirectToAction("Perfil", "InstitucionPostulante", new { mensaje = "institucionNoExiste" } );
+                return RedirectToAction("Index", new { mensaje = "institucionNoExiste" } );
             }
 
             
@@ -78,8 +78,8 @@ namespace ProyectoCalidad.WebUI.Controllers
             ProvinciaDropDownList(organismo.ProvinciaID);
             MunicipioDropDownList(organismo.MunicipioId);
             DireccionRegionalDropDownList(organismo.DireccionRegionalID);
-            SRSDropDownList(null);
-            DPSDropDownList(null);
+            SRSDropDownList(organismo.SRSID);
+            DPSDropDownList(organismo.DPSID);
 
             ViewBag.editarTitle = "Formulario para editar la institución";
 
@@ -94,7 +94,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
                 var instDB = InstitucionPublicaRepository.Instituciones.FirstOrDefault(x => x.RNC == organismo.RNC);
 
-                if (instDB != null && instDB.OrganismoID == 0)
+                if (instDB != null && organismo.RNC != null && instDB.OrganismoID != organismo.OrganismoID)
                 {
                     TempData["mensaje"] = "existe";
                     ViewBag.mensaje = "Una institucíon con este numero de RNC: " + organismo.RNC + " ya existe";
@@ -103,7 +103,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
                 var instDB2 = InstitucionPublicaRepository.Instituciones.FirstOrDefault(x => x.CodigoCentroEducativo == organismo.CodigoCentroEducativo);
 
-                if (instDB2 != null && instDB2.OrganismoID == 0)
+                if (instDB2 != null && organismo.CodigoCentroEducativo != null && instDB2.OrganismoID != organismo.OrganismoID)
                 {
                     TempData["mensaje"] = "existe";
 
@@ -162,7 +162,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
             TempData["mensaje"] = "guardado";
 
-            return RedirectToAction("Perfil", "InstitucionPostulante", new { id = instPostulanteEditada.InstitucionPostulanteID, mensaje = "edicionCompleta" });
+            return RedirectToAction("Perfil", "InstitucionPostulante", new { InstitucionPostulanteID = instPostulanteEditada.InstitucionPostulanteID, premioID = instPostulanteEditada.PremioID, mensaje = "edicionCompleta" });
 
 
 

@@ -25,7 +25,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         {
             int currentPageIndex = page.HasValue ? page.Value - 1 : 0;
 
-            if (Busqueda != null) { currentPageIndex = 0;  }
+            if (Busqueda != null && page == null) { currentPageIndex = 0;  }
             ViewBag.CurrentFilter = Busqueda;
             var userId = User.Identity.GetUserId();
             IOrderedQueryable<Personas> personas = personasRepository.Personas
@@ -98,6 +98,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
         private void PoblarRoleDropDownList(object roleSeleccionado = null)
         {
+            ViewBag.RoleID = new SelectList(personasRepository.Roles.OrderBy(r => r.Name), "Id", "Name", roleSeleccionado);
         }
 
         private void PoblarGuiasDropDownList(object premioSeleccionado = null)

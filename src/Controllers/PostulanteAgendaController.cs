@@ -25,7 +25,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         {
             int currentPageIndex = page.HasValue ? page.Value - 1 : 0;
 
-            if (Busqueda != null) { currentPageIndex = 0;  }
+            if (Busqueda != null && page == null) { currentPageIndex = 0;  }
             ViewBag.CurrentFilter = Busqueda;
             var userId = User.Identity.GetUserId();
             IOrderedQueryable<PostulantesAgenda> postulanteAgendas = postulanteAgendaRepository.PostulantesAgenda
@@ -57,6 +57,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             {
                 PoblarAgendaDropDownList(postulanteAgenda.AgendaID);
                 PoblarPostulantesDropDownList(postulanteAgenda.PostulanteID);
+                postulanteAgendaRepository.GuardarPostulantesAgenda(postulanteAgenda);
 
                 TempData["message"] = string.Format("El {0} ha sido actualizado correctamente", postulanteAgenda.PostulanteAgendaID);
                 return RedirectToAction("Index");
@@ -113,7 +114,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             IOrderedQueryable<InstitucionPostulante> query = postulanteAgendaRepository.Postulantes
                 .OrderBy(e => e.InstitucionPostulanteID);
 
-            ViewBag.PostulantesID = new SelectList(query, "PostulanteID", "PostulantesID", postulanteSeleccionado);
+            ViewBag.PostulantesID = new SelectList(query, "InstitucionPostulanteID", "InstitucionNombre", postulanteSeleccionado);
         }
     }
 }

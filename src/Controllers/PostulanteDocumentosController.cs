@@ -32,7 +32,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
             myPage = page.HasValue ? page.Value - 1 : 0;
 
-            if (Busqueda != null)
+            if (Busqueda != null && page == null)
             {
                 myPage = 0;
             }
@@ -98,7 +98,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 PoblarPostulantesDropDownList(postulanteDocumento.PostulanteID);
                 PoblarPremioDropDownList(postulanteDocumento.PremioID);
                 TempData["message"] = string.Format("Ha sucedido un inconveniente al intentar actualizar el Criterio");
-                return View(postulanteDocumento);
+                return View("EditarPorstulanteDocumentos", postulanteDocumento);
             }
 
         }
@@ -112,7 +112,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
             ViewBag.FechaCreada = DateTime.Now.ToString();
             ViewBag.FechaModificada = DateTime.Now.ToString();
-            return View("EditarPostulanteDocumento", new PostulanteDocumentos());
+            return View("EditarPorstulanteDocumentos", new PostulanteDocumentos());
         }
 
 
@@ -152,7 +152,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                                  .OrderBy(e => e.InstitucionPostulanteID)
                                    select a;
 
-            ViewBag.PostulantesID = new SelectList(PostulantesQuery, "PostulantesID", "PostulantesID", postulanteSeleccionado);
+            ViewBag.PostulantesID = new SelectList(PostulantesQuery, "InstitucionPostulanteID", "InstitucionNombre", postulanteSeleccionado);
         }
 
         private void PoblarPremioDropDownList(object premioSeleccionado = null)

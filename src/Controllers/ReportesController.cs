@@ -215,7 +215,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                         if (equipo == null)
                         {
                             ViewBag.sinequipo = "sinequipo";
-                            return RedirectToAction("Index", "Home", new { mensaje = "sinequipo" });
+                            return RedirectToAction("Index", "Home", new { valor = "sinequipo" });
                         }
 
                         var equipoEvaluador =

@@ -105,7 +105,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             {
                 PoblarCriteriosDropDownList(subcriterio.CriterioID);
                 TempData["message"] = string.Format("Ha sucedido un inconveniente al intentar actualizar el SubCriterio");
-                return View(subcriterio);
+                return View("EditarSubCriterio", subcriterio);
             }
         }
 

@@ -24,7 +24,7 @@ public class TipoPremioController : Controller
     public ViewResult Index(int? page, string Busqueda)
     {
         int pageIndex = page.HasValue ? page.Value - 1 : 0;
-        if (Busqueda != null)
+        if (Busqueda != null && page == null)
         {
            pageIndex = 0;
         }

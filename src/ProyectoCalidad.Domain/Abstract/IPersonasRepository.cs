@@ -7,6 +7,7 @@ namespace ProyectoCalidad.Domain.Abstract
     {
         IQueryable<Personas> Personas { get; }
         IQueryable<Guia> Guia { get; }
+        IQueryable<ApplicationRole> Roles { get; }
         void GuardarPersona(Personas persona);
         void InactivarPersona(int personaId);
     }

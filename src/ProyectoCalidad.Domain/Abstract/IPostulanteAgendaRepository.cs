@@ -8,6 +8,7 @@ namespace ProyectoCalidad.Domain.Abstract
         IQueryable<PostulantesAgenda> PostulantesAgenda { get; }
         IQueryable<Agendas> Agendas { get; }
         IQueryable<InstitucionPostulante> Postulantes { get; }
+        void GuardarPostulantesAgenda(PostulantesAgenda postulanteAgenda);
         void InactivarPostulantesAgenda(int postulanteAgendaId);
     }
 }

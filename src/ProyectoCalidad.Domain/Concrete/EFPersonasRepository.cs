@@ -12,6 +12,8 @@ namespace ProyectoCalidad.Domain.Concrete
 
         public IQueryable<Guia> Guia => context.Guia;
 
+        public IQueryable<ApplicationRole> Roles => context.Roles;
+
         public void GuardarPersona(Personas persona)
         {
             Personas dbEntry = persona.PersonaID == 0 ? null : context.Personas.Find(persona.PersonaID);

@@ -14,6 +14,14 @@ namespace ProyectoCalidad.Domain.Concrete
 
         public IQueryable<InstitucionPostulante> Postulantes => context.InstitucionPostulante;
 
+        public void GuardarPostulantesAgenda(PostulantesAgenda postulanteAgenda)
+        {
+            PostulantesAgenda dbEntry = postulanteAgenda.PostulanteAgendaID == 0 ? null : context.PostulantesAgenda.Find(postulanteAgenda.PostulanteAgendaID);
+            if (dbEntry == null) context.PostulantesAgenda.Add(postulanteAgenda);
+            else context.Entry(dbEntry).CurrentValues.SetValues(postulanteAgenda);
+            context.SaveChanges();
+        }
+
         public void InactivarPostulantesAgenda(int postulanteAgendaId)
         {
             PostulantesAgenda dbEntry = context.PostulantesAgenda.Find(postulanteAgendaId);

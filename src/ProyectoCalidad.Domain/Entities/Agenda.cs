@@ -37,7 +37,7 @@ namespace ProyectoCalidad.Domain.Entities
         [Key]
         public int PersonaID { get; set; }
         public string Nombre { get; set; }
-        public int RoleID { get; set; }
+        public string RoleID { get; set; }
     }
 
     public class EstadoActividad

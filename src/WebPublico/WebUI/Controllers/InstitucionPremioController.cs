@@ -59,7 +59,7 @@ namespace WebPublico.WebUI.Controllers
                 string filePath = string.Empty;
                 try
                 {
-                    foreach (var file in uploads)
+                    foreach (var file in uploads ?? new List<HttpPostedFileBase>())
                     {
                         if (file != null)
                         {
@@ -79,31 +79,31 @@ namespace WebPublico.WebUI.Controllers
                                 if (extension.ToUpper() == ".JPG" || extension.ToUpper() == ".JPEG" || extension.ToUpper() == ".PNG")
                                 {
                                     var imagenes = @"/Usuarios/Imagenes/" + institucionPremio.Nombre;
-                                    if (!EstaDentroDeCarpeta(@"/Usuarios/Imagenes/", imagenes))
+                                    if (!EstaDentroDeCarpeta(Server.MapPath("~/Usuarios/Imagenes/"), Server.MapPath("~") + imagenes))
                                     {
-                                        return RedirectToAction("EditarInstitucionPremio", "InstitucionPremio");
+                                        return RedirectToAction("EditarInstitucionPremio", "InstitucionPremio", new { InsticionID = institucionPremio.InstitucionPremioID });
                                     }
-                                    Directory.CreateDirectory(imagenes);
+                                    Directory.CreateDirectory(Server.MapPath("~") + imagenes);
                                     filePath = Path.Combine(imagenes, guid + extension);
                                     institucionPremio.Imagen = filePath;
-                                    file.SaveAs(filePath);
+                                    file.SaveAs(Server.MapPath("~") + filePath);
                                 }
                                 if (extension.ToUpper() == ".PDF" || extension.ToUpper() == ".DOC" || extension.ToUpper() == ".DOCX")
                                 {
                                     var documentos = @"/Usuarios/Documentos/" + institucionPremio.Nombre;
-                                    if (!EstaDentroDeCarpeta(@"/Usuarios/Documentos/", documentos))
+                                    if (!EstaDentroDeCarpeta(Server.MapPath("~/Usuarios/Documentos/"), Server.MapPath("~") + documentos))
                                     {
-                                        return RedirectToAction("EditarInstitucionPremio", "InstitucionPremio");
+                                        return RedirectToAction("EditarInstitucionPremio", "InstitucionPremio", new { InsticionID = institucionPremio.InstitucionPremioID });
                                     }
-                                    Directory.CreateDirectory(documentos);
+                                    Directory.CreateDirectory(Server.MapPath("~") + documentos);
                                     filePath = Path.Combine(documentos, guid + extension);
                                     institucionPremio.Documento = filePath;
-                                    file.SaveAs(filePath);
+                                    file.SaveAs(Server.MapPath("~") + filePath);
                                 }
                             }
                             else
                             {
-                                return RedirectToAction("EditarInstitucionPremio", "InstitucionPremio");
+                                return RedirectToAction("EditarInstitucionPremio", "InstitucionPremio", new { InsticionID = institucionPremio.InstitucionPremioID });
                             }
                         }
                     }

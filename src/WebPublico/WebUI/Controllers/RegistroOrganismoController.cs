@@ -111,7 +111,7 @@ namespace WebPublico.WebUI.Controllers
 
             Organismo organismo2 = InstitucionPublicaRepository.Instituciones.Where(x => x.RNC == organismo.RNC).FirstOrDefault();
 
-            if (organismo2 != null && organismo2.OrganismoID == 0)
+            if (organismo2 != null && organismo.RNC != null && organismo2.OrganismoID != organismo.OrganismoID)
             {
                 TempData["mensaje"] = "existe";
                 ViewBag.mensaje = "Una institucíon con este numero de RNC: " + organismo.RNC + " ya existe";
@@ -119,7 +119,7 @@ namespace WebPublico.WebUI.Controllers
             }
             Organismo organismo3 = InstitucionPublicaRepository.Instituciones.Where(x => x.CodigoCentroEducativo == organismo.CodigoCentroEducativo).FirstOrDefault();
 
-            if (organismo3 != null && organismo3.OrganismoID == 0)
+            if (organismo3 != null && organismo.CodigoCentroEducativo != null && organismo3.OrganismoID != organismo.OrganismoID)
             {
                 TempData["mensaje"] = "existe";
                 ViewBag.mensaje = "Una institucíon con este código: " + organismo.CodigoCentroEducativo + " ya existe";
@@ -165,7 +165,7 @@ namespace WebPublico.WebUI.Controllers
 
             var Institucionpostulante = InstitucionPostulanteRepository.InstitucionPostulantes.Where(x => x.InstitucionID == organismo.OrganismoID).FirstOrDefault();
             TempData["mensaje"] = "guardado";
-            return RedirectToAction("Perfil", "InstitucionPostulante", new { id = Institucionpostulante.InstitucionPostulanteID, mensaje = "edicionCompleta" });
+            return RedirectToAction("Perfil", "InstitucionPostulante", new { InstitucionPostulanteID = Institucionpostulante.InstitucionPostulanteID, premioID = Institucionpostulante.PremioID, mensaje = "edicionCompleta" });
         }
 
 

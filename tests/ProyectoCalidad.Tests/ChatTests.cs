@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using Microsoft.AspNet.SignalR.Client;
+using Microsoft.AspNet.SignalR.Client.Transports;
+using Xunit;
+
+namespace ProyectoCalidad.Tests
+{
+    public class ChatTests
+    {
+        [Fact]
+        public void DosEvaluadoresDeUnEquipoSeVenYConversan()
+        {
+            var premio = Sitio.Escalar("INSERT INTO dbo.\"Premios\" (\"Descripcion\", \"Version\", \"Estado\", \"TipoPremioID\") SELECT 'Chat', '2026', true, \"TipoPremioID\" FROM dbo.\"TipoPremios\" WHERE \"Siglas\" = 'PNC' RETURNING \"PremioID\"");
+            var sala = (int)Sitio.Escalar("INSERT INTO dbo.\"Equipos\" (\"Nombre\", \"Descripcion\", \"Estado\", \"PremioID\") VALUES ('E', 'Equipo chat', true, @p0) RETURNING \"EquipoID\"", premio);
+            var nombres = new string[2];
+            var recibidos = new ConcurrentQueue<string>();
+            var conexiones = new HubConnection[2];
+            IHubProxy primero = null;
+            for (int i = 0; i < 2; i++)
+            {
+                var c = Sitio.Cliente();
+                var id = c.Sesion("EVALUADOR-EXTERNO");
+                Sitio.Escalar("INSERT INTO dbo.\"EvaluadorPremios\" (\"UsuarioID\", \"PremioID\", \"EquipoID\", \"EquipoEvaluadorID\", \"IsActive\", \"IsManager\", \"IsNew\") VALUES (@p0, @p1, @p2, 0, true, false, false)", id, premio, sala);
+                Assert.Contains("Equipo chat", c.Get("Chat/Index/" + sala));
+                nombres[i] = "Evaluador " + i;
+                conexiones[i] = new HubConnection(Sitio.Url);
+                var hub = conexiones[i].CreateHubProxy("ChatHub");
+                var yo = i;
+                hub.On<string, string, string, string, string, string, int>("onNewUserConnectedToGroup", (cid, usuario, img, hora, room, t, equipo) => recibidos.Enqueue(yo + " ve a " + usuario));
+                hub.On<string, string, string, string>("getMessages", (usuario, texto, hora, img) => recibidos.Enqueue(yo + " lee " + texto));
+                conexiones[i].Start(new LongPollingTransport()).Wait();
+                hub.Invoke("Connect", nombres[i], sala.ToString(), id).Wait();
+                if (i == 0) primero = hub;
+            }
+            primero.Invoke("SendMessageToGroup", nombres[0], "hola equipo", "10:00", sala, "x").Wait();
+            for (int n = 0; n < 50 && !recibidos.Contains("1 lee hola equipo"); n++) System.Threading.Thread.Sleep(200);
+            foreach (var c in conexiones) c.Stop();
+            Assert.Contains("0 ve a Evaluador 1", recibidos);
+            Assert.Contains("1 lee hola equipo", recibidos);
+            Assert.Equal(1L, Sitio.Escalar("SELECT count(*) FROM dbo.\"Messages\" WHERE \"RoomID\" = @p0 AND \"Text\" = 'hola equipo'", sala.ToString()));
+        }
+    }
+}
+
+namespace ProyectoCalidad.Tests
+{
+    public class PusherTests
+    {
+        static string Firma(string texto)
+        {
+            using (var hmac = new System.Security.Cryptography.HMACSHA256(System.Text.Encoding.UTF8.GetBytes("PUSHER_APP_SECRET")))
+                return "PUSHER_APP_KEY:" + BitConverter.ToString(hmac.ComputeHash(System.Text.Encoding.UTF8.GetBytes(texto))).Replace("-", "").ToLower();
+        }
+
+        [Fact]
+        public void AuthForChannelFirmaElCanalPropioYRechazaLosDemas()
+        {
+            var c = Sitio.Cliente();
+            c.Sesion("ADMIN");
+            Func<string, string> autorizar = canal => c.Post("Auth/AuthForChannel", "channel_name", canal, "socket_id", "12.34").Content.ReadAsStringAsync().Result;
+            Assert.Contains("User is not logged in", autorizar("private-1"));
+            var nombre = "chat" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            c.Post("Auth/Login", "username", nombre);
+            var id = Sitio.Escalar("SELECT \"UsuarioChatID\" FROM dbo.\"UsuarioChats\" WHERE \"UserName\" = @p0", nombre).ToString();
+            Assert.Contains("User cannot join channel", autorizar("private-otro"));
+            Assert.Contains(Firma("12.34:private-" + id), autorizar("private-" + id));
+        }
+    }
+}
