@@ -141,7 +141,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
                     var GuiaID = guiasa.Select(x => x.GuiaID).FirstOrDefault();
 
-                    var criterios = CriterioRespository.Criterios.Where(x => x.GuiaID == GuiaID);
+                    var criterios = CriterioRespository.Criterios.Where(x => x.GuiaID == GuiaID).ToList();
                     List<PuntuacionPostulantePPCModel> ListaPuntuacion = new List<PuntuacionPostulantePPCModel>();
                     foreach (var item in criterios)
                     {

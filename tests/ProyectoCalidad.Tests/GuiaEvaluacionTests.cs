@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -60,6 +61,10 @@ namespace ProyectoCalidad.Tests
 
         static string Texto(HttpResponseMessage r) => r.Content.ReadAsStringAsync().Result;
 
+        static void Tiene(string esperado, string html) => Assert.Contains(esperado, WebUtility.HtmlDecode(html));
+
+        static void Coincide(string patron, string html) => Assert.Matches(patron, WebUtility.HtmlDecode(html));
+
         // Evaluator's sheet 80 before and 100 after the visit; the coordinator's is 50 in both.
         void FijarPuntuaciones() => Sitio.Escalar("UPDATE dbo.\"GuiaPostulantePuntuacions\" SET \"PuntuacionP\" = 80, \"PuntuacionD\" = 80, \"PuntuacionC\" = 80, \"PuntuacionA\" = 80, "
             + "\"PuntuacionPPostVisita\" = 100, \"PuntuacionDPostVisita\" = 100, \"PuntuacionCPostVisita\" = 100, \"PuntuacionAPostVisita\" = 100 WHERE \"GuiaPostulantePuntuacionID\" = @p0", d.hoja);
@@ -69,7 +74,7 @@ namespace ProyectoCalidad.Tests
         {
             var campos = new Dictionary<string, string>();
             foreach (Match m in Regex.Matches(html, "<input[^>]*?name=\"([^\"]+)\"[^>]*?value=\"([^\"]*)\""))
-                campos[m.Groups[1].Value] = System.Net.WebUtility.HtmlDecode(m.Groups[2].Value);
+                campos[m.Groups[1].Value] = WebUtility.HtmlDecode(m.Groups[2].Value);
             for (int i = 0; i < cambios.Length; i += 2) campos[cambios[i]] = cambios[i + 1];
             return campos.SelectMany(k => new[] { k.Key, k.Value }).ToArray();
         }
@@ -91,15 +96,15 @@ namespace ProyectoCalidad.Tests
             try
             {
                 var antes = d.c.Get("GuiaPostulantes/Index?InstitucionPostulanteID=" + d.ip);
-                Assert.Contains(d.nombre, antes);
-                Assert.Contains("Ejemplo dos", antes);
-                Assert.Contains("Puntuación: 65.00", antes);
-                Assert.Contains("(total: 75.00)", antes);
-                Assert.Contains("Ana Pérez (coordinador)", antes);
-                Assert.Contains("VerMemoria", antes);
-                Assert.Contains("Después de la visita: 75.00", d.c.Get("GuiaPostulantes/IndexPostVisita?InstitucionPostulanteID=" + d.ip));
-                Assert.Contains("Ejemplo uno", d.c.Get("GuiaPostulantes/GuiaInstitucion?InstitucionPublicaID=" + Id("SELECT \"InstitucionID\" FROM dbo.\"InstitucionPostulantes\" WHERE \"InstitucionPostulanteID\" = @p0", d.ip)));
-                Assert.Contains(evidencia, d.c.Get("GuiaPostulantes/EditarEjemplo?id=" + d.ej1 + "&guiaPostulanteID=" + d.gp1));
+                Tiene(d.nombre, antes);
+                Tiene("Ejemplo dos", antes);
+                Tiene("Puntuación: 65.00", antes);
+                Tiene("(total: 75.00)", antes);
+                Tiene("Ana Pérez (coordinador)", antes);
+                Tiene("VerMemoria", antes);
+                Tiene("Después de la visita: 75.00", d.c.Get("GuiaPostulantes/IndexPostVisita?InstitucionPostulanteID=" + d.ip));
+                Tiene("Ejemplo uno", d.c.Get("GuiaPostulantes/GuiaInstitucion?InstitucionPublicaID=" + Id("SELECT \"InstitucionID\" FROM dbo.\"InstitucionPostulantes\" WHERE \"InstitucionPostulanteID\" = @p0", d.ip)));
+                Tiene(evidencia, d.c.Get("GuiaPostulantes/EditarEjemplo?id=" + d.ej1 + "&guiaPostulanteID=" + d.gp1));
                 Assert.Equal("%PDF evidencia", d.c.Get("GuiaPostulantes/VerEvidencia/" + idEvidencia));
                 Assert.Equal("%PDF memoria", d.c.Get("GuiaPostulantes/VerMemoria?InstitucionPostulanteID=" + d.ip));
             }
@@ -114,33 +119,33 @@ namespace ProyectoCalidad.Tests
         public void J26_ComentariosDelEvaluadorPorEjemplo()
         {
             var pagina = d.c.Get("GuiaPostulantes/IniciarEvaluacion?subCriterioID=" + d.sub + "&InstitucionPostulanteID=" + d.ip + "&criterioSeleccionado=" + d.crit);
-            Assert.Contains("Ejemplo uno", pagina);
-            Assert.Contains("GuardarAndSiguienteComentariosEvaluadoresJson", pagina);
+            Tiene("Ejemplo uno", pagina);
+            Tiene("GuardarAndSiguienteComentariosEvaluadoresJson", pagina);
             var campos = Formulario(pagina, "Fortalezas", "Visión clara", "InformRetorno", "Mejorar el seguimiento", "PuntoDeVista", "Bueno");
             Assert.Equal("True", Texto(d.c.Post("GuiaPostulantes/GuardarComentariosEvaluadoresJson", campos)));
             var siguiente = Texto(d.c.Post("GuiaPostulantes/GuardarAndSiguienteComentariosEvaluadoresJson", Formulario(pagina, "Fortalezas", "Visión compartida")));
-            Assert.Contains("guiaPostulanteID=" + d.gp2, siguiente);
+            Tiene("guiaPostulanteID=" + d.gp2, siguiente);
             var json = (string)Sitio.Escalar("SELECT \"Comentario\" FROM dbo.\"GuiaPostulantes\" WHERE \"GuiaPostulanteID\" = @p0", d.gp1);
-            Assert.Contains("\"EvaluadorID\":" + d.ev, json);
-            Assert.Contains("Visión compartida", json);
+            Tiene("\"EvaluadorID\":" + d.ev, json);
+            Tiene("Visión compartida", json);
             Assert.DoesNotContain("Visión clara", json);
             var segundo = d.c.Get(siguiente);
-            Assert.Contains("Ejemplo dos", segundo);
-            Assert.Contains("AnteriorEjemplo", segundo);
-            Assert.Contains("guiaPostulanteID=" + d.gp2, Texto(d.c.Post("GuiaPostulantes/GuardarAndSiguienteComentariosEvaluadoresJson", Formulario(segundo, "Fortalezas", "Última"))));
+            Tiene("Ejemplo dos", segundo);
+            Tiene("AnteriorEjemplo", segundo);
+            Tiene("guiaPostulanteID=" + d.gp2, Texto(d.c.Post("GuiaPostulantes/GuardarAndSiguienteComentariosEvaluadoresJson", Formulario(segundo, "Fortalezas", "Última"))));
         }
 
         [Fact]
         public void J27_PuntuarSubCriterioAntesYDespuesDeLaVisita()
         {
-            Assert.Contains("puntuarSubCriterio?GuiaPostulantePuntuacionID=" + d.hoja, d.c.Get("GuiaPostulantes/Index?InstitucionPostulanteID=" + d.ip));
+            Tiene("puntuarSubCriterio?GuiaPostulantePuntuacionID=" + d.hoja, d.c.Get("GuiaPostulantes/Index?InstitucionPostulanteID=" + d.ip));
             var pre = d.c.Get("GuiaPostulantes/puntuarSubCriterio?GuiaPostulantePuntuacionID=" + d.hoja + "&criterioID=" + d.crit + "&vista=PRE");
             var r = d.c.Post("GuiaPostulantePuntuacion/EditarGuiaPostulantePuntuacion", Formulario(pre, "PuntuacionP", "60", "PuntuacionD", "60", "PuntuacionC", "60", "PuntuacionA", "60", "Comentario", "Enfoque sistemático"));
-            Assert.Equal("/GuiaPostulantes/Index", r.RequestMessage.RequestUri.AbsolutePath);
-            Assert.Contains("Puntuación: 55.00", Texto(r));
+            Assert.Equal("/GuiaPostulantes", r.RequestMessage.RequestUri.AbsolutePath);
+            Tiene("Puntuación: 55.00", Texto(r));
             var post = d.c.Get("GuiaPostulantes/puntuarSubCriterio?GuiaPostulantePuntuacionID=" + d.hoja + "&criterioID=" + d.crit + "&vista=POST");
             r = d.c.Post("GuiaPostulantePuntuacion/EditarGuiaPostulantePuntuacion", Formulario(post, "PuntuacionPPostVisita", "90", "ComentarioPostVisita", "Confirmado en la visita"));
-            Assert.Contains("Después de la visita: 58.75", Texto(r));
+            Tiene("Después de la visita: 58.75", Texto(r));
             Assert.Equal(60m, Hoja("PuntuacionP"));
             Assert.Equal(90m, Hoja("PuntuacionPPostVisita"));
             Assert.Equal("Confirmado en la visita", Hoja("ComentarioPostVisita"));
@@ -152,10 +157,10 @@ namespace ProyectoCalidad.Tests
             var pagina = d.c.Get("GuiaPostulantes/puntuarSubCriterio?GuiaPostulantePuntuacionID=" + d.hoja + "&criterioID=" + d.crit + "&vista=PRE");
             var antes = Hoja("PuntuacionD");
             var r = Texto(d.c.Post("GuiaPostulantePuntuacion/EditarGuiaPostulantePuntuacion", Formulario(pagina, "PuntuacionD", "10", "Comentario", "")));
-            Assert.Contains("Campo Requerido", r);
-            Assert.Contains("Comentarios finales del subcriterio", r);
+            Tiene("Campo Requerido", r);
+            Tiene("Comentarios finales del subcriterio", r);
             r = Texto(d.c.Post("GuiaPostulantePuntuacion/EditarGuiaPostulantePuntuacion", Formulario(pagina, "PuntuacionD", "101", "Comentario", "Bien")));
-            Assert.Contains("Puntuación Incorrecta", r);
+            Tiene("Puntuación Incorrecta", r);
             Assert.Equal(antes, Hoja("PuntuacionD"));
             d.c.Post("GuiaPostulantePuntuacion/EditarGuiaPostulantePuntuacion", Formulario(pagina, "PuntuacionP", "0", "PuntuacionD", "20", "PuntuacionC", "30", "PuntuacionA", "100", "Comentario", "Revisado"));
             Assert.Equal(new object[] { 0m, 20m, 30m, 100m, "Revisado" }, new[] { "PuntuacionPPostVisita", "PuntuacionDPostVisita", "PuntuacionCPostVisita", "PuntuacionAPostVisita", "ComentarioPostVisita" }.Select(Hoja));
@@ -166,15 +171,15 @@ namespace ProyectoCalidad.Tests
         {
             var ruta = "GuiaPostulantesPPC/GuardarPuntuacionPPCPostulante{0}?puntuacionPre={1}&guiaPpcId={2}&ipId=" + d.ip + "&scId=" + d.sub + "&guiaPostulanteId=" + d.gp1 + "&criterioSelecionado=" + d.crit;
             var indice = d.c.Get("GuiaPostulantesPPC/Index?InstitucionPostulanteID=" + d.ip);
-            Assert.Contains("GuardarPuntuacionPPCPostulantePre", indice);
+            Tiene("GuardarPuntuacionPPCPostulantePre", indice);
             Assert.DoesNotContain("GuardarPuntuacionPPCPostulantePost", indice);
             var r = d.c.GetAsync(string.Format(ruta, "Pre", 60, 0)).Result;
-            Assert.Equal("/GuiaPostulantesPPC/Index", r.RequestMessage.RequestUri.AbsolutePath);
+            Assert.Equal("/GuiaPostulantesPPC", r.RequestMessage.RequestUri.AbsolutePath);
             indice = Texto(r);
-            Assert.Contains("(pre: 60, post: 0)", indice);
-            Assert.Contains("GuardarPuntuacionPPCPostulantePost", indice);
+            Tiene("(pre: 60, post: 0)", indice);
+            Tiene("GuardarPuntuacionPPCPostulantePost", indice);
             var id = Id("SELECT \"GuiaPostulantePuntuacionPPCID\" FROM dbo.\"GuiaPostulantePuntuacionPPCs\" WHERE \"GuiaPostulanteID\" = @p0", d.gp1);
-            Assert.Contains("(pre: 60, post: 40)", d.c.Get(string.Format(ruta, "Post", 40, id)));
+            Tiene("(pre: 60, post: 40)", d.c.Get(string.Format(ruta, "Post", 40, id)));
             Assert.Equal(1L, Sitio.Escalar("SELECT count(*) FROM dbo.\"GuiaPostulantePuntuacionPPCs\" WHERE \"GuiaPostulanteID\" = @p0 AND \"PuntuacionPostulantePre\" = 60 AND \"PuntuacionPostulantePost\" = 40", d.gp1));
         }
 
@@ -183,19 +188,19 @@ namespace ProyectoCalidad.Tests
         {
             var a = Sitio.Cliente();
             a.Sesion("ADMIN");
-            Assert.Contains("name=\"Evidencias\"", a.Get("GuiaPostulantes/CrearGuiaPostulante"));
+            Tiene("name=\"Evidencias\"", a.Get("GuiaPostulantes/CrearGuiaPostulante"));
             var carpeta = Path.Combine(sitio, "Evidencias", d.nombre + " B");
             try
             {
                 var r = a.PostAsync("GuiaPostulantes/EditarGuiaPostulante", Multipart("evidencia.pdf", "GuiaPostulanteID", "0", "InstitucionPostulanteID", d.ip2.ToString(), "PremioID", d.premio.ToString(), "GuiaID", d.guia.ToString(),
                     "CriterioID", d.crit.ToString(), "CriterioCodigo", "C1", "SubCriterioID", d.sub.ToString(), "SubCriterioCodigo", "1.1", "EjemploID", d.ej1.ToString(), "EmeploCodigo", "a", "Ejemplo", "Ejemplo " + d.u)).Result;
                 Assert.Equal("/GuiaPostulantes/GuiaInstitucion", r.RequestMessage.RequestUri.AbsolutePath);
-                Assert.Contains("Ejemplo " + d.u, Texto(r));
+                Tiene("Ejemplo " + d.u, Texto(r));
                 Assert.True(File.Exists(Path.Combine(carpeta, "evidencia.pdf")));
                 var fila = Id("SELECT \"GuiaPostulanteID\" FROM dbo.\"GuiaPostulantes\" WHERE \"InstitucionPostulanteID\" = @p0 AND \"Evidencia\" LIKE '%/evidencia.pdf'", d.ip2);
                 var edicion = a.Get("GuiaPostulantes/EditarGuiaPostulante/" + fila);
                 var invalido = Texto(a.PostAsync("GuiaPostulantes/EditarGuiaPostulante", Multipart("programa.exe", Formulario(edicion, "Ejemplo", "Cambio"))).Result);
-                Assert.Contains("no es valido", invalido);
+                Tiene("no es valido", invalido);
                 Assert.Equal(1L, Sitio.Escalar("SELECT count(*) FROM dbo.\"GuiaPostulantes\" WHERE \"GuiaPostulanteID\" = @p0 AND \"Ejemplo\" = @p1", fila, "Ejemplo " + d.u));
             }
             finally
@@ -216,12 +221,12 @@ namespace ProyectoCalidad.Tests
         public void J29_ResumenDePuntuacionDeLaMemoria()
         {
             FijarPuntuaciones();
-            Assert.Contains("Ver resumen", d.c.Get("GuiaPostulantePuntuacion/Index"));
+            Tiene("Ver resumen", d.c.Get("GuiaPostulantePuntuacion/Index"));
             var resumen = d.c.Get("GuiaPostulantePuntuacion/Resumen/" + d.ip);
-            Assert.Contains(d.nombre, resumen);
-            Assert.Matches("<th>Evaluador " + d.u + "</th>\\s*<th>Ana Pérez</th>", resumen);
-            Assert.Matches("<td>1.1</td>\\s*<td>100</td>\\s*<td>50</td>", resumen);
-            Assert.Matches("<th>C1</th>(\\s*<td></td>){3}\\s*<td>75</td>", resumen);
+            Tiene(d.nombre, resumen);
+            Coincide("<th>Evaluador " + d.u + "</th>\\s*<th>Ana Pérez</th>", resumen);
+            Coincide("<td>1.1</td>\\s*<td>100</td>\\s*<td>50</td>", resumen);
+            Coincide("<th>C1</th>(\\s*<td></td>){3}\\s*<td>75</td>", resumen);
         }
     }
 }
