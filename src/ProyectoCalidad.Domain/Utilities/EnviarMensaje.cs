@@ -7,7 +7,7 @@ namespace ProyectoCalidad.Domain.Utilities
         public static void Enviar(IDictionary<string, object> tempData, string color, int codigoMensaje)
         {
             Enviar(tempData, color, codigoMensaje == 1 ? "Los cambios se guardaron correctamente"
-                : codigoMensaje == 11 ? "La edición está activa, no se puede modificar"
+                : codigoMensaje == 11 ? "No se pudieron guardar los cambios, revise los datos"
                 : "Ha ocurrido un error, no se pudo completar la operación");
         }
 
