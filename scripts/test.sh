@@ -6,4 +6,4 @@ dotnet build "$raiz/ProyectoCalidad.sln" -nologo -v q
 bash "$raiz/scripts/start-site.sh"
 paquetes=${NUGET_PACKAGES:-$HOME/.nuget/packages}
 cd "$raiz/tests/ProyectoCalidad.Tests/bin"
-MONO_IOMAP=all mono "$paquetes/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" ProyectoCalidad.Tests.dll -noshadow
+MONO_IOMAP=all mono "$paquetes/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" ProyectoCalidad.Tests.dll -noshadow -parallel none

@@ -13,6 +13,8 @@ namespace ProyectoCalidad.WebUI
             ViewEngines.Engines.Clear();
             ViewEngines.Engines.Add(new RazorViewEngine());
             RouteTable.Routes.IgnoreRoute("{resource}.axd/{*pathInfo}");
+            // fastcgi-mono-server4 hands the site root "/" over as "/index.html".
+            RouteTable.Routes.MapRoute("Inicio", "{pagina}", new { controller = "Home", action = "Index" }, new { pagina = @"index\.html" });
             RouteTable.Routes.MapRoute("Default", "{controller}/{action}/{id}",
                 new { controller = "Home", action = "Index", id = UrlParameter.Optional });
             ControllerBuilder.Current.SetControllerFactory(new NinjectControllerFactory());

@@ -92,7 +92,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
             if (premio != null)
             {
-                if (siglas == "PIMP" || usuario.Role == "ADMIN")
+                if (siglas == "PIMP")
                 {
                     ViewBag.titulo = "Unidades";
                     List<InstitucionPostulante> ip = InstitucionPostulanteRepository.InstitucionPostulantes.Where(x => x.PremioID == premio.PremioID).ToList();
@@ -284,7 +284,6 @@ namespace ProyectoCalidad.WebUI.Controllers
                 foreach(var item in ipIds.ToList())
                 {
                     var ul = InstitucionPostulanteRepository.GetInstitucionPostulanteById(item.InstitucionPostulanteID);
-                    ipIds.Add(ul);
                     sp_CalculoPuntuacion(item.PremioID, item.InstitucionPostulanteID);
                     var p = new PuntuacionTotalPorInstitucion()
                     {
@@ -484,8 +483,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 if(jurado.Presidente == false && user.Role == "JURADO")
                 {
                     IQueryable<JuradoInstitucion> juradoInstitucion = JuradoInstitucionRepository.JuradoInstitucion.Where(x => x.JuradoID == jurado.JuradoID);
-                    List<int> Asignadas = institucionPostulanteRepository.InstitucionPostulantes.Where(x => juradoInstitucion
-                        .Any(e => e.InstitucionPostulanteID.Equals(x.InstitucionPostulanteID))).Select(x => x.InstitucionPostulanteID).ToList();
+                    List<int> Asignadas = juradoInstitucion.Select(x => x.InstitucionPostulanteID).Distinct().ToList();
                     if (Asignadas.Count > 0)
                     {
                         foreach (var ip2 in Asignadas)
@@ -507,8 +505,8 @@ namespace ProyectoCalidad.WebUI.Controllers
                 }
             }
             
-            List<int> ipID = InstitucionPostulanteRepository.InstitucionPostulantes.Where(x => x.Estado
-                    .Contains("POSTUL") || x.Estado.Contains("DELIBE")).Select(x => x.InstitucionPostulanteID).ToList();
+            List<int> ipID = InstitucionPostulanteRepository.InstitucionPostulantes.Where(x => x.PremioID == premioID && (x.Estado
+                    .Contains("POSTUL") || x.Estado.Contains("DELIBE"))).Select(x => x.InstitucionPostulanteID).ToList();
             if (ipID.Count > 0)
             {
                 foreach (var ip in ipID)
@@ -617,7 +615,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             var s = historiapremioRepository.HistoriaPremio
                 .Where(i => i.Premio.PremioID == premioID);
 
-            return View();
+            return View(s);
         }
 
         // metodo consulta evaluadores
@@ -631,7 +629,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         {
             var s = EquipoEvaluadorRepository.EquipoEvaluador
                 .Where(i => i.PremioID == premioID);
-            return View();
+            return View(s);
         }
 
         public ActionResult FiltraJurados()
@@ -652,7 +650,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         {
             var s = evidenciasoRepository.Evidencias
                 .Where(i => i.InstitucionPostulanteID == institucionPostulanteID).Where(i => i.EjemploID == ejemploID);
-            return View();
+            return View(s);
         }
 
         #region criterios
