@@ -37,7 +37,7 @@ namespace ProyectoCalidad.Tests
                 + "SELECT (SELECT \"PremioID\" FROM p) || ',' || (SELECT string_agg(\"InstitucionPostulanteID\"::text, ',' ORDER BY \"InstitucionNombre\") FROM i) || ',' || (SELECT \"HistoriaPremioID\" FROM h) "
                 + "|| ',' || (SELECT count(*) FROM x) || (SELECT count(*) FROM ji) || (SELECT count(*) FROM ee)", nombre, siglas, usuario)).Split(',');
             Assert.Equal("911", ids[4]);
-            return Tuple.Create(new[] { int.Parse(ids[0]), int.Parse(ids[1]), int.Parse(ids[2]), int.Parse(ids[3]) }, nombre, usuario + "|" + siglas);
+            return Tuple.Create(new[] { int.Parse(ids[0]), int.Parse(ids[1]), int.Parse(ids[2]), int.Parse(ids[3]) }, nombre, siglas);
         }
 
         static string Pagina(HttpClient c, string ruta, params string[] campos)
@@ -55,7 +55,7 @@ namespace ProyectoCalidad.Tests
         public void ReportesDePuntuacion()
         {
             var c = Sitio.Cliente();
-            var r = Reporte(c, "ADMIN");
+            var r = Reporte(c, "JURADO");
             int premio = r.Item1[0], a = r.Item1[1];
             var total = Pagina(c, "Reportes/PuntuacionTotal?premioID=" + premio);
             Assert.Contains(r.Item2 + " A</td><td>265.00</td>", total);
@@ -64,11 +64,16 @@ namespace ProyectoCalidad.Tests
             Assert.Contains("<th>JP</th><th>MG</th>", evaluador);
             Assert.Contains("<td>1</td><td>90.00</td><td>70.00</td><td>80.00</td>", evaluador);
             Assert.Contains("<th>265.00</th>", evaluador);
-            // only this edition's memorias (S40), criteria floored: 80 + 90 + 95
-            var porInstitucion = Pagina(c, "Reportes/PuntuacionTotalPorInstitucion?premioID=" + premio);
+            var delJurado = Pagina(c, "Reportes/PuntuacionTotalPorInstitucion?premioID=" + premio);
+            Assert.Equal(2, Veces(delJurado, "<tr>"));
+            Assert.Contains(r.Item2 + " B</td><td>DELIBERACION</td><td>150</td>", delJurado);
+            // ADMIN: only this edition's memorias (S40), criteria floored: 80 + 90 + 95; each memoria once (S37)
+            var admin = Sitio.Cliente();
+            var adminId = admin.Sesion("ADMIN");
+            var porInstitucion = Pagina(admin, "Reportes/PuntuacionTotalPorInstitucion?premioID=" + premio);
             Assert.Equal(3, Veces(porInstitucion, "<tr>"));
             Assert.Contains(r.Item2 + " A</td><td>DELIBERACION</td><td>265</td>", porInstitucion);
-            var seleccion = Pagina(c, "Reportes/SeleccionInstitucion?PremioID=" + premio + "&userID=" + r.Item3.Split('|')[0]);
+            var seleccion = Pagina(admin, "Reportes/SeleccionInstitucion?PremioID=" + premio + "&userID=" + adminId);
             Assert.Equal(1, Veces(seleccion, r.Item2 + " A"));
             Assert.Contains("<td>265.00</td>", seleccion);
         }
@@ -78,14 +83,13 @@ namespace ProyectoCalidad.Tests
         {
             var c = Sitio.Cliente();
             var r = Reporte(c, "ADMIN");
-            var siglas = r.Item3.Split('|')[1];
-            var unidades = Pagina(c, "Reportes/UnidadesAsignadas?siglas=" + siglas);
+            var unidades = Pagina(c, "Reportes/UnidadesAsignadas?siglas=" + r.Item3);
             Assert.Contains("<h2>Memorias asignadas</h2>", unidades);
             var sinAsignar = unidades.Substring(unidades.IndexOf("sin asignar"));
             Assert.Contains(r.Item2 + " A", sinAsignar);
             Assert.DoesNotContain(r.Item2 + " B", sinAsignar);
             Assert.Contains(r.Item2 + " B", unidades);
-            var general = Pagina(c, "Reportes/GeneralPNC?siglas=" + siglas);
+            var general = Pagina(c, "Reportes/GeneralPNC?siglas=" + r.Item3);
             Assert.Equal(1, Veces(general, r.Item2));
             Assert.Contains(r.Item2 + " B</td><td>150</td>", general);
         }

@@ -24,14 +24,8 @@ namespace ProyectoCalidad.Domain.Entities
         public decimal Puntuacion { get; set; }
     }
 
-    public class sp_CalcularPuntuacionSubCriteriosPostVisita
+    public class sp_CalcularPuntuacionSubCriteriosPostVisita : sp_CalcularPuntuacionSubCriterios
     {
-        public int InstitucionPostulanteID { get; set; }
-        public int CriterioID { get; set; }
-        public string CriterioCodigo { get; set; }
-        public int SubCriterioID { get; set; }
-        public string SubCriterioCodigo { get; set; }
-        public decimal Puntuacion { get; set; }
     }
 
     public class sp_CalcularPuntuacionTotalEvaluador
