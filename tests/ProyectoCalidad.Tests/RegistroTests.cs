@@ -12,8 +12,6 @@ namespace ProyectoCalidad.Tests
     {
         static string Nuevo() { return Guid.NewGuid().ToString("N").Substring(0, 8); }
 
-        static int Id(string sql, params object[] valores) { return (int)Sitio.Escalar(sql + " RETURNING 1 * (SELECT 0) + " + sql.Split('"')[3] + "ID", valores); }
-
         // Bodies (base64 in the sink's log) of every message the sink printed for this address.
         static string Correos(string para)
         {
@@ -48,6 +46,72 @@ namespace ProyectoCalidad.Tests
             Assert.Equal("RECHAZADA", Sitio.Escalar("SELECT \"Estado\" FROM dbo.\"Organismoes\" WHERE \"OrganismoID\" = @p0", org));
             Assert.Contains("rechazada por: Falta el RNC " + nombre, Correos(correoUsuario));
             Assert.Contains("rechazada por: Falta el RNC " + nombre, Correos(correoOrg));
+        }
+
+        [Fact]
+        public void InstitucionSeEditaConSusListasYUnRncRepetidoLlevaAlRegistroDeUsuario()
+        {
+            var c = Sitio.Cliente();
+            c.Sesion("ADMIN");
+            var n = Nuevo();
+            var provincia = (int)Sitio.Escalar("INSERT INTO dbo.\"Provincias\" (\"Nombre\", \"Provincia\") VALUES (@p0, @p0) RETURNING \"ProvinciaID\"", "Provincia " + n);
+            var municipio = (int)Sitio.Escalar("INSERT INTO dbo.\"Municipios\" (\"MunicipioNombre\", \"ProvinciaID\") VALUES (@p0, @p1) RETURNING \"MunicipioId\"", "Municipio " + n, provincia);
+            const string organismo = "INSERT INTO dbo.\"Organismoes\" (\"Nombre\", \"RNC\", \"FuncionarioID\") VALUES (@p0, @p1, 0) RETURNING \"OrganismoID\"";
+            var org = (int)Sitio.Escalar(organismo, "Organismo " + n, "RNC" + n);
+            var otro = (int)Sitio.Escalar(organismo, "Otro " + n, "OTRO" + n);
+            var pagina = c.Get("Organismo/EditarOrganismo?OrganismoId=" + org);
+            Assert.Contains("Provincia " + n, pagina);
+            Assert.Contains("Municipio " + n, pagina);
+
+            var r = c.Post("Organismo/EditarOrganismo", "OrganismoID", org.ToString(), "Nombre", "Editado " + n, "RNC", "RNC" + n, "ProvinciaID", provincia.ToString(), "MunicipioID", municipio.ToString(),
+                "FuncionarioNombre", "Ana " + n, "FuncionarioApellido", "Paz", "FuncionarioCargo", "Directora");
+            Assert.Contains("Editado " + n, r.Content.ReadAsStringAsync().Result);
+            Assert.Equal(municipio + "|Ana " + n, Sitio.Escalar("SELECT o.\"MunicipioId\" || '|' || f.\"Nombre\" FROM dbo.\"Organismoes\" o JOIN dbo.\"Funcionarios\" f USING (\"FuncionarioID\") WHERE o.\"OrganismoID\" = @p0", org));
+
+            r = c.Post("Organismo/EditarOrganismo", "OrganismoID", otro.ToString(), "Nombre", "Otro " + n, "RNC", "RNC" + n);
+            Assert.Contains("Account/Register", r.RequestMessage.RequestUri.ToString());
+            Assert.Equal("OTRO" + n, Sitio.Escalar("SELECT \"RNC\" FROM dbo.\"Organismoes\" WHERE \"OrganismoID\" = @p0", otro));
+        }
+
+        [Fact]
+        public void ListasDeMunicipiosYDistritosSiguenLaProvinciaYLaRegional()
+        {
+            var n = Nuevo();
+            var provincia = (int)Sitio.Escalar("INSERT INTO dbo.\"Provincias\" (\"Nombre\") VALUES (@p0) RETURNING \"ProvinciaID\"", "Provincia " + n);
+            Sitio.Escalar("INSERT INTO dbo.\"Municipios\" (\"MunicipioNombre\", \"ProvinciaID\") VALUES (@p0, @p1), (@p2, NULL)", "Dentro " + n, provincia, "Fuera " + n);
+            var regional = (int)Sitio.Escalar("INSERT INTO dbo.\"DireccionRegionals\" (\"Codigo\", \"Nombre\") VALUES (@p0, @p0) RETURNING \"DireccionRegionalID\"", "R" + n);
+            Sitio.Escalar("INSERT INTO dbo.\"DistritoEducativoes\" (\"CodigoPadre\", \"Nombre\") VALUES (@p0, @p1), ('otra', @p2)", "R" + n, "Distrito " + n, "Ajeno " + n);
+            var anonimo = Sitio.Cliente();
+            foreach (var controlador in new[] { "Organismo", "RegistroOrganismo" })
+            {
+                var municipios = anonimo.Get(controlador + "/GetMunicipioList?provinciaId=" + provincia);
+                Assert.Contains("Dentro " + n, municipios);
+                Assert.DoesNotContain("Fuera " + n, municipios);
+                var distritos = anonimo.Get(controlador + "/GetDistritosEducativosList?DireccionRegionalID=" + regional);
+                Assert.Contains("<select id=\"DistritoEducativoID\"", distritos);
+                Assert.Contains("Distrito " + n, distritos);
+                Assert.DoesNotContain("Ajeno " + n, distritos);
+            }
+        }
+
+        [Fact]
+        public void InstitucionPremioGuardaImagenYDocumentoEnLasCarpetasDelSitio()
+        {
+            var c = Sitio.Cliente();
+            c.Sesion("POSTULANTE");
+            var nombre = "Institucion " + Nuevo();
+            var premio = (int)Sitio.Escalar("INSERT INTO dbo.\"Premios\" (\"Descripcion\", \"Estado\", \"TipoPremioID\") VALUES (@p0, true, 1) RETURNING \"PremioID\"", "Premio " + nombre);
+            Assert.Contains("Premio " + nombre, c.Get("InstitucionPremio/CrearNuevaInstituci%C3%B3nPremio"));
+            var imagen = Encoding.ASCII.GetBytes("PNG " + nombre);
+            var form = new MultipartFormDataContent { { new StringContent("0"), "InstitucionPremioID" }, { new StringContent(nombre), "Nombre" }, { new StringContent(premio.ToString()), "PremioID" },
+                { new ByteArrayContent(imagen), "uploads", "logo.png" }, { new ByteArrayContent(Encoding.ASCII.GetBytes("%PDF-1.4")), "uploads", "carta.pdf" } };
+            var perfil = c.PostAsync("InstitucionPremio/EditarInstitucionPremio", form).Result.Content.ReadAsStringAsync().Result;
+            Assert.Contains("<h2>" + nombre + "</h2>", perfil);
+            var ruta = (string)Sitio.Escalar("SELECT \"Imagen\" FROM dbo.\"InstitucionPremios\" WHERE \"Nombre\" = @p0", nombre);
+            Assert.StartsWith("/Usuarios/Imagenes/" + nombre + "/", ruta);
+            Assert.Contains("src=\"" + ruta + "\"", perfil);
+            Assert.Equal(imagen, c.GetByteArrayAsync(ruta.Substring(1)).Result);
+            Assert.Contains("Documentos/" + nombre + "/", (string)Sitio.Escalar("SELECT \"Documento\" FROM dbo.\"InstitucionPremios\" WHERE \"Nombre\" = @p0", nombre));
         }
     }
 }
