@@ -19,6 +19,8 @@ if ! pgrep -f "smtpd -n -c DebuggingServer" >/dev/null; then
   nohup python3 -u -m smtpd -n -c DebuggingServer 127.0.0.1:2525 >/tmp/proyectocalidad-mail.log 2>&1 &
 fi
 pkill -f fastcgi-mono-server4 || true
+for i in $(seq 1 20); do pgrep -f fastcgi-mono-server4 >/dev/null || break; sleep 1; done
+pkill -9 -f fastcgi-mono-server4 || true
 cd "$raiz/src"
 MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$raiz/src" /socket=tcp:127.0.0.1:9000 >/tmp/proyectocalidad-site.log 2>&1 &
 [ -f /tmp/proyectocalidad-nginx.pid ] && kill "$(cat /tmp/proyectocalidad-nginx.pid)" 2>/dev/null && sleep 1

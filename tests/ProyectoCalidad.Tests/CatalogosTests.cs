@@ -45,7 +45,7 @@ namespace ProyectoCalidad.Tests
             Assert.Contains(n, c.Get("EstadoActividad?Busqueda=" + Uri.EscapeDataString(n)));
             var id = Id("SELECT \"EstadoActividadID\" FROM dbo.\"EstadoActividads\" WHERE \"Descripcion\" = @p0", n);
             c.Get("EstadoActividad/InactivarEstadoActividad?estadoActividadID=" + id);
-            Assert.Equal(0L, Sitio.Escalar("SELECT count(*) FROM dbo.\"EstadoActividads\" WHERE \"EstadoActividadID\" = @p0", id));
+            Assert.Equal(false, Sitio.Escalar("SELECT \"Estado\" FROM dbo.\"EstadoActividads\" WHERE \"EstadoActividadID\" = @p0", id));
         }
 
         [Fact]
@@ -58,7 +58,7 @@ namespace ProyectoCalidad.Tests
             var id = Id("SELECT \"PersonaID\" FROM dbo.\"Personas\" WHERE \"Nombre\" = @p0 AND \"RoleID\" = 'JURADO'", n);
             Assert.Contains("<option selected=\"selected\" value=\"JURADO\">", c.Get("Personas/EditarPersona?personaID=" + id));
             c.Get("Personas/InactivarPersona?personaID=" + id);
-            Assert.Equal(0L, Sitio.Escalar("SELECT count(*) FROM dbo.\"Personas\" WHERE \"PersonaID\" = @p0", id));
+            Assert.Equal(false, Sitio.Escalar("SELECT \"Estado\" FROM dbo.\"Personas\" WHERE \"PersonaID\" = @p0", id));
         }
 
         [Fact]
@@ -73,7 +73,7 @@ namespace ProyectoCalidad.Tests
             Guardado(c.Post("PostulanteAgenda/EditarPostulanteAgenda", "PostulanteAgendaID", id.ToString(), "AgendaID", agenda.ToString(), "PostulanteID", "2"), "PostulanteAgenda");
             Assert.Equal(2, Id("SELECT \"PostulanteID\" FROM dbo.\"PostulantesAgendas\" WHERE \"PostulanteAgendaID\" = @p0", id));
             c.Get("PostulanteAgenda/InactivarPostulanteAgenda?postulanteagendaID=" + id);
-            Assert.Equal(0L, Sitio.Escalar("SELECT count(*) FROM dbo.\"PostulantesAgendas\" WHERE \"PostulanteAgendaID\" = @p0", id));
+            Assert.Equal(false, Sitio.Escalar("SELECT \"Estado\" FROM dbo.\"PostulantesAgendas\" WHERE \"PostulanteAgendaID\" = @p0", id));
         }
 
         [Fact]
@@ -86,7 +86,7 @@ namespace ProyectoCalidad.Tests
             var id = Id("SELECT \"PostulanteDocumentoID\" FROM dbo.\"PostulanteDocumentos\" WHERE \"Documento\" = @p0", n);
             Assert.Contains(n, c.Get("PostulanteDocumentos/EditarPorstulanteDocumentos?porstulanteDocumentosID=" + id));
             c.Get("PostulanteDocumentos/InactivarPostulanteDocumento?postulanteDocumentoID=" + id);
-            Assert.Equal(0L, Sitio.Escalar("SELECT count(*) FROM dbo.\"PostulanteDocumentos\" WHERE \"PostulanteDocumentoID\" = @p0", id));
+            Assert.Equal(false, Sitio.Escalar("SELECT \"Estado\" FROM dbo.\"PostulanteDocumentos\" WHERE \"PostulanteDocumentoID\" = @p0", id));
         }
 
         [Fact]

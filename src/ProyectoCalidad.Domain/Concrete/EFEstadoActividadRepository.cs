@@ -23,7 +23,7 @@ namespace ProyectoCalidad.Domain.Concrete
             EstadoActividad dbEntry = context.EstadoActividad.Find(estadoActividadId);
             if (dbEntry != null)
             {
-                context.EstadoActividad.Remove(dbEntry);
+                dbEntry.Estado = false;
                 context.SaveChanges();
             }
         }

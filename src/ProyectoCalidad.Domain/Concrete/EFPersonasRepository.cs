@@ -27,7 +27,7 @@ namespace ProyectoCalidad.Domain.Concrete
             Personas dbEntry = context.Personas.Find(personaId);
             if (dbEntry != null)
             {
-                context.Personas.Remove(dbEntry);
+                dbEntry.Estado = false;
                 context.SaveChanges();
             }
         }

@@ -27,7 +27,7 @@ namespace ProyectoCalidad.Domain.Concrete
             PostulantesAgenda dbEntry = context.PostulantesAgenda.Find(postulanteAgendaId);
             if (dbEntry != null)
             {
-                context.PostulantesAgenda.Remove(dbEntry);
+                dbEntry.Estado = false;
                 context.SaveChanges();
             }
         }

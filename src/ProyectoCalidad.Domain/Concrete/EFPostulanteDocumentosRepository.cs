@@ -29,7 +29,7 @@ namespace ProyectoCalidad.Domain.Concrete
             PostulanteDocumentos dbEntry = context.PostulanteDocumentos.Find(postulanteDocumentoId);
             if (dbEntry != null)
             {
-                context.PostulanteDocumentos.Remove(dbEntry);
+                dbEntry.Estado = false;
                 context.SaveChanges();
             }
         }

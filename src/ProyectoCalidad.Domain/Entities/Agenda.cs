@@ -30,6 +30,7 @@ namespace ProyectoCalidad.Domain.Entities
         public int PostulanteAgendaID { get; set; }
         public int AgendaID { get; set; }
         public int PostulanteID { get; set; }
+        public bool Estado { get; set; } = true;
     }
 
     public class Personas
@@ -38,12 +39,14 @@ namespace ProyectoCalidad.Domain.Entities
         public int PersonaID { get; set; }
         public string Nombre { get; set; }
         public string RoleID { get; set; }
+        public bool Estado { get; set; } = true;
     }
 
     public class EstadoActividad
     {
         public int EstadoActividadID { get; set; }
         public string Descripcion { get; set; }
+        public bool Estado { get; set; } = true;
     }
 
     public class CargoComite

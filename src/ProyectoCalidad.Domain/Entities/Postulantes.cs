@@ -100,6 +100,7 @@ namespace ProyectoCalidad.Domain.Entities
         public int TipoDocumentoID { get; set; }
         public int PostulanteID { get; set; }
         public int PremioID { get; set; }
+        public bool Estado { get; set; } = true;
     }
 
     public class TipoDocumento
