@@ -35,7 +35,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             var premio = premioRepository.Premio.FirstOrDefault(x => x.TipoPremio.Siglas == siglas && x.Estado);
             var usuario = UsuarioRepository.GetUsuariosById(User.Identity.GetUserId());
             var jurado = JuradoRepository.GetJuradoByUsuarioId(usuario.Id);
-            var model = ReporteActaDeliberacionRepository.GetReporteActaDeliberacionByPremioId(premio.PremioID);
+            var model = premio == null ? new ReporteActaDeliberacion[0] : ReporteActaDeliberacionRepository.GetReporteActaDeliberacionByPremioId(premio.PremioID);
             //crear varibala de la vista
             ViewBag.siglas = siglas;
             return View("ReporteActasDeliberacion", model);
@@ -102,7 +102,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 {
                     var jurado = JuradoRepository.GetJuradoByUsuarioId(usuario.Id);
 
-                    if (jurado != null && jurado.Presidente == false)
+                    if (jurado != null && jurado.Presidente != true)
                     {
 
                         //Mensaje al usuario de que no puede cargar el informe acta
@@ -205,7 +205,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                     texto = "El archivo que intenta ver ha sido eliminado o removido, confirme con el evaluador de la memoria, o la coordinación del premio.",
                     tipo = "error"
                 };
-                ViewBag.mensaje = ms;
+                TempData["message"] = ms;
                 return RedirectToAction("ActaDeliberacion", new { siglas = model.Premio.TipoPremio.Siglas });
             }
 

@@ -89,7 +89,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             }
             else
             {
-                return RedirectToAction("Index", "InstitucionPostulantePimp", new { mensaje = jurado.Premio.TipoPremio.Siglas, texto = "Sin Tabla de Puntuación", titulo = "Tabla de puntuación no generada", tipo = "warning" });
+                return RedirectToAction("Index", "InstitucionPostulantePimp", new { siglas = "PIMP", mensaje = "Tabla de puntuación no generada", texto = "Sin Tabla de Puntuación", tipo = "warning" });
             }
 
             model.ComentarioJurado = comentarios;

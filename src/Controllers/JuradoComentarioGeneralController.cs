@@ -114,7 +114,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 }
                 var premio = PremioRepository.Premio.FirstOrDefault(x => x.PremioID == model.PremioID);
                 return RedirectToAction("Index", "InstitucionPostulante",
-                    new { siglas = premio.TipoPremio.Siglas, juradoUserId = User.Identity.GetUserId() });
+                    new { siglas = premio.TipoPremio.Siglas, userID = User.Identity.GetUserId(), PremioID = model.PremioID });
             }
             return View("EditarJuradoComentario", model);
         }

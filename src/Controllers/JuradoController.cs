@@ -57,7 +57,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 var juradoMostrar = new JuradoViewModel();
 
                 juradoMostrar.Jurados = juradosTemp;
-                juradoMostrar.InstitucionesPostulantes = JuradoInstitucionRepository.JuradoInstitucion.Where(x => x.JuradoID == juradosTemp.JuradoID && x.Estado == true).AsEnumerable()
+                juradoMostrar.InstitucionesPostulantes = JuradoInstitucionRepository.JuradoInstitucion.Where(x => x.JuradoID == juradosTemp.JuradoID && x.Estado == true).ToList()
                     .Select(x => new InstitucionPostulante()
                     {
                         InstitucionPostulanteID = x.InstitucionPostulanteID,
@@ -205,11 +205,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             Jurado jur = new Jurado();
             jur.Estado = true;
             jur.UsuarioId = userID;
-            Premio premio = jur.Premio;
-
-            if (premio.TipoPremio.Siglas == "PIMP")
-            {
-            }
+            jur.PremioID = InstitucionPostulanteRepository.GetInstitucionPostulanteById(InstitucionPostulanteID).PremioID;
 
             JuradoRepository.GuardarJurado(jur);
             return RedirectToAction("Index");

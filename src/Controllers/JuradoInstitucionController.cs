@@ -90,7 +90,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                     JuradoInstitucionRepository.JuradoInstitucion
                     .Where(x => x.JuradoID == item.JuradoID 
                     && x.Estado)
-                    .AsEnumerable()
+                    .ToList()
                     .Select(x => new InstitucionPostulante
                     {
                         InstitucionPostulanteID = x.InstitucionPostulanteID,
@@ -119,7 +119,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             
             if (jurado == null)
             {
-                return RedirectToAction("SinAsignacion", "Jurado",new { 
+                return RedirectToAction("SinAsignacion", "Jurado",new { premioID = 0,
                     mensaje="Jurado no encontrado",
                     texto="El usuario del tipo jurado con el ID:"+id,
                     tipo="error"});
@@ -175,7 +175,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
             var jurado = JuradoRepository.GetJuradoById(id);
             var instituciones =  InstitucionPostulanteRepository
-                            .InstitucionPostulantes
+                            .InstitucionPostulantes.AsEnumerable()
                             .Where(x => juradoestado.Any(a=>a.InstitucionPostulanteID.Equals(x.InstitucionPostulanteID)))
                             .ToList();  
 
@@ -223,7 +223,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
 
             PremiosActivosDropDownList(jurado.PremioID);
-            JuradoInstitucionDropDownList(jurado.JuradoID);
+            JuradoInstitucionDropDownList(jurado.UsuarioId);
 
             var instituciones = InstitucionPostulanteRepository
                             .InstitucionPostulantes
@@ -278,7 +278,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 catch (Exception ex)
                 {
                     return RedirectToAction("Index", 
-                                new { userID = userID, 
+                                new { userID = userID, premioID = model.PremioID,
                                       mensaje = "Lista actualizada", 
                                       texto = "", 
                                       tipo = "success" });
@@ -370,14 +370,14 @@ namespace ProyectoCalidad.WebUI.Controllers
                 }
 
                 var criterios = CriterioRepository.Criterios
-                                    .Where(x => x.GuiaID == memoria.PremioGuiaID && x.Estado)
+                                    .Where(x => x.GuiaID == memoria.PremioGuia.GuiaID && x.Estado)
                                     .ToList();
 
                 foreach (var item in juradoInsititucion)
                 {
                     var juradoPuntuacion = GuiaPostulantePuntuacionPimpRepository.JuradoPimpPuntuaciones
                                                                 .FirstOrDefault(x => x.InstitucionPostulanteID == item.InstitucionPostulanteID
-                                                                && x.InstitucionPostulanteID == memoria.InstitucionPostulanteID && x.Estado);
+                                                                && x.Estado);
                     if (juradoPuntuacion == null)
                     {
                         List<ComentariosJuradoModel> lstPuntuaciones = new List<ComentariosJuradoModel>();
@@ -440,7 +440,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
             var equipolista = new List<UsuarioViewModel>();
 
-            foreach (var a in jurados)
+            foreach (var a in jurados.ToList())
             {
                 var equipo = new UsuarioViewModel();
                 equipo.Nombre = a.Usuario.Nombre + "-" + a.Usuario.Apellido;
@@ -448,7 +448,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 equipolista.Add(equipo);
             }
 
-            ViewBag.EquipoID = new SelectList(equipolista, "EquipoID",
+            ViewBag.EquipoID = new SelectList(equipolista, "Id",
                                                      "Nombre",
                                                      JuradoInstitucionSeleccionado);
         }
