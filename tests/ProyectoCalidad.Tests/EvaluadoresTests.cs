@@ -97,7 +97,8 @@ namespace ProyectoCalidad.Tests
             var usuario = evaluador.Sesion("EVALUADOR-EXTERNO");
             var nombre = (string)Sitio.Escalar("SELECT \"Nombre\" FROM dbo.\"AspNetUsers\" WHERE \"Id\" = @p0", usuario);
             var equipo = Equipo("PNC Equipo " + Nuevo());
-            var asignacion = Asignar(equipo, Postulacion("Memoria " + Nuevo(), 0));
+            var memoria = Postulacion("Memoria " + Nuevo(), 0);
+            var asignacion = Asignar(equipo, memoria);
             var ep = Evaluador(usuario, null);
             var c = Sitio.Cliente();
             c.Sesion("ADMIN");
@@ -117,9 +118,9 @@ namespace ProyectoCalidad.Tests
             Assert.Contains("/Evaluador/Index/" + D.Premio, c.Get("Evaluador/PremioEvaluador?UsuarioID=" + usuario));
 
             Assert.Equal("True", c.Get("Evaluador/GenerarGuiaPuntuacion?equipoID=" + equipo));
-            Assert.Equal(1L, Contar("SELECT count(*) FROM dbo.\"GuiaPostulantePuntuacions\" WHERE \"EvaluadorID\" = @p0", ep));
+            Assert.Equal(1L, Contar("SELECT count(*) FROM dbo.\"GuiaPostulantePuntuacions\" WHERE \"EvaluadorID\" = @p0 AND \"InstitucionPostulanteID\" = @p1", ep, memoria));
             Assert.Equal("True", c.Get("Evaluador/RemoverDatosEvaluadorFromEquipoAndGuiaPostulante/" + ep + "?eeid=" + asignacion));
-            Assert.Equal(0L, Contar("SELECT count(*) FROM dbo.\"GuiaPostulantePuntuacions\" WHERE \"EvaluadorID\" = @p0", ep));
+            Assert.Equal(0L, Contar("SELECT count(*) FROM dbo.\"GuiaPostulantePuntuacions\" WHERE \"EvaluadorID\" = @p0 AND \"InstitucionPostulanteID\" = @p1", ep, memoria));
             Assert.Equal(1L, Contar("SELECT count(*) FROM dbo.\"EvaluadorPremios\" WHERE \"EvaluadorPremioID\" = @p0 AND \"EquipoID\" IS NULL", ep));
 
             r = c.GetAsync("Evaluador/CambiarEstado/" + ep).Result;
