@@ -22,12 +22,15 @@ pkill -f fastcgi-mono-server4 || true
 for i in $(seq 1 20); do pgrep -f fastcgi-mono-server4 >/dev/null || break; sleep 1; done
 pkill -9 -f fastcgi-mono-server4 || true
 cd "$raiz/src"
-MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$raiz/src" /socket=tcp:127.0.0.1:9000 >/tmp/proyectocalidad-site.log 2>&1 &
+rm -f /tmp/proyectocalidad-fcgi.sock
+MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$raiz/src" /socket=unix:/tmp/proyectocalidad-fcgi.sock >/tmp/proyectocalidad-site.log 2>&1 &
+for i in $(seq 1 30); do [ -S /tmp/proyectocalidad-fcgi.sock ] && break; sleep 1; done
+chmod 666 /tmp/proyectocalidad-fcgi.sock
 [ -f /tmp/proyectocalidad-nginx.pid ] && kill "$(cat /tmp/proyectocalidad-nginx.pid)" 2>/dev/null && sleep 1
 nginx -c "$raiz/scripts/nginx.conf"
 for i in $(seq 1 120); do
-  codigo=$(curl -s -o /dev/null -w '%{http_code}' "http://127.0.0.1:8080/Account/Login")
-  [ "$codigo" != 000 ] && [ "$codigo" != 502 ] && break
+  [ "$(curl -s -o /dev/null -w '%{http_code}' "http://127.0.0.1:8080/Account/Login")" = 200 ] && echo "Sitio: http://127.0.0.1:8080/" && exit 0
   sleep 2
 done
-echo "Sitio: http://127.0.0.1:8080/"
+echo "El sitio no responde: vea /tmp/proyectocalidad-site.log" >&2
+exit 1
