@@ -90,9 +90,9 @@ namespace ProyectoCalidad.Tests
             Sitio.Escalar("INSERT INTO dbo.\"MemoriaGuiaPostulantes\" (\"InstitucionPostulanteID\", \"RutaMemoria\", \"UltimaActualizacion\") VALUES (@p0, @p1, now())", d.ip, memoria);
             var idEvidencia = Id("INSERT INTO dbo.\"Evidencias\" (\"GuiaPostulanteID\", \"InstitucionPostulanteID\", \"EjemploID\", \"FechaAgregada\", \"RutaEvidencia\") VALUES (@p0, @p1, @p2, now(), @p3) RETURNING \"EvidenciaID\"", d.gp1, d.ip, d.ej1, evidencia);
             Directory.CreateDirectory(Path.Combine(sitio, "Memorias"));
-            Directory.CreateDirectory(Path.Combine(sitio, "evidencias"));
+            Directory.CreateDirectory(Path.Combine(sitio, "Evidencias"));
             File.WriteAllText(Path.Combine(sitio, "Memorias", memoria), "%PDF memoria");
-            File.WriteAllText(Path.Combine(sitio, "evidencias", evidencia), "%PDF evidencia");
+            File.WriteAllText(Path.Combine(sitio, "Evidencias", evidencia), "%PDF evidencia");
             try
             {
                 var antes = d.c.Get("GuiaPostulantes/Index?InstitucionPostulanteID=" + d.ip);
@@ -111,7 +111,7 @@ namespace ProyectoCalidad.Tests
             finally
             {
                 File.Delete(Path.Combine(sitio, "Memorias", memoria));
-                File.Delete(Path.Combine(sitio, "evidencias", evidencia));
+                File.Delete(Path.Combine(sitio, "Evidencias", evidencia));
             }
         }
 
