@@ -341,7 +341,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             string rutaEvidencia = EvidenciaRepository.GetEvidenciaById(id).RutaEvidencia;
 
             string nombreArchivo = Path.GetFileName(rutaEvidencia);
-            string rutaCarpeta = Server.MapPath("~/evidencias/");
+            string rutaCarpeta = Server.MapPath("~/Evidencias/");
             string rutaCompleta = rutaCarpeta + nombreArchivo;
 
             if (System.IO.File.Exists(rutaCarpeta + nombreArchivo))

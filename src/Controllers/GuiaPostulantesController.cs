@@ -440,7 +440,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         public ActionResult VerEvidencia(int id)
         {
             string archivo = Path.GetFileName(EvidenciaRepository.GetEvidenciaById(id).RutaEvidencia);
-            string path = Server.MapPath("~/evidencias/");
+            string path = Server.MapPath("~/Evidencias/");
             string filePath = path + archivo;
             if (System.IO.File.Exists(path + archivo))
             {

@@ -732,7 +732,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         {
             string archivo = Path.GetFileName(EvidenciaRepository.GetEvidenciaById(id).RutaEvidencia);
 
-            string path = Server.MapPath("~/evidencias/");
+            string path = Server.MapPath("~/Evidencias/");
             string fileExitsPath = path + archivo;
 
             if (System.IO.File.Exists(path + archivo))

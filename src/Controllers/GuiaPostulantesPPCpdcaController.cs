@@ -506,7 +506,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         {
             string file = Path.GetFileName(this.EvidenciaRepository.GetEvidenciaById(id).RutaEvidencia);
 
-            string filePath = Server.MapPath("~/evidencias/");
+            string filePath = Server.MapPath("~/Evidencias/");
             string pathToFile = filePath + file;
 
             if (System.IO.File.Exists(filePath + file))
