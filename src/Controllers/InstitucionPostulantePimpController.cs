@@ -114,7 +114,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         {
             InstitucionPostulante institucionPostulante = InstitucionPostulanteRepository.GetInstitucionPostulanteById(InstitucionPostulanteID);
             var rutaBase = Server.MapPath("~/Informes/");
-            string rutaInforme = rutaBase + institucionPostulante.ComentarioJurado;
+            string rutaInforme = rutaBase + institucionPostulante.ComentarioCoordinador;
             if (System.IO.File.Exists(rutaInforme) == false)
             {
                 return RedirectToAction("Index", new
