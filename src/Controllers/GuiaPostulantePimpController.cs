@@ -198,6 +198,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             ViewBag.criterioSeleccionado = criterioSeleccionado;
             ViewBag.ejemplo = gp;
             ViewBag.ipID = InstitucionPostulanteID;
+            ViewBag.juradoID = JuradoRepository.Jurado.Where(x => x.UsuarioId == user.Id && x.PremioID == gp.PremioID).Select(x => x.JuradoID).FirstOrDefault();
 
             if (String.IsNullOrEmpty(gp.Comentario))
             {

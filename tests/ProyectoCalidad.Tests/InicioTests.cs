@@ -11,11 +11,14 @@ namespace ProyectoCalidad.Tests
             var c = Sitio.Cliente();
             c.Sesion("ADMIN");
             var siglas = "T" + Guid.NewGuid().ToString("N").Substring(0, 6);
-            Sitio.Escalar("WITH t AS (INSERT INTO dbo.\"TipoPremios\" (\"Descripcion\", \"Siglas\", \"Estado\") VALUES ('Prueba inicio', @p0, true) RETURNING \"TipoPremioID\") "
-                + "INSERT INTO dbo.\"Premios\" (\"Descripcion\", \"Version\", \"Estado\", \"TipoPremioID\") SELECT 'Prueba inicio', '2099', true, \"TipoPremioID\" FROM t", siglas);
-            var pagina = c.Get("Home/Index");
+            var premioID = Sitio.Escalar("WITH t AS (INSERT INTO dbo.\"TipoPremios\" (\"Descripcion\", \"Siglas\", \"Estado\") VALUES ('Prueba inicio', @p0, true) RETURNING \"TipoPremioID\") "
+                + "INSERT INTO dbo.\"Premios\" (\"Descripcion\", \"Version\", \"Estado\", \"TipoPremioID\") SELECT 'Prueba inicio', '2099', true, \"TipoPremioID\" FROM t RETURNING \"PremioID\"", siglas);
+            var pagina = c.Get("Home/Index?PremioID=" + premioID);
             Assert.Contains("<h2>Premio Nacional a la Calidad</h2>", pagina);
             Assert.Contains("/ActaDeliberacion/ActaDeliberacion?siglas=" + siglas, pagina);
+            Assert.Contains(">Postulaciones " + siglas + " 2099</a>", pagina);
+            Assert.Contains("?premioID=" + premioID + "\">Puntuaci&#243;n " + siglas + " 2099</a>", pagina);
+            Assert.Contains("<a href=\"/?PremioID=" + premioID + "\">Home</a> &gt; Index", pagina);
         }
 
         [Fact]

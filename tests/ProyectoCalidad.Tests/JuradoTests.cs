@@ -245,8 +245,9 @@ namespace ProyectoCalidad.Tests
             Assert.Contains("Ejemplo 1.1", pagina);
             Assert.Contains("GuardarComentariosJuradoJson", pagina);
             Assert.Contains("VerEvidencia/" + ev, pagina);
-            Assert.Equal("True", Texto(c.Post("GuiaPostulantePimp/GuardarComentariosJuradoJson", "CriterioID", D.Criterios[0].ToString(), "InstitucionPostulanteID", ip.ToString(), "PuntosFuertes", "Fuerte " + nombre, "AreaMejora", "Mejorar")));
-            Assert.Contains("\"PuntosFuertes\":\"Fuerte " + nombre + "\"", (string)Sitio.Escalar("SELECT \"ComentarioJurado\" FROM dbo.\"GuiaPostulantePuntuacionPimps\" WHERE \"InstitucionPostulanteID\" = @p0", ip));
+            Assert.Contains("name=\"JuradoID\" value=\"" + j + "\"", pagina);
+            Assert.Equal("True", Texto(c.Post("GuiaPostulantePimp/GuardarComentariosJuradoJson", "CriterioID", D.Criterios[0].ToString(), "InstitucionPostulanteID", ip.ToString(), "JuradoID", j.ToString(), "PuntosFuertes", "Fuerte " + nombre, "AreaMejora", "Mejorar")));
+            Assert.Contains("\"JuradoID\":" + j + ",\"PuntosFuertes\":\"Fuerte " + nombre + "\"", (string)Sitio.Escalar("SELECT \"ComentarioJurado\" FROM dbo.\"GuiaPostulantePuntuacionPimps\" WHERE \"InstitucionPostulanteID\" = @p0", ip));
             Assert.Contains("Fuerte " + nombre, Ver(c, "GuiaPostulantePimp/Index?InstitucionPostulanteID=" + ip));
 
             Assert.Contains("Ejemplo 2.1", Ver(c, "GuiaPostulantePimp/SiguienteEjemplo?guiaPostulanteID=" + g1 + "&institucionPostulanteID=" + ip));

@@ -160,6 +160,7 @@ namespace ProyectoCalidad.Tests
             var ee = (int)Sitio.Escalar("SELECT \"EquipoEvaluadorID\" FROM dbo.\"EquipoEvaluadors\" WHERE \"InstitucionPostulanteID\" = @p0 AND \"EquipoID\" = @p1 AND \"Estado\"", ip, equipo);
             Assert.Equal("True", c.Get("InstitucionPostulante/RemoverDatosMemoriaFromEquipoAndEvaluador/" + ip + "?eeid=" + ee));
             Assert.Equal(0L, Sitio.Escalar("SELECT count(*) FROM dbo.\"EquipoEvaluadors\" WHERE \"EquipoEvaluadorID\" = @p0 AND (\"Estado\" OR \"EquipoID\" IS NOT NULL)", ee));
+            Assert.DoesNotContain("/EquipoPostulante/EditarEquipoPostulante\"", c.Get("EquipoPostulante/Index/" + PremioID));
         }
 
         [Fact]

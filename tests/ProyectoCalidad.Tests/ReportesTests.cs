@@ -106,6 +106,7 @@ namespace ProyectoCalidad.Tests
             Assert.Contains(r.Item2 + " B</td>", instituciones);
             var evaluadores = Pagina(c, "Reportes/Evaluadores", "premioID", premio, "categoriaID", "0");
             Assert.Contains("<td>Equipo " + r.Item2 + "</td><td>" + r.Item1[1] + "</td>", evaluadores);
+            Assert.Contains("name=\"categoriaID\"", Pagina(c, "Reportes/FiltraGalardones"));
             var galardones = Pagina(c, "Reportes/Galardones", "premioID", premio, "categoriaID", "0");
             Assert.Contains("<td>" + r.Item1[3] + "</td><td>Edicion " + r.Item2 + "</td>", galardones);
         }
