@@ -287,7 +287,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         }
         public ActionResult IniciarEvaluacion(int subCriterioID, int InstitucionPostulanteID, string criterioSeleccionado)
         {
-            var gp = guiapostulantesRepository.GuiaPostulantes.FirstOrDefault(x => x.SubCriterioID == subCriterioID && x.InstitucionPostulanteID == InstitucionPostulanteID);
+            var gp = guiapostulantesRepository.GuiaPostulantes.Where(x => x.SubCriterioID == subCriterioID && x.InstitucionPostulanteID == InstitucionPostulanteID).OrderBy(x => x.CriterioCodigo).ThenBy(x => x.SubCriterioCodigo).ThenBy(x => x.EmeploCodigo).FirstOrDefault();
                 return RedirectToAction("GenerarComentarios", new { id = gp.EjemploID, guiaPostulanteID = gp.GuiaPostulanteID, InstitucionPostulanteID = InstitucionPostulanteID, criterioSeleccionado = criterioSeleccionado });
 
         }

@@ -528,7 +528,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
         public ActionResult IniciarEvaluacion(int subCriterioID, int InstitucionPostulanteID, string criterioSeleccionado)
         {
-            GuiaPostulantes guia = guiapostulantesRepository.GuiaPostulantes.FirstOrDefault(x => x.SubCriterioID == subCriterioID && x.InstitucionPostulanteID == InstitucionPostulanteID);
+            GuiaPostulantes guia = guiapostulantesRepository.GuiaPostulantes.Where(x => x.SubCriterioID == subCriterioID && x.InstitucionPostulanteID == InstitucionPostulanteID).OrderBy(x => x.CriterioCodigo).ThenBy(x => x.SubCriterioCodigo).ThenBy(x => x.EmeploCodigo).FirstOrDefault();
 
             return RedirectToAction("GenerarComentarios", new { id = guia.EjemploID, guiaPostulanteID = guia.GuiaPostulanteID, InstitucionPostulanteID = InstitucionPostulanteID, criterioSelecionado = criterioSeleccionado});
         }

@@ -103,7 +103,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 jurado.Presidente = true;
             }
 
-            foreach (Jurado jurados in JuradoRepository.Jurado.Where(x => x.Premio.TipoPremio.Siglas == siglas && x.Presidente == true).ToList())
+            foreach (Jurado jurados in JuradoRepository.Jurado.Where(x => x.Premio.TipoPremio.Siglas == siglas && x.Presidente == true && x.JuradoID != id).ToList())
             {
                 jurados.Presidente = false;
                 JuradoRepository.GuardarJurado(jurados);

@@ -69,20 +69,13 @@ namespace ProyectoCalidad.WebUI.Models
                 throw;
             }
 
-            if (ConnectedUsers.Count != 0)
-            {
-                //Getting Current connection object
-                var currentUser = ConnectedUsers.Where(s => s.UserName == userName).First();
+            CurrentMessage.Add(new Messages { UserName = userName, Message = message, Grupo = roomID.ToString() });
 
-                CurrentMessage.Add(new Messages { UserName = userName, Message = message, Grupo = currentUser.RoomID });
+            //Getting the group name of the room the message is sent from
+            String groupName = roomID.ToString();
 
-                //Getting the group name of current connection
-                String groupName = currentUser.RoomID;
-
-                //Sending Message only to the users in the same group
-                Clients.Group(groupName).getMessages(userName, message, time, UserImg);
-           
-            }
+            //Sending Message only to the users in the same group
+            Clients.Group(groupName).getMessages(userName, message, time, UserImg);
         }
 
         private void AddAllMessageinCache(string userName, string message, string time, string UserImg)

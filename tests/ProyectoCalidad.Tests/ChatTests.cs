@@ -14,31 +14,34 @@ namespace ProyectoCalidad.Tests
         {
             var premio = Sitio.Escalar("INSERT INTO dbo.\"Premios\" (\"Descripcion\", \"Version\", \"Estado\", \"TipoPremioID\") SELECT 'Chat', '2026', true, \"TipoPremioID\" FROM dbo.\"TipoPremios\" WHERE \"Siglas\" = 'PNC' RETURNING \"PremioID\"");
             var sala = (int)Sitio.Escalar("INSERT INTO dbo.\"Equipos\" (\"Nombre\", \"Descripcion\", \"Estado\", \"PremioID\") VALUES ('E', 'Equipo chat', true, @p0) RETURNING \"EquipoID\"", premio);
-            var nombres = new string[2];
+            var salas = new[] { sala, sala, (int)Sitio.Escalar("INSERT INTO dbo.\"Equipos\" (\"Nombre\", \"Descripcion\", \"Estado\", \"PremioID\") VALUES ('F', 'Equipo chat B', true, @p0) RETURNING \"EquipoID\"", premio) };
+            var nombres = new string[3];
             var recibidos = new ConcurrentQueue<string>();
-            var conexiones = new HubConnection[2];
-            IHubProxy primero = null;
-            for (int i = 0; i < 2; i++)
+            var conexiones = new HubConnection[3];
+            var hubs = new IHubProxy[3];
+            for (int i = 0; i < 3; i++)
             {
                 var c = Sitio.Cliente();
                 var id = c.Sesion("EVALUADOR-EXTERNO");
-                Sitio.Escalar("INSERT INTO dbo.\"EvaluadorPremios\" (\"UsuarioID\", \"PremioID\", \"EquipoID\", \"EquipoEvaluadorID\", \"IsActive\", \"IsManager\", \"IsNew\") VALUES (@p0, @p1, @p2, 0, true, false, false)", id, premio, sala);
-                Assert.Contains("Equipo chat", c.Get("Chat/Index/" + sala));
+                Sitio.Escalar("INSERT INTO dbo.\"EvaluadorPremios\" (\"UsuarioID\", \"PremioID\", \"EquipoID\", \"EquipoEvaluadorID\", \"IsActive\", \"IsManager\", \"IsNew\") VALUES (@p0, @p1, @p2, 0, true, false, false)", id, premio, salas[i]);
+                Assert.Contains("Equipo chat", c.Get("Chat/Index/" + salas[i]));
                 nombres[i] = "Evaluador " + i;
                 conexiones[i] = new HubConnection(Sitio.Url);
-                var hub = conexiones[i].CreateHubProxy("ChatHub");
+                var hub = hubs[i] = conexiones[i].CreateHubProxy("ChatHub");
                 var yo = i;
                 hub.On<string, string, string, string, string, string, int>("onNewUserConnectedToGroup", (cid, usuario, img, hora, room, t, equipo) => recibidos.Enqueue(yo + " ve a " + usuario));
                 hub.On<string, string, string, string>("getMessages", (usuario, texto, hora, img) => recibidos.Enqueue(yo + " lee " + texto));
                 conexiones[i].Start(new LongPollingTransport()).Wait();
-                hub.Invoke("Connect", nombres[i], sala.ToString(), id).Wait();
-                if (i == 0) primero = hub;
+                hub.Invoke("Connect", nombres[i], salas[i].ToString(), id).Wait();
             }
-            primero.Invoke("SendMessageToGroup", nombres[0], "hola equipo", "10:00", sala, "x").Wait();
-            for (int n = 0; n < 50 && !recibidos.Contains("1 lee hola equipo"); n++) System.Threading.Thread.Sleep(200);
+            hubs[0].Invoke("SendMessageToGroup", nombres[0], "hola equipo", "10:00", sala, "x").Wait();
+            hubs[2].Invoke("SendMessageToGroup", nombres[2], "hola B", "10:01", salas[2], "x").Wait();
+            for (int n = 0; n < 50 && !(recibidos.Contains("1 lee hola equipo") && recibidos.Contains("2 lee hola B")); n++) System.Threading.Thread.Sleep(200);
             foreach (var c in conexiones) c.Stop();
             Assert.Contains("0 ve a Evaluador 1", recibidos);
             Assert.Contains("1 lee hola equipo", recibidos);
+            Assert.Contains("2 lee hola B", recibidos);
+            Assert.Empty(recibidos.Where(r => r == "2 lee hola equipo" || r.EndsWith("lee hola B") && !r.StartsWith("2")));
             Assert.Equal(1L, Sitio.Escalar("SELECT count(*) FROM dbo.\"Messages\" WHERE \"RoomID\" = @p0 AND \"Text\" = 'hola equipo'", sala.ToString()));
         }
     }

@@ -118,7 +118,8 @@ namespace ProyectoCalidad.Tests
         [Fact]
         public void J26_ComentariosDelEvaluadorPorEjemplo()
         {
-            var pagina = d.c.Get("GuiaPostulantes/IniciarEvaluacion?subCriterioID=" + d.sub + "&InstitucionPostulanteID=" + d.ip + "&criterioSeleccionado=" + d.crit);
+            var iniciar = "GuiaPostulantes/IniciarEvaluacion?subCriterioID=" + d.sub + "&InstitucionPostulanteID=" + d.ip + "&criterioSeleccionado=" + d.crit;
+            var pagina = d.c.Get(iniciar);
             Tiene("Ejemplo uno", pagina);
             Tiene("GuardarAndSiguienteComentariosEvaluadoresJson", pagina);
             var campos = Formulario(pagina, "Fortalezas", "Visión clara", "InformRetorno", "Mejorar el seguimiento", "PuntoDeVista", "Bueno");
@@ -129,6 +130,7 @@ namespace ProyectoCalidad.Tests
             Tiene("\"EvaluadorID\":" + d.ev, json);
             Tiene("Visión compartida", json);
             Assert.DoesNotContain("Visión clara", json);
+            Tiene("Ejemplo uno", d.c.Get(iniciar));
             var segundo = d.c.Get(siguiente);
             Tiene("Ejemplo dos", segundo);
             Tiene("AnteriorEjemplo", segundo);
@@ -190,12 +192,14 @@ namespace ProyectoCalidad.Tests
             a.Sesion("ADMIN");
             Tiene("name=\"Evidencias\"", a.Get("GuiaPostulantes/CrearGuiaPostulante"));
             var carpeta = Path.Combine(sitio, "Evidencias", d.nombre + " B");
+            Sitio.Escalar("INSERT INTO dbo.\"GuiaPostulantes\" (\"InstitucionPostulanteID\", \"PremioID\", \"GuiaID\", \"CriterioID\", \"CriterioCodigo\", \"SubCriterioID\", \"SubCriterioCodigo\", \"EjemploID\") VALUES (@p0, @p1, @p2, @p3, 'C1', 0, '1.2', 0)", d.ip2, d.premio, d.guia, d.crit);
             try
             {
                 var r = a.PostAsync("GuiaPostulantes/EditarGuiaPostulante", Multipart("evidencia.pdf", "GuiaPostulanteID", "0", "InstitucionPostulanteID", d.ip2.ToString(), "PremioID", d.premio.ToString(), "GuiaID", d.guia.ToString(),
                     "CriterioID", d.crit.ToString(), "CriterioCodigo", "C1", "SubCriterioID", d.sub.ToString(), "SubCriterioCodigo", "1.1", "EjemploID", d.ej1.ToString(), "EmeploCodigo", "a", "Ejemplo", "Ejemplo " + d.u)).Result;
                 Assert.Equal("/GuiaPostulantes/GuiaInstitucion", r.RequestMessage.RequestUri.AbsolutePath);
                 Tiene("Ejemplo " + d.u, Texto(r));
+                Coincide("Subcriterio 1.1[\\s\\S]*Subcriterio 1.2", a.Get("GuiaPostulantes/Index?InstitucionPostulanteID=" + d.ip2));
                 Assert.True(File.Exists(Path.Combine(carpeta, "evidencia.pdf")));
                 var fila = Id("SELECT \"GuiaPostulanteID\" FROM dbo.\"GuiaPostulantes\" WHERE \"InstitucionPostulanteID\" = @p0 AND \"Evidencia\" LIKE '%/evidencia.pdf'", d.ip2);
                 var edicion = a.Get("GuiaPostulantes/EditarGuiaPostulante/" + fila);

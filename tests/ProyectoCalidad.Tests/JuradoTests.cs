@@ -109,6 +109,8 @@ namespace ProyectoCalidad.Tests
             var n2 = (string)Sitio.Escalar("SELECT \"Nombre\" FROM dbo.\"AspNetUsers\" WHERE \"Id\" = @p0", u2);
             Assert.Contains(n2, Texto(r));
             Assert.Equal("false,false|true,true", Sitio.Escalar("SELECT string_agg(j.\"Presidente\" || ',' || u.\"IsJurado\", '|' ORDER BY j.\"JuradoID\") FROM dbo.\"Juradoes\" j JOIN dbo.\"AspNetUsers\" u ON u.\"Id\" = j.\"UsuarioId\" WHERE j.\"PremioID\" = @p0", D.Propio));
+            c.Get("Jurado/DelegarPresidencia?id=" + j2 + "&siglas=" + D.Siglas);
+            Assert.Equal("true,true", Sitio.Escalar("SELECT j.\"Presidente\" || ',' || u.\"IsJurado\" FROM dbo.\"Juradoes\" j JOIN dbo.\"AspNetUsers\" u ON u.\"Id\" = j.\"UsuarioId\" WHERE j.\"JuradoID\" = @p0", j2));
             Assert.Contains("Correo: ", Ver(c, "Jurado/Perfil?userID=" + u2));
             Sitio.Escalar("INSERT INTO dbo.\"JuradoInstitucions\" (\"JuradoID\", \"InstitucionPostulanteID\", \"PremioID\", \"Estado\", \"FechaModificacion\") VALUES (@p0, @p1, @p2, true, now())", j2, ip, D.Propio);
             Assert.DoesNotContain(n2, Ver(c, "Jurado/SinAsignacion?premioID=" + D.Propio));

@@ -114,8 +114,9 @@ namespace ProyectoCalidad.Tests
             c.Sesion("ADMIN");
             var premio = Premio(false).ToString();
             Assert.Contains("Calendario de la edición " + premio, c.Get("Agenda/Index?premioID=" + premio));
-            c.Post("Agenda/SaveEvent", "AgendaId", "0", "title", "Visita", "className", "azul", "start", "2030-03-10", "timeStart", "08:00", "end", "2030-03-12", "timeEnd", "17:00", "PremioID", premio);
+            c.Post("Agenda/SaveEvent", "AgendaId", "0", "title", "Visita", "className", "azul", "start", "2030-03-10", "timeStart", "08:00", "end", "2030-03-12", "timeEnd", "17:00", "PremioID", premio, "description", "Evento " + premio);
             var id = (int)Sitio.Escalar("SELECT \"AgendaID\" FROM dbo.\"Agendas\" WHERE \"PremioID\" = @p0", int.Parse(premio));
+            Assert.Contains("<option value=\"" + id + "\">Evento " + premio + "</option>", c.Get("PostulanteAgenda/CrearPostulanteAgenda"));
             Assert.Equal(new DateTime(2030, 3, 11, 17, 0, 0), Sitio.Escalar("SELECT \"FechaHoraFinal\" FROM dbo.\"Agendas\" WHERE \"AgendaID\" = @p0", id));
             Assert.Contains("\"success\":true", Texto(c.Post("Agenda/EditEvent", "AgendaId", id.ToString(), "title", "Visita final", "PremioID", premio)));
             Assert.Contains("Visita final", c.Get("Agenda/GetEvents?premioID=" + premio));

@@ -28,7 +28,7 @@ namespace ProyectoCalidad.Tests
             var usuario = c.Sesion("ADMIN");
             var nombre = "Registro " + Nuevo();
             var correoOrg = "org" + Nuevo() + "@localhost";
-            var org = (int)Sitio.Escalar("INSERT INTO dbo.\"Organismoes\" (\"Nombre\", \"Email\", \"Estado\", \"FuncionarioID\") VALUES (@p0, @p1, 'PENDIENTE-VALIDACION', 0) RETURNING \"OrganismoID\"", nombre, correoOrg);
+            var org = (int)Sitio.Escalar("INSERT INTO dbo.\"Organismoes\" (\"Nombre\", \"RNC\", \"Email\", \"Estado\", \"FuncionarioID\") VALUES (@p0, @p0, @p1, 'PENDIENTE-VALIDACION', 7) RETURNING \"OrganismoID\"", nombre, correoOrg);
             var correoUsuario = (string)Sitio.Escalar("UPDATE dbo.\"AspNetUsers\" SET \"InstitucionPublicaID\" = @p0 WHERE \"Id\" = @p1 RETURNING \"Email\"", org, usuario);
             const string registro = "INSERT INTO dbo.\"RegistroOrganismoes\" (\"OrganismoID\", \"Nombre\", \"Email\", \"Estado\") VALUES (@p0, @p1, @p2, 'PENDIENTE-VALIDACION') RETURNING \"RegistroOrganismoID\"";
             var aceptar = (int)Sitio.Escalar(registro, org, nombre, correoOrg);
@@ -37,7 +37,7 @@ namespace ProyectoCalidad.Tests
             Assert.Contains("value=\"" + nombre + "\"", c.Get("RegistroOrganismo/EditarRegistroOrganismo?registroOrganismoID=" + aceptar));
 
             Assert.Contains("emailEnviado", c.Get("RegistroOrganismo/AceptarOrganismo?organismoId=" + aceptar));
-            Assert.Equal("ACEPTADA", Sitio.Escalar("SELECT \"Estado\" FROM dbo.\"Organismoes\" WHERE \"OrganismoID\" = @p0", org));
+            Assert.Equal("ACEPTADA|" + nombre + "|7", Sitio.Escalar("SELECT \"Estado\" || '|' || \"RNC\" || '|' || \"FuncionarioID\" FROM dbo.\"Organismoes\" WHERE \"OrganismoID\" = @p0", org));
             Assert.Contains("registrada correctamente", Correos(correoUsuario));
             Assert.Contains("registrada correctamente", Correos(correoOrg));
 

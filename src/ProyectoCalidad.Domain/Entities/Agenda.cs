@@ -13,7 +13,7 @@ namespace ProyectoCalidad.Domain.Entities
         public DateTime FechaHoraInicio { get; set; }
         public DateTime FechaHoraFinal { get; set; }
         public int PremioID { get; set; }
-        public bool Estado { get; set; }
+        public bool Estado { get; set; } = true;
         public bool IsActive { get; set; }
     }
 

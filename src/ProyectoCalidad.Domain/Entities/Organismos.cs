@@ -43,18 +43,20 @@ namespace ProyectoCalidad.Domain.Entities
         public int? MunicipioId { get; set; }
         public int? DireccionRegionalID { get; set; }
 
+        // The stored institution keeps the data the registration does not hold.
         public Organismo Copy(RegistroOrganismo registro)
         {
-            return new Organismo
-            {
-                OrganismoID = registro.OrganismoID,
-                Nombre = registro.Nombre,
-                Email = registro.Email,
-                Estado = registro.Estado,
-                ProvinciaID = registro.ProvinciaID,
-                MunicipioId = registro.MunicipioId,
-                DireccionRegionalID = registro.DireccionRegionalID
-            };
+            Organismo organismo;
+            using (var context = new Concrete.EFDbContext())
+                organismo = context.Organismo.Find(registro.OrganismoID) ?? new Organismo();
+            organismo.OrganismoID = registro.OrganismoID;
+            organismo.Nombre = registro.Nombre;
+            organismo.Email = registro.Email;
+            organismo.Estado = registro.Estado;
+            organismo.ProvinciaID = registro.ProvinciaID;
+            organismo.MunicipioId = registro.MunicipioId;
+            organismo.DireccionRegionalID = registro.DireccionRegionalID;
+            return organismo;
         }
     }
 
