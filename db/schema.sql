@@ -40,7 +40,6 @@ CREATE TABLE "dbo"."AspNetUsers" (
     "UserName" text,
     "Email" text,
     "PasswordHash" text,
-    "SecurityStamp" text,
     PRIMARY KEY ("Id")
 );
 

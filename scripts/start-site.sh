@@ -18,12 +18,15 @@ fi
 if ! pgrep -f "smtpd -n -c DebuggingServer" >/dev/null; then
   nohup python3 -u -m smtpd -n -c DebuggingServer 127.0.0.1:2525 >/tmp/proyectocalidad-mail.log 2>&1 &
 fi
-pkill -f fastcgi-mono-server4 || true
-for i in $(seq 1 20); do pgrep -f fastcgi-mono-server4 >/dev/null || break; sleep 1; done
-pkill -9 -f fastcgi-mono-server4 || true
+fcgi=$(cat /tmp/proyectocalidad-fcgi.pid 2>/dev/null || true)
+if [ -n "$fcgi" ] && kill "$fcgi" 2>/dev/null; then
+  for i in $(seq 1 20); do kill -0 "$fcgi" 2>/dev/null || break; sleep 1; done
+  kill -9 "$fcgi" 2>/dev/null || true
+fi
 cd "$raiz/src"
 rm -f /tmp/proyectocalidad-fcgi.sock
 MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$raiz/src" /socket=unix:/tmp/proyectocalidad-fcgi.sock >/tmp/proyectocalidad-site.log 2>&1 &
+echo $! >/tmp/proyectocalidad-fcgi.pid
 for i in $(seq 1 30); do [ -S /tmp/proyectocalidad-fcgi.sock ] && break; sleep 1; done
 chmod 666 /tmp/proyectocalidad-fcgi.sock
 [ -f /tmp/proyectocalidad-nginx.pid ] && kill "$(cat /tmp/proyectocalidad-nginx.pid)" 2>/dev/null && sleep 1

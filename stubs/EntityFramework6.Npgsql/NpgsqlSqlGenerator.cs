@@ -33,12 +33,12 @@ namespace Npgsql
     // Sel: un SELECT en construcción; las operaciones se agregan mientras la semántica lo permita.
     class Sel
     {
-        public string From, Where, Limit, Offset;
+        public string From, Where, Limit;
         public Forma Fila, Salida;
         public List<string> GroupBy, OrderBy;
         public bool Distinct, WithTies, EsJoin;
         public Forma Actual => Salida ?? Fila;
-        public bool Simple => From != null && Salida == null && Where == null && GroupBy == null && OrderBy == null && Limit == null && Offset == null && !Distinct;
+        public bool Simple => From != null && Salida == null && Where == null && GroupBy == null && OrderBy == null && Limit == null && !Distinct;
     }
 
     class NpgsqlSqlGenerator
@@ -161,7 +161,6 @@ namespace Npgsql
             if (s.Where != null) sb.Append(" WHERE ").Append(s.Where);
             if (s.GroupBy?.Count > 0) sb.Append(" GROUP BY ").Append(string.Join(", ", s.GroupBy));
             if (s.OrderBy?.Count > 0) sb.Append(" ORDER BY ").Append(string.Join(", ", s.OrderBy));
-            if (s.Offset != null) sb.Append(" OFFSET ").Append(s.Offset);
             if (s.Limit != null) sb.Append(s.WithTies && s.OrderBy?.Count > 0 ? " FETCH FIRST (" + s.Limit + ") ROWS WITH TIES" : " LIMIT " + s.Limit);
             sql = sb.ToString();
             return cols;
@@ -188,7 +187,7 @@ namespace Npgsql
                     }
                 case DbFilterExpression f:
                     {
-                        var s = Entrada(f.Input.Expression, f.Input.VariableName, x => x.GroupBy != null || x.Distinct || x.Limit != null || x.Offset != null);
+                        var s = Entrada(f.Input.Expression, f.Input.VariableName, x => x.GroupBy != null || x.Distinct || x.Limit != null);
                         var w = Con(() => Scalar(f.Predicate), Par(f.Input.VariableName, s.Actual));
                         s.Where = s.Where == null ? w : "(" + s.Where + " AND " + w + ")";
                         return s;
@@ -201,15 +200,8 @@ namespace Npgsql
                     }
                 case DbSortExpression o:
                     {
-                        var s = Entrada(o.Input.Expression, o.Input.VariableName, x => x.Distinct || x.Limit != null || x.Offset != null);
+                        var s = Entrada(o.Input.Expression, o.Input.VariableName, x => x.Distinct || x.Limit != null);
                         s.OrderBy = Con(() => Orden(o.SortOrder), Par(o.Input.VariableName, s.Actual));
-                        return s;
-                    }
-                case DbSkipExpression k:
-                    {
-                        var s = Entrada(k.Input.Expression, k.Input.VariableName, x => x.Distinct || x.Limit != null || x.Offset != null);
-                        s.OrderBy = Con(() => Orden(k.SortOrder), Par(k.Input.VariableName, s.Actual));
-                        s.Offset = Scalar(k.Count);
                         return s;
                     }
                 case DbLimitExpression l:
@@ -223,7 +215,7 @@ namespace Npgsql
                 case DbDistinctExpression d:
                     {
                         var s = Rel(d.Argument, hint);
-                        if (s.Limit != null || s.Offset != null) s = Envolver(s, hint);
+                        if (s.Limit != null) s = Envolver(s, hint);
                         s.Salida = s.Actual;
                         s.Distinct = true;
                         s.OrderBy = null;
@@ -231,7 +223,7 @@ namespace Npgsql
                     }
                 case DbGroupByExpression g:
                     {
-                        var s = Entrada(g.Input.Expression, g.Input.VariableName, x => x.GroupBy != null || x.Distinct || x.Limit != null || x.Offset != null);
+                        var s = Entrada(g.Input.Expression, g.Input.VariableName, x => x.GroupBy != null || x.Distinct || x.Limit != null);
                         s.OrderBy = null;
                         var props = Props(((CollectionType)g.ResultType.EdmType).TypeUsage.EdmType);
                         var campos = new List<KeyValuePair<string, Forma>>();
@@ -256,15 +248,9 @@ namespace Npgsql
                     {
                         var l = Item(j.Left, out var lt);
                         var r = Item(j.Right, out var rt);
-                        var tipo = j.ExpressionKind == DbExpressionKind.InnerJoin ? " INNER JOIN " : j.ExpressionKind == DbExpressionKind.LeftOuterJoin ? " LEFT OUTER JOIN " : " FULL OUTER JOIN ";
+                        var tipo = j.ExpressionKind == DbExpressionKind.InnerJoin ? " INNER JOIN " : " LEFT OUTER JOIN ";
                         var on = Con(() => Scalar(j.JoinCondition), l, r);
                         return new Sel { From = lt + tipo + rt + " ON " + on, Fila = new Forma(new List<KeyValuePair<string, Forma>> { l, r }), EsJoin = true };
-                    }
-                case DbCrossJoinExpression c:
-                    {
-                        var textos = new List<string>();
-                        var campos = c.Inputs.Select(b => { var it = Item(b, out var t); textos.Add(t); return it; }).ToList();
-                        return new Sel { From = string.Join(" CROSS JOIN ", textos), Fila = new Forma(campos), EsJoin = true };
                     }
                 case DbApplyExpression a:
                     {
@@ -272,17 +258,6 @@ namespace Npgsql
                         var r = Con(() => Envolver(Rel(a.Apply.Expression, a.Apply.VariableName), a.Apply.VariableName), l);
                         var from = lt + (a.ExpressionKind == DbExpressionKind.CrossApply ? " CROSS JOIN LATERAL " + r.From : " LEFT JOIN LATERAL " + r.From + " ON TRUE");
                         return new Sel { From = from, Fila = new Forma(new List<KeyValuePair<string, Forma>> { l, Par(a.Apply.VariableName, r.Fila) }), EsJoin = true };
-                    }
-                case DbUnionAllExpression _:
-                case DbIntersectExpression _:
-                case DbExceptExpression _:
-                    {
-                        var b = (DbBinaryExpression)e;
-                        var op = e is DbUnionAllExpression ? " UNION ALL " : e is DbIntersectExpression ? " INTERSECT " : " EXCEPT ";
-                        var cols = Render(Rel(b.Left, hint), out var ls);
-                        Render(Rel(b.Right, hint), out var rs);
-                        var a = Alias(hint);
-                        return new Sel { From = "((" + ls + ")" + op + "(" + rs + ")) AS " + Q(a), Fila = cols.Mapear(c => Q(a) + "." + Q(c)) };
                     }
                 case DbNewInstanceExpression n when n.ResultType.EdmType is CollectionType && n.Arguments.Count > 0:
                     {
@@ -399,8 +374,6 @@ namespace Npgsql
                     return "(NOT " + Scalar(n.Argument) + ")";
                 case DbIsNullExpression n:
                     return "(" + Scalar(n.Argument) + " IS NULL)";
-                case DbLikeExpression l:
-                    return "(" + Scalar(l.Argument) + " ILIKE " + Scalar(l.Pattern) + (l.Escape is DbNullExpression ? "" : " ESCAPE " + Scalar(l.Escape)) + ")";
                 case DbInExpression i:
                     return i.List.Count == 0 ? "FALSE" : "(" + Scalar(i.Item) + " IN (" + string.Join(", ", i.List.Select(Scalar)) + "))";
                 case DbCaseExpression c:
@@ -423,53 +396,15 @@ namespace Npgsql
             throw new NotSupportedException("Npgsql: expresión " + e.ExpressionKind);
         }
 
+        // Only what the queries in src produce: ToUpper() and string.Contains, which EF sends as IndexOf(...) > 0.
         string Funcion(DbFunctionExpression f)
         {
             var a = f.Arguments.Select(Scalar).ToList();
-            var real = f.ResultType.EdmType is PrimitiveType pt && (pt.PrimitiveTypeKind == PrimitiveTypeKind.Double || pt.PrimitiveTypeKind == PrimitiveTypeKind.Single);
-            string Num(string fn) => real ? "CAST(" + fn + "(CAST(" + a[0] + " AS numeric)" + (a.Count > 1 ? ", " + a[1] : "") + ") AS " + TipoSql(f.ResultType) + ")"
-                : fn + "(" + string.Join(", ", a) + ")";
-            string Parte(string campo) => "CAST(EXTRACT(" + campo + " FROM " + a[0] + ") AS int4)";
-            string Sumar(string campo) => "(" + a[0] + " + make_interval(" + campo + " => " + a[1] + "))";
             if (f.Function.NamespaceName == "Edm")
                 switch (f.Function.Name)
                 {
-                    case "ToLower": return "lower(" + a[0] + ")";
                     case "ToUpper": return "upper(" + a[0] + ")";
-                    case "Trim": return "btrim(" + a[0] + ")";
-                    case "LTrim": return "ltrim(" + a[0] + ")";
-                    case "RTrim": return "rtrim(" + a[0] + ")";
-                    case "Length": return "char_length(" + a[0] + ")";
-                    case "Substring": return "substr(" + a[0] + ", " + a[1] + ", " + a[2] + ")";
                     case "IndexOf": return "strpos(lower(" + a[1] + "), lower(" + a[0] + "))";
-                    case "Reverse": return "reverse(" + a[0] + ")";
-                    case "Concat": return "(" + a[0] + " || " + a[1] + ")";
-                    case "Contains": return "(strpos(lower(" + a[0] + "), lower(" + a[1] + ")) > 0)";
-                    case "StartsWith": return "starts_with(lower(" + a[0] + "), lower(" + a[1] + "))";
-                    case "EndsWith": return "(right(lower(" + a[0] + "), char_length(" + a[1] + ")) = lower(" + a[1] + "))";
-                    case "Replace": return "replace(" + a[0] + ", " + a[1] + ", " + a[2] + ")";
-                    case "Left": return "left(" + a[0] + ", CAST(" + a[1] + " AS int4))";
-                    case "Right": return "right(" + a[0] + ", CAST(" + a[1] + " AS int4))";
-                    case "Year": return Parte("YEAR");
-                    case "Month": return Parte("MONTH");
-                    case "Day": return Parte("DAY");
-                    case "Hour": return Parte("HOUR");
-                    case "Minute": return Parte("MINUTE");
-                    case "Second": return "CAST(FLOOR(EXTRACT(SECOND FROM " + a[0] + ")) AS int4)";
-                    case "CurrentDateTime": return "LOCALTIMESTAMP";
-                    case "TruncateTime": return "CAST(CAST(" + a[0] + " AS date) AS timestamp)";
-                    case "AddYears": return Sumar("years");
-                    case "AddMonths": return Sumar("months");
-                    case "AddDays": return Sumar("days");
-                    case "AddHours": return Sumar("hours");
-                    case "AddMinutes": return Sumar("mins");
-                    case "DiffDays": return "(CAST(" + a[1] + " AS date) - CAST(" + a[0] + " AS date))";
-                    case "Abs": return "abs(" + a[0] + ")";
-                    case "Round": return Num("round");
-                    case "Truncate": return Num("trunc");
-                    case "Floor": return "floor(" + a[0] + ")";
-                    case "Ceiling": return "ceil(" + a[0] + ")";
-                    case "NewGuid": return "gen_random_uuid()";
                 }
             throw new NotSupportedException("Npgsql: función " + f.Function.FullName);
         }

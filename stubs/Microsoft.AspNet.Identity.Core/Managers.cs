@@ -18,11 +18,6 @@ namespace Microsoft.AspNet.Identity
         protected IUserStore<TUser> Store { get; private set; }
         public PasswordHasher PasswordHasher { get; set; }
 
-        public virtual Task<TUser> FindByIdAsync(string userId)
-        {
-            return Store.FindByIdAsync(userId);
-        }
-
         public virtual Task<TUser> FindByNameAsync(string userName)
         {
             return Store.FindByNameAsync(userName);
@@ -38,11 +33,11 @@ namespace Microsoft.AspNet.Identity
         public virtual async Task<IdentityResult> CreateAsync(TUser user, string password)
         {
             if (string.IsNullOrEmpty(password) || password.Length < 6)
-                return IdentityResult.Failed("Passwords must be at least 6 characters.");
+                return IdentityResult.Failed("La contraseña necesita 6 caracteres o más.");
             if (string.IsNullOrWhiteSpace(user.UserName))
-                return IdentityResult.Failed("Name cannot be null or empty.");
+                return IdentityResult.Failed("Escriba un nombre de usuario.");
             if (await Store.FindByNameAsync(user.UserName) != null)
-                return IdentityResult.Failed("Name " + user.UserName + " is already taken.");
+                return IdentityResult.Failed("Otro usuario ya se llama " + user.UserName + ".");
             await Store.SetPasswordHashAsync(user, PasswordHasher.HashPassword(password));
             await Store.CreateAsync(user);
             return IdentityResult.Success;
@@ -52,7 +47,7 @@ namespace Microsoft.AspNet.Identity
         {
             var user = await BuscarUsuario(userId);
             if (await Store.IsInRoleAsync(user, role))
-                return IdentityResult.Failed("User already in role.");
+                return IdentityResult.Failed("El usuario ya tenía ese rol.");
             await Store.AddToRoleAsync(user, role);
             await Store.UpdateAsync(user);
             return IdentityResult.Success;
@@ -61,11 +56,6 @@ namespace Microsoft.AspNet.Identity
         public virtual async Task<bool> IsInRoleAsync(string userId, string role)
         {
             return await Store.IsInRoleAsync(await BuscarUsuario(userId), role);
-        }
-
-        public virtual async Task<IList<string>> GetRolesAsync(string userId)
-        {
-            return await Store.GetRolesAsync(await BuscarUsuario(userId));
         }
 
         public virtual async Task<ClaimsIdentity> CreateIdentityAsync(TUser user, string authenticationType)
@@ -82,7 +72,7 @@ namespace Microsoft.AspNet.Identity
         private async Task<TUser> BuscarUsuario(string userId)
         {
             var user = await Store.FindByIdAsync(userId);
-            if (user == null) throw new InvalidOperationException("UserId not found.");
+            if (user == null) throw new InvalidOperationException("No hay ningún usuario con ese identificador.");
             return user;
         }
 
@@ -141,18 +131,13 @@ namespace Microsoft.AspNet.Identity
             return Store.FindByIdAsync(roleId);
         }
 
-        public virtual Task<TRole> FindByNameAsync(string roleName)
-        {
-            return Store.FindByNameAsync(roleName);
-        }
-
         private async Task<IdentityResult> Validar(TRole role)
         {
             if (string.IsNullOrWhiteSpace(role.Name))
-                return IdentityResult.Failed("Name cannot be null or empty.");
+                return IdentityResult.Failed("Escriba el nombre del rol.");
             var otro = await Store.FindByNameAsync(role.Name);
             if (otro != null && otro.Id != role.Id)
-                return IdentityResult.Failed("Name " + role.Name + " is already taken.");
+                return IdentityResult.Failed("Otro rol ya se llama " + role.Name + ".");
             return IdentityResult.Success;
         }
 

@@ -42,10 +42,5 @@ namespace Microsoft.AspNet.Identity
             var claim = (identity as ClaimsIdentity)?.FindFirst(ClaimTypes.NameIdentifier);
             return claim?.Value;
         }
-
-        public static string GetUserName(this IIdentity identity)
-        {
-            return identity.Name;
-        }
     }
 }

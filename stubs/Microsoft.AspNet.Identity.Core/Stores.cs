@@ -59,9 +59,4 @@ namespace Microsoft.AspNet.Identity
             return new IdentityResult(false, errors);
         }
     }
-
-    public static class DefaultAuthenticationTypes
-    {
-        public const string ApplicationCookie = "ApplicationCookie";
-    }
 }

@@ -19,7 +19,6 @@ namespace Microsoft.AspNet.Identity.EntityFramework
         public virtual string UserName { get; set; }
         public virtual string Email { get; set; }
         public virtual string PasswordHash { get; set; }
-        public virtual string SecurityStamp { get; set; }
         public virtual ICollection<IdentityUserRole> Roles { get; private set; }
     }
 
@@ -29,11 +28,6 @@ namespace Microsoft.AspNet.Identity.EntityFramework
         {
             Id = Guid.NewGuid().ToString();
             Users = new List<IdentityUserRole>();
-        }
-
-        public IdentityRole(string name) : this()
-        {
-            Name = name;
         }
 
         public string Id { get; set; }

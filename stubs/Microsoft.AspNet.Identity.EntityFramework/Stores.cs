@@ -62,7 +62,7 @@ namespace Microsoft.AspNet.Identity.EntityFramework
         public Task AddToRoleAsync(TUser user, string roleName)
         {
             var rolId = Roles.BuscarRolId(roleName);
-            if (rolId == null) throw new InvalidOperationException("Role " + roleName + " does not exist.");
+            if (rolId == null) throw new InvalidOperationException("No hay ningún rol llamado " + roleName + ".");
             Context.Set<IdentityUserRole>().Add(new IdentityUserRole { UserId = user.Id, RoleId = rolId });
             return Task.FromResult(0);
         }

@@ -1,6 +1,5 @@
 // Stand-in for Owin, Microsoft.AspNet.Identity.Owin and Microsoft.Owin.Security.Cookies: what an app Startup and the controllers call.
 using System;
-using System.Collections.Generic;
 using Microsoft.AspNet.Identity.Owin;
 using Microsoft.Owin;
 using Microsoft.Owin.Host.SystemWeb;
@@ -10,7 +9,6 @@ namespace Owin
 {
     public interface IAppBuilder
     {
-        IDictionary<string, object> Properties { get; }
     }
 
     public static class AppBuilderExtensions
@@ -54,11 +52,6 @@ namespace Microsoft.AspNet.Identity.Owin
         public static T Get<T>(this IOwinContext context)
         {
             return context.Get<T>(Clave<T>());
-        }
-
-        public static IOwinContext Set<T>(this IOwinContext context, T value)
-        {
-            return context.Set(Clave<T>(), value);
         }
 
         public static TManager GetUserManager<TManager>(this IOwinContext context)

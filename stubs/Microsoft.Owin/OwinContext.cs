@@ -12,7 +12,6 @@ namespace Microsoft.Owin
     {
         IAuthenticationManager Authentication { get; }
         T Get<T>(string key);
-        IOwinContext Set<T>(string key, T value);
     }
 
     internal class OwinContext : IOwinContext
@@ -39,12 +38,6 @@ namespace Microsoft.Owin
                 creados.Add(valor as IDisposable);
             }
             return (T)valor;
-        }
-
-        public IOwinContext Set<T>(string key, T value)
-        {
-            valores[key] = value;
-            return this;
         }
 
         public void Liberar()
@@ -82,7 +75,6 @@ namespace Microsoft.Owin.Security
 {
     public interface IAuthenticationManager
     {
-        void SignIn(params ClaimsIdentity[] identities);
         void SignIn(AuthenticationProperties properties, params ClaimsIdentity[] identities);
         void SignOut(params string[] authenticationTypes);
     }

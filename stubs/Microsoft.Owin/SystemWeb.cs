@@ -27,8 +27,6 @@ namespace Microsoft.Owin.Host.SystemWeb
 
     internal class AppBuilder : IAppBuilder
     {
-        private readonly Dictionary<string, object> properties = new Dictionary<string, object>();
-        public IDictionary<string, object> Properties { get { return properties; } }
     }
 
     internal class AuthenticationManager : IAuthenticationManager
@@ -38,11 +36,6 @@ namespace Microsoft.Owin.Host.SystemWeb
         public AuthenticationManager(HttpContextBase http)
         {
             this.http = http;
-        }
-
-        public void SignIn(params ClaimsIdentity[] identities)
-        {
-            SignIn(new AuthenticationProperties(), identities);
         }
 
         public void SignIn(AuthenticationProperties properties, params ClaimsIdentity[] identities)

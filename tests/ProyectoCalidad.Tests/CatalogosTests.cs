@@ -26,6 +26,24 @@ namespace ProyectoCalidad.Tests
             Assert.Equal(false, Sitio.Escalar("SELECT \"Estado\" FROM dbo.\"TipoPremios\" WHERE \"TipoPremioID\" = @p0", id));
         }
 
+        // Twelve matches of a search make two pages of ten, in descending order; the links keep the search.
+        [Fact]
+        public void ListaBuscadaSePaginaDeDiezEnDiez()
+        {
+            var c = Admin(); var n = Nuevo("Paginado ");
+            Sitio.Escalar("INSERT INTO dbo.\"TipoPremios\" (\"Descripcion\", \"Siglas\", \"Estado\") SELECT @p0 || to_char(i, 'FM00'), 'PG', true FROM generate_series(1, 12) i", n);
+            var primera = c.Get("TipoPremio?Busqueda=" + Uri.EscapeDataString(n));
+            Assert.Contains("Página 1 de 2", primera);
+            Assert.Contains(n + "03<", primera);
+            Assert.DoesNotContain(n + "02<", primera);
+            Assert.Contains("page=2&amp;Busqueda=" + n.Replace(" ", "%20") + "\">Siguiente", primera);
+            var segunda = c.Get("TipoPremio?page=2&Busqueda=" + Uri.EscapeDataString(n));
+            Assert.Contains(n + "01<", segunda);
+            Assert.DoesNotContain(n + "03<", segunda);
+            Assert.DoesNotContain("Siguiente", segunda);
+            Assert.Contains("page=1&amp;Busqueda=", segunda);
+        }
+
         [Fact]
         public void TipoDocumentoSeCreaSeBuscaYSeInactiva()
         {

@@ -16,7 +16,7 @@ namespace ProyectoCalidad.Tests
         Datos d => datos.Value;
 
         // An edition with a guide (one criterion, one sub-criterion, two examples), an application with its guide rows,
-        // a team with the signed-in evaluator and a coordinator, and one scoring sheet each; a second application for J28.
+        // a team with the signed-in evaluator and a coordinator, and one scoring sheet each; a second application for the guide row created with its evidence.
         class Datos
         {
             public HttpClient c = Sitio.Cliente();
@@ -82,7 +82,7 @@ namespace ProyectoCalidad.Tests
         object Hoja(string columna) => Sitio.Escalar("SELECT \"" + columna + "\" FROM dbo.\"GuiaPostulantePuntuacions\" WHERE \"GuiaPostulantePuntuacionID\" = @p0", d.hoja);
 
         [Fact]
-        public void J25_GuiaDeLaMemoriaAntesYDespuesDeLaVisita()
+        public void GuiaDeLaMemoriaAntesYDespuesDeLaVisita()
         {
             FijarPuntuaciones();
             var memoria = "memoria-" + d.u + ".pdf";
@@ -116,7 +116,7 @@ namespace ProyectoCalidad.Tests
         }
 
         [Fact]
-        public void J26_ComentariosDelEvaluadorPorEjemplo()
+        public void ComentariosDelEvaluadorPorEjemplo()
         {
             var iniciar = "GuiaPostulantes/IniciarEvaluacion?subCriterioID=" + d.sub + "&InstitucionPostulanteID=" + d.ip + "&criterioSeleccionado=" + d.crit;
             var pagina = d.c.Get(iniciar);
@@ -138,7 +138,7 @@ namespace ProyectoCalidad.Tests
         }
 
         [Fact]
-        public void J27_PuntuarSubCriterioAntesYDespuesDeLaVisita()
+        public void PuntuarSubCriterioAntesYDespuesDeLaVisita()
         {
             Tiene("puntuarSubCriterio?GuiaPostulantePuntuacionID=" + d.hoja, d.c.Get("GuiaPostulantes/Index?InstitucionPostulanteID=" + d.ip));
             var pre = d.c.Get("GuiaPostulantes/puntuarSubCriterio?GuiaPostulantePuntuacionID=" + d.hoja + "&criterioID=" + d.crit + "&vista=PRE");
@@ -169,7 +169,7 @@ namespace ProyectoCalidad.Tests
         }
 
         [Fact]
-        public void J27_PPC_PuntuacionPreYPostDelEjemplo()
+        public void PuntuacionPpcPreYPostDelEjemplo()
         {
             var ruta = "GuiaPostulantesPPC/GuardarPuntuacionPPCPostulante{0}?puntuacionPre={1}&guiaPpcId={2}&ipId=" + d.ip + "&scId=" + d.sub + "&guiaPostulanteId=" + d.gp1 + "&criterioSelecionado=" + d.crit;
             var indice = d.c.Get("GuiaPostulantesPPC/Index?InstitucionPostulanteID=" + d.ip);
@@ -186,7 +186,7 @@ namespace ProyectoCalidad.Tests
         }
 
         [Fact]
-        public void J28_CrearFilaDeLaGuiaYSubirEvidencia()
+        public void CrearFilaDeLaGuiaYSubirEvidencia()
         {
             var a = Sitio.Cliente();
             a.Sesion("ADMIN");
@@ -222,7 +222,7 @@ namespace ProyectoCalidad.Tests
         }
 
         [Fact]
-        public void J29_ResumenDePuntuacionDeLaMemoria()
+        public void ResumenDePuntuacionDeLaMemoria()
         {
             FijarPuntuaciones();
             Tiene("Ver resumen", d.c.Get("GuiaPostulantePuntuacion/Index"));

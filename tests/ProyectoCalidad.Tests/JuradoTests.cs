@@ -90,7 +90,7 @@ namespace ProyectoCalidad.Tests
         }
 
         [Fact]
-        public void J30_MiembrosDelJurado()
+        public void MiembrosDelJurado()
         {
             var u1 = Sitio.Cliente().Sesion("JURADO");
             var u2 = Sitio.Cliente().Sesion("JURADO");
@@ -129,7 +129,7 @@ namespace ProyectoCalidad.Tests
         }
 
         [Fact]
-        public void J31_AsignarMemoriasAJurados()
+        public void AsignarMemoriasAJurados()
         {
             var usuario = Sitio.Cliente().Sesion("JURADO");
             var correo = (string)Sitio.Escalar("SELECT \"Email\" FROM dbo.\"AspNetUsers\" WHERE \"Id\" = @p0", usuario);
@@ -161,7 +161,7 @@ namespace ProyectoCalidad.Tests
         }
 
         [Fact]
-        public void J32_ComentarioGeneralDelJurado()
+        public void ComentarioGeneralDelJurado()
         {
             var c = Sitio.Cliente();
             var j = Jurado(c.Sesion("JURADO"), D.Pimp);
@@ -179,7 +179,7 @@ namespace ProyectoCalidad.Tests
         static readonly byte[] Pdf = System.Text.Encoding.ASCII.GetBytes("%PDF-1.4\n%%EOF\n");
 
         [Fact]
-        public void J33_ActaDeDeliberacion()
+        public void ActaDeDeliberacion()
         {
             var c = Sitio.Cliente();
             c.Sesion("SECRETARIA-JURADO");
@@ -206,7 +206,7 @@ namespace ProyectoCalidad.Tests
         }
 
         [Fact]
-        public void J34_TableroDelJuradoPimp()
+        public void TableroDelJuradoPimp()
         {
             var c = Sitio.Cliente();
             var j = Jurado(c.Sesion("JURADO"), D.Pimp);
@@ -229,7 +229,7 @@ namespace ProyectoCalidad.Tests
         }
 
         [Fact]
-        public void J35_RevisionDeLaGuiaPorElJurado()
+        public void RevisionDeLaGuiaPorElJurado()
         {
             var c = Sitio.Cliente();
             var j = Jurado(c.Sesion("JURADO"), D.Pimp);
@@ -258,7 +258,7 @@ namespace ProyectoCalidad.Tests
         }
 
         [Fact]
-        public void J36_PuntuacionDelJuradoPimp()
+        public void PuntuacionDelJuradoPimp()
         {
             var c = Sitio.Cliente();
             var j = Jurado(c.Sesion("JURADO"), D.Pimp);

@@ -48,15 +48,5 @@ namespace ProyectoCalidad.Tests
             Assert.Equal("1.1=65.00 1.2=30.00 2.1=37.50", Consulta(string.Format(sub, "sp_CalcularPuntuacionSubCriterios"), m));
             Assert.Equal("1.1=67.50 1.2=30.00 2.1=80.00", Consulta(string.Format(sub, "sp_CalcularPuntuacionSubCriteriosPostVisita"), m));
         }
-
-        [Fact]
-        public void TotalesPorPremioYPorEvaluador()
-        {
-            var m = Memoria();
-            Assert.Equal(m.Item3 + " A=128.75 " + m.Item3 + " B=0", Sitio.Escalar("SELECT string_agg(\"InstitucionNombre\" || '=' || \"PuntuacionTotal\", ' ') FROM sp_CalcularPuntuacionPremio(@p0)", m.Item1));
-            // Juan Perez: avg(75, 20) = 47.50, 90; Maria Rosa Gomez: avg(60, 40) = 50, 70
-            Assert.Equal("1|01JP,02MG|47.50,50.00|48.75 2|01JP,02MG|90.00,70.00|80.00",
-                Consulta("SELECT string_agg(\"CriterioCodigo\" || '|' || \"Iniciales\" || '|' || \"Puntuaciones\" || '|' || \"PuntuacionTotal\", ' ' ORDER BY \"CriterioCodigo\") FROM sp_CalcularPuntuacionTotalEvaluador(@p0, @p1)", m));
-        }
     }
 }

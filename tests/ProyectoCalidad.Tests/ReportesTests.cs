@@ -67,7 +67,7 @@ namespace ProyectoCalidad.Tests
             var delJurado = Pagina(c, "Reportes/PuntuacionTotalPorInstitucion?premioID=" + premio);
             Assert.Equal(2, Veces(delJurado, "<tr>"));
             Assert.Contains(r.Item2 + " B</td><td>DELIBERACION</td><td>150</td>", delJurado);
-            // ADMIN: only this edition's memorias (S40), criteria floored: 80 + 90 + 95; each memoria once (S37)
+            // ADMIN: only this edition's memorias, criteria floored: 80 + 90 + 95; each memoria listed once
             var admin = Sitio.Cliente();
             var adminId = admin.Sesion("ADMIN");
             var porInstitucion = Pagina(admin, "Reportes/PuntuacionTotalPorInstitucion?premioID=" + premio);

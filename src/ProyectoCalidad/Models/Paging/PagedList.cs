@@ -12,7 +12,7 @@ namespace ProyectoCalidad.Models.Paging
 			TotalItemCount = lista.Count;
 			PageSize = pageSize;
 			PageCount = TotalItemCount > 0 ? (int)Math.Ceiling(TotalItemCount / (double)pageSize) : 0;
-			PageIndex = Math.Max(0, Math.Min(pageIndex, Math.Max(PageCount - 1, 0)));
+			PageIndex = pageIndex;
 			AddRange(lista.Skip(PageIndex * pageSize).Take(pageSize));
 		}
 
