@@ -245,7 +245,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
             var pageNumber = page.HasValue ? page.Value - 1 : 0;
 
-            if (Busqueda != null)
+            if (Busqueda != null && page == null)
             {
                 pageNumber = 0;
             }

@@ -40,7 +40,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         [HttpPost]
         public ActionResult EditarCargoComite(CargoComite cargoComite)
         {   
-            ModelState.Clear();
+            ModelState.Remove("UltimaActualizacion");
             //CONSEGUIR EL DATETYME DE FAL FECHA ACTUAL Y GUARDARLO
             
             cargoComite.UltimaActualizacion = DateTime.Now;

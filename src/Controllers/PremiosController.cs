@@ -74,7 +74,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             return View(premioModel);
         }
         //evento para cambiar el estado del premio
-        [HttpGet]
+        [HttpPost, ValidateAntiForgeryToken]
         public async Task<bool> CambiarEstado(int? id)
         {
             if (id == null)
@@ -138,10 +138,11 @@ namespace ProyectoCalidad.WebUI.Controllers
             //GuardarPremio
             premioRepository.GuardarPremio(model.Premio, User.Identity.GetUserId());
             var premioGuia = PremioGuiaRepository.GetPremioGuiaByPremioId(model.Premio.PremioID).ToList();
-            //si no viene ninguna guia retornar
+            //si no viene ninguna guia inactiva las asignadas y retorna
             if (guiaIds == null || !guiaIds.Any())
             {
-                EnviarMensaje.Enviar(TempData, "green", "Se creó el premio sin guias asignadas, puede asignarlas editando el premio");
+                premioGuia.ForEach(g => { g.Estado = false; PremioGuiaRepository.GuardarPremioGuia(g); });
+                EnviarMensaje.Enviar(TempData, "green", "Se guardó el premio sin guias asignadas, puede asignarlas editando el premio");
                 return RedirectToAction("Index");
             }
 

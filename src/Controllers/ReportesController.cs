@@ -174,6 +174,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
         public ActionResult SeleccionInstitucion(int? page, string Busqueda, int? PremioID, string userID, string mensaje = "", string texto = "", string tipo = "")
         {
+            if (userID != null && userID != User.Identity.GetUserId()) { return new HttpStatusCodeResult(403); }
             List<InstitucionPostulante> ip = InstitucionPostulanteRepository.InstitucionPostulantes.ToList();
             Jurado jurado = JuradoRepository.Jurado.FirstOrDefault(x => x.UsuarioId == userID);
             Mensajes model = new Mensajes()
@@ -427,7 +428,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             CalcularPuntuacionTotalEvaluador(premioID, institucionId);
             var model = calculoTotalEvaluador;
 
-            var evaluadores = model.FirstOrDefault().Iniciales.Split(',').ToList();
+            var evaluadores = (model.FirstOrDefault()?.Iniciales ?? "").Split(',').ToList();
 
             var ev = new List<string>();
             foreach (var e in evaluadores)
@@ -453,7 +454,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             if (user.Role.Contains("EVALUADOR") )
             {
                 var evaluador = EvaluadorRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id && x.PremioID == premioID);
-                var equipoEvaluador = EquipoEvaluadorRepository.EquipoEvaluador.Where(x => x.EquipoID == evaluador.EquipoID).ToList();
+                var equipoEvaluador = evaluador == null ? new List<EquipoEvaluador>() : EquipoEvaluadorRepository.EquipoEvaluador.Where(x => x.EquipoID == evaluador.EquipoID).ToList();
                 var ip = new List<InstitucionPostulante>();
                 foreach (var asignacion in equipoEvaluador)
                 {

@@ -16,6 +16,9 @@ namespace ProyectoCalidad.Tests
             Assert.True(r.IsSuccessStatusCode);
             Assert.Contains(nombre, r.Content.ReadAsStringAsync().Result);
             Assert.Equal(1L, Sitio.Escalar("SELECT count(*) FROM dbo.\"CargoComites\" WHERE \"Descripcion\" = @p0", nombre));
+            // a form whose id is missing is shown again and not saved
+            Assert.Contains("Guardar", c.Post("CargoComite/EditarCargoComite", "CargoComiteID", "", "Descripcion", nombre + " sin id").Content.ReadAsStringAsync().Result);
+            Assert.Equal(0L, Sitio.Escalar("SELECT count(*) FROM dbo.\"CargoComites\" WHERE \"Descripcion\" = @p0", nombre + " sin id"));
         }
     }
 }

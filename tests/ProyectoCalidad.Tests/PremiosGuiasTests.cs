@@ -30,7 +30,11 @@ namespace ProyectoCalidad.Tests
             c.Post("Premios/EditarPremio", "Premio.PremioID", "0", "Premio.Descripcion", nombre, "Premio.Version", "2030", "Premio.TipoPremioID", "1", "guiaIds", guia.ToString());
             var id = (int)Sitio.Escalar("SELECT \"PremioID\" FROM dbo.\"Premios\" WHERE \"Descripcion\" = @p0", nombre);
             Assert.Equal(1L, Sitio.Escalar("SELECT count(*) FROM dbo.\"PremioGuias\" WHERE \"PremioID\" = @p0 AND \"GuiaID\" = @p1 AND \"Estado\"", id, guia));
-            Assert.Equal("True", c.Get("Premios/CambiarEstado/" + id));
+            // saving it with no guide checked unassigns the guide
+            var sinGuias = Texto(c.Post("Premios/EditarPremio", "Premio.PremioID", id.ToString(), "Premio.Descripcion", nombre, "Premio.Version", "2030", "Premio.TipoPremioID", "1"));
+            Assert.Equal(0L, Sitio.Escalar("SELECT count(*) FROM dbo.\"PremioGuias\" WHERE \"PremioID\" = @p0 AND \"Estado\"", id));
+            Assert.DoesNotContain("Se creó", sinGuias);
+            Assert.Equal("True", Texto(c.Enviar("Premios", "Premios/CambiarEstado/" + id)));
             Assert.Contains("está activo", System.Net.WebUtility.HtmlDecode(c.Get("Premios/EditarPremio/" + id)));
         }
 
@@ -42,7 +46,9 @@ namespace ProyectoCalidad.Tests
             var premio = Premio(true);
             var ip = (int)Sitio.Escalar("INSERT INTO dbo.\"InstitucionPostulantes\" (\"InstitucionNombre\", \"Estado\", \"InstitucionID\", \"PremioID\", \"PremioGuiaID\") VALUES ('Inst', 'ABIERTO', 1, @p0, 1) RETURNING \"InstitucionPostulanteID\"", premio);
             var p = (int)Sitio.Escalar("INSERT INTO dbo.\"Postulantes\" (\"PremioID\", \"IsActive\") VALUES (@p0, true) RETURNING \"PostulanteID\"", premio);
-            Assert.Equal("True", c.Get("Premios/CambiarEstado/" + premio));
+            c.Get("Premios/CambiarEstado/" + premio);
+            Assert.Equal(true, Sitio.Escalar("SELECT \"Estado\" FROM dbo.\"Premios\" WHERE \"PremioID\" = @p0", premio));
+            Assert.Equal("True", Texto(c.Enviar("Premios", "Premios/CambiarEstado/" + premio)));
             Assert.Equal(false, Sitio.Escalar("SELECT \"Estado\" FROM dbo.\"Premios\" WHERE \"PremioID\" = @p0", premio));
             Assert.Equal("CERRADO", Sitio.Escalar("SELECT \"Estado\" FROM dbo.\"InstitucionPostulantes\" WHERE \"InstitucionPostulanteID\" = @p0", ip));
             Assert.Equal(false, Sitio.Escalar("SELECT \"IsActive\" FROM dbo.\"Postulantes\" WHERE \"PostulanteID\" = @p0", p));
@@ -122,6 +128,11 @@ namespace ProyectoCalidad.Tests
             Assert.Contains("Visita final", c.Get("Agenda/GetEvents?premioID=" + premio));
             c.Post("Agenda/DeleteEvent", "AgendaId", id.ToString());
             Assert.Equal("[]", c.Get("Agenda/GetEvents?premioID=" + premio));
+            // a search's second page is reached through its link
+            var n = Nombre("Paginado");
+            Sitio.Escalar("INSERT INTO dbo.\"Agendas\" (\"Actividad\", \"Descripcion\", \"FechaHoraInicio\", \"FechaHoraFinal\", \"PremioID\", \"Estado\", \"IsActive\") SELECT 'Visita', @p0 || to_char(i, 'FM00'), now(), now(), 0, true, true FROM generate_series(1, 12) i", n);
+            Assert.Contains("Busqueda=" + n.Replace(" ", "%20") + "\">Siguiente", c.Get("Agenda/Index?Busqueda=" + Uri.EscapeDataString(n)));
+            Assert.Contains(n + "01<", c.Get("Agenda/Index?page=2&Busqueda=" + Uri.EscapeDataString(n)));
         }
     }
 }

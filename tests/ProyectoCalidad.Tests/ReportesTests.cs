@@ -76,6 +76,14 @@ namespace ProyectoCalidad.Tests
             var seleccion = Pagina(admin, "Reportes/SeleccionInstitucion?PremioID=" + premio + "&userID=" + adminId);
             Assert.Equal(1, Veces(seleccion, r.Item2 + " A"));
             Assert.Contains("<td>265.00</td>", seleccion);
+            // another user's assignments are not shown; an evaluator of no team of this edition and a memoria with no scores still get their pages
+            var jurado = (string)Sitio.Escalar("SELECT \"UsuarioId\" FROM dbo.\"Juradoes\" WHERE \"PremioID\" = @p0", premio);
+            Assert.Equal(System.Net.HttpStatusCode.Forbidden, admin.GetAsync("Reportes/SeleccionInstitucion?PremioID=" + premio + "&userID=" + jurado).Result.StatusCode);
+            var evaluadorSinEquipo = Sitio.Cliente();
+            evaluadorSinEquipo.Sesion("EVALUADOR-INTERNO");
+            Assert.Contains(r.Item2 + " A</td><td>DELIBERACION</td><td>265</td>", Pagina(evaluadorSinEquipo, "Reportes/PuntuacionTotalPorInstitucion?premioID=" + premio));
+            var sinPuntuar = (int)Sitio.Escalar("INSERT INTO dbo.\"InstitucionPostulantes\" (\"InstitucionNombre\", \"Estado\", \"InstitucionID\", \"PremioID\", \"PremioGuiaID\") VALUES (@p0, 'DELIBERACION', 0, @p1, 0) RETURNING \"InstitucionPostulanteID\"", r.Item2 + " C", premio);
+            Assert.Contains("<h2>Puntuación por evaluador: " + r.Item2 + " C</h2>", Pagina(admin, "Reportes/PuntuacionPorEvaluador?premioID=" + premio + "&institucionId=" + sinPuntuar));
         }
 
         [Fact]
