@@ -82,7 +82,7 @@ namespace ProyectoCalidad.Tests
             var evaluadorSinEquipo = Sitio.Cliente();
             evaluadorSinEquipo.Sesion("EVALUADOR-INTERNO");
             Assert.Contains(r.Item2 + " A</td><td>DELIBERACION</td><td>265</td>", Pagina(evaluadorSinEquipo, "Reportes/PuntuacionTotalPorInstitucion?premioID=" + premio));
-            var sinPuntuar = (int)Sitio.Escalar("INSERT INTO dbo.\"InstitucionPostulantes\" (\"InstitucionNombre\", \"Estado\", \"InstitucionID\", \"PremioID\", \"PremioGuiaID\") VALUES (@p0, 'DELIBERACION', 0, @p1, 0) RETURNING \"InstitucionPostulanteID\"", r.Item2 + " C", premio);
+            var sinPuntuar = (int)Sitio.Escalar("INSERT INTO dbo.\"InstitucionPostulantes\" (\"InstitucionNombre\", \"Estado\", \"InstitucionID\", \"PremioID\", \"PremioGuiaID\") SELECT @p0, 'DELIBERACION', 0, @p1, \"PremioGuiaID\" FROM dbo.\"PremioGuias\" WHERE \"PremioID\" = @p1 RETURNING \"InstitucionPostulanteID\"", r.Item2 + " C", premio);
             Assert.Contains("<h2>Puntuación por evaluador: " + r.Item2 + " C</h2>", Pagina(admin, "Reportes/PuntuacionPorEvaluador?premioID=" + premio + "&institucionId=" + sinPuntuar));
         }
 
