@@ -34,9 +34,13 @@ namespace ProyectoCalidad.Tests
             var aceptar = (int)Sitio.Escalar(registro, org, nombre, correoOrg);
             var rechazar = (int)Sitio.Escalar(registro, org, nombre, correoOrg);
             Assert.Contains(nombre, c.Get("RegistroOrganismo"));
-            Assert.Contains("value=\"" + nombre + "\"", c.Get("RegistroOrganismo/EditarRegistroOrganismo?registroOrganismoID=" + aceptar));
+            var edicion = c.Get("RegistroOrganismo/EditarRegistroOrganismo?registroOrganismoID=" + aceptar);
+            Assert.Contains("value=\"" + nombre + "\"", edicion);
+            Assert.Contains("name=\"RNC\" type=\"text\" value=\"" + nombre + "\"", edicion);
 
-            Assert.Contains("emailEnviado", c.Get("RegistroOrganismo/AceptarOrganismo?organismoId=" + aceptar));
+            c.Get("RegistroOrganismo/AceptarOrganismo?organismoId=" + aceptar);
+            Assert.Equal("PENDIENTE-VALIDACION", Sitio.Escalar("SELECT \"Estado\" FROM dbo.\"RegistroOrganismoes\" WHERE \"RegistroOrganismoID\" = @p0", aceptar));
+            Assert.Contains("emailEnviado", c.Enviar("RegistroOrganismo", "RegistroOrganismo/AceptarOrganismo", "organismoId", aceptar.ToString()).Content.ReadAsStringAsync().Result);
             Assert.Equal("ACEPTADA|" + nombre + "|7", Sitio.Escalar("SELECT \"Estado\" || '|' || \"RNC\" || '|' || \"FuncionarioID\" FROM dbo.\"Organismoes\" WHERE \"OrganismoID\" = @p0", org));
             Assert.Contains("registrada correctamente", Correos(correoUsuario));
             Assert.Contains("registrada correctamente", Correos(correoOrg));
@@ -46,6 +50,12 @@ namespace ProyectoCalidad.Tests
             Assert.Equal("RECHAZADA", Sitio.Escalar("SELECT \"Estado\" FROM dbo.\"Organismoes\" WHERE \"OrganismoID\" = @p0", org));
             Assert.Contains("rechazada por: Falta el RNC " + nombre, Correos(correoUsuario));
             Assert.Contains("rechazada por: Falta el RNC " + nombre, Correos(correoOrg));
+
+            var r = c.Post("RegistroOrganismo/EditarRegistroOrganismo", "OrganismoID", org.ToString(), "Nombre", "Malo " + nombre, "ClasificacionSecotrSaludID", "Hospital");
+            Assert.Contains("value=\"Malo " + nombre + "\"", r.Content.ReadAsStringAsync().Result);
+            r = c.Post("RegistroOrganismo/EditarRegistroOrganismo", "OrganismoID", org.ToString(), "Nombre", "Editado " + nombre, "RNC", nombre, "Email", correoOrg);
+            Assert.Contains("guardado", r.Content.ReadAsStringAsync().Result);
+            Assert.Equal("Editado " + nombre + "|RECHAZADA", Sitio.Escalar("SELECT \"Nombre\" || '|' || \"Estado\" FROM dbo.\"Organismoes\" WHERE \"OrganismoID\" = @p0", org));
         }
 
         [Fact]
@@ -98,10 +108,15 @@ namespace ProyectoCalidad.Tests
         public void InstitucionPremioGuardaImagenYDocumentoEnLasCarpetasDelSitio()
         {
             var c = Sitio.Cliente();
-            c.Sesion("POSTULANTE");
+            var usuario = c.Sesion("POSTULANTE");
             var nombre = "Institucion " + Nuevo();
             var premio = (int)Sitio.Escalar("INSERT INTO dbo.\"Premios\" (\"Descripcion\", \"Estado\", \"TipoPremioID\") VALUES (@p0, true, 1) RETURNING \"PremioID\"", "Premio " + nombre);
+            Assert.Contains("Premio " + nombre, c.Get("InstitucionPremio/Perfil?id=" + usuario));
             Assert.Contains("Premio " + nombre, c.Get("InstitucionPremio/CrearNuevaInstituci%C3%B3nPremio"));
+            c.PostAsync("InstitucionPremio/EditarInstitucionPremio", new MultipartFormDataContent { { new StringContent("0"), "InstitucionPremioID" }, { new StringContent(nombre), "Nombre" } }).Wait();
+            Assert.Null(Sitio.Escalar("SELECT \"PremioID\" FROM dbo.\"InstitucionPremios\" WHERE \"Nombre\" = @p0", nombre));
+            var vacio = new MultipartFormDataContent { { new StringContent("0"), "InstitucionPremioID" }, { new StringContent(nombre), "Nombre" }, { new StringContent(premio.ToString()), "PremioID" }, { new ByteArrayContent(new byte[0]), "uploads", "vacio.pdf" } };
+            Assert.Contains("Premio " + nombre, c.PostAsync("InstitucionPremio/EditarInstitucionPremio", vacio).Result.Content.ReadAsStringAsync().Result);
             var imagen = Encoding.ASCII.GetBytes("PNG " + nombre);
             var form = new MultipartFormDataContent { { new StringContent("0"), "InstitucionPremioID" }, { new StringContent(nombre), "Nombre" }, { new StringContent(premio.ToString()), "PremioID" },
                 { new ByteArrayContent(imagen), "uploads", "logo.png" }, { new ByteArrayContent(Encoding.ASCII.GetBytes("%PDF-1.4")), "uploads", "carta.pdf" } };
@@ -112,6 +127,12 @@ namespace ProyectoCalidad.Tests
             Assert.Contains("src=\"" + ruta + "\"", perfil);
             Assert.Equal(imagen, c.GetByteArrayAsync(ruta.Substring(1)).Result);
             Assert.Contains("Documentos/" + nombre + "/", (string)Sitio.Escalar("SELECT \"Documento\" FROM dbo.\"InstitucionPremios\" WHERE \"Nombre\" = @p0", nombre));
+
+            var otro = Sitio.Cliente();
+            otro.Sesion("POSTULANTE");
+            var id = (int)Sitio.Escalar("SELECT \"InstitucionPremioID\" FROM dbo.\"InstitucionPremios\" WHERE \"Nombre\" = @p0", nombre);
+            otro.PostAsync("InstitucionPremio/EditarInstitucionPremio", new MultipartFormDataContent { { new StringContent(id.ToString()), "InstitucionPremioID" }, { new StringContent("Otra " + nombre), "Nombre" }, { new StringContent(premio.ToString()), "PremioID" } }).Wait();
+            Assert.Equal(nombre + "|" + usuario, Sitio.Escalar("SELECT \"Nombre\" || '|' || \"UserID\" FROM dbo.\"InstitucionPremios\" WHERE \"InstitucionPremioID\" = @p0", id));
         }
     }
 }

@@ -39,6 +39,10 @@ namespace WebPublico.WebUI.Controllers
             if (id != null)
             {
                 var institucionPremio = InstitucionPremioRepository.Instituciones.FirstOrDefault(x => x.UserID == id);
+                if (institucionPremio == null)
+                {
+                    return RedirectToAction("CrearNuevaInstituciónPremio");
+                }
                 ApplicationUser user = UsuarioRepository.GetUsuariosById(institucionPremio.UserID);
                 ViewBag.users = user;
                 return View(institucionPremio);
@@ -53,9 +57,14 @@ namespace WebPublico.WebUI.Controllers
         [HttpPost]
         public ActionResult EditarInstitucionPremio(InstitucionPremio institucionPremio, List<HttpPostedFileBase> uploads)
         {
-            ModelState.Clear();
             if (ModelState.IsValid)
             {
+                // Only the institution's own user may change it
+                InstitucionPremio institucionGuardada = InstitucionPremioRepository.GetInstitucionById(institucionPremio.InstitucionPremioID);
+                if (institucionGuardada != null && institucionGuardada.UserID != User.Identity.GetUserId())
+                {
+                    return RedirectToAction("Inactivo", "Account");
+                }
                 string filePath = string.Empty;
                 try
                 {
@@ -81,7 +90,7 @@ namespace WebPublico.WebUI.Controllers
                                     var imagenes = @"/Usuarios/Imagenes/" + institucionPremio.Nombre;
                                     if (!EstaDentroDeCarpeta(Server.MapPath("~/Usuarios/Imagenes/"), Server.MapPath("~") + imagenes))
                                     {
-                                        return RedirectToAction("EditarInstitucionPremio", "InstitucionPremio", new { InsticionID = institucionPremio.InstitucionPremioID });
+                                        return RedirectToAction(institucionPremio.InstitucionPremioID == 0 ? "CrearNuevaInstituciónPremio" : "EditarInstitucionPremio", "InstitucionPremio", new { InsticionID = institucionPremio.InstitucionPremioID });
                                     }
                                     Directory.CreateDirectory(Server.MapPath("~") + imagenes);
                                     filePath = Path.Combine(imagenes, guid + extension);
@@ -93,7 +102,7 @@ namespace WebPublico.WebUI.Controllers
                                     var documentos = @"/Usuarios/Documentos/" + institucionPremio.Nombre;
                                     if (!EstaDentroDeCarpeta(Server.MapPath("~/Usuarios/Documentos/"), Server.MapPath("~") + documentos))
                                     {
-                                        return RedirectToAction("EditarInstitucionPremio", "InstitucionPremio", new { InsticionID = institucionPremio.InstitucionPremioID });
+                                        return RedirectToAction(institucionPremio.InstitucionPremioID == 0 ? "CrearNuevaInstituciónPremio" : "EditarInstitucionPremio", "InstitucionPremio", new { InsticionID = institucionPremio.InstitucionPremioID });
                                     }
                                     Directory.CreateDirectory(Server.MapPath("~") + documentos);
                                     filePath = Path.Combine(documentos, guid + extension);
@@ -103,7 +112,7 @@ namespace WebPublico.WebUI.Controllers
                             }
                             else
                             {
-                                return RedirectToAction("EditarInstitucionPremio", "InstitucionPremio", new { InsticionID = institucionPremio.InstitucionPremioID });
+                                return RedirectToAction(institucionPremio.InstitucionPremioID == 0 ? "CrearNuevaInstituciónPremio" : "EditarInstitucionPremio", "InstitucionPremio", new { InsticionID = institucionPremio.InstitucionPremioID });
                             }
                         }
                     }
@@ -125,6 +134,7 @@ namespace WebPublico.WebUI.Controllers
             {
                 // there is something wrong with the data entered
                 TempData["message"] = string.Format("Ha sucedido un inconveniente al intentar actualizar la Guia");
+                PremiosDorpDownList(institucionPremio.PremioID);
                 return View(institucionPremio);
             }
 

@@ -99,6 +99,7 @@ namespace WebPublico.WebUI.Controllers
             DireccionRegionalDropDownList(registroOrganismo.DireccionRegionalID);
             SRSDropDownList(null);
             DPSDropDownList(null);
+            ViewBag.organismo = InstitucionPublicaRepository.GetInstitucionById(registroOrganismo.OrganismoID);
             ViewBag.editarTitle = "Formulario para editar la institución";
             return View("EditarRegistroOrganismo", registroOrganismo);
 
@@ -161,15 +162,33 @@ namespace WebPublico.WebUI.Controllers
                     return RedirectToAction("Register", "Account", new { identificador = "postulante" });
                 }
 
+                // The form does not carry the state nor the user who registered the institution
+                Organismo organismoGuardado = InstitucionPublicaRepository.GetInstitucionById(organismo.OrganismoID) ?? organismo;
+                organismo.Estado = organismoGuardado.Estado;
+                organismo.UsuarioID = organismoGuardado.UsuarioID;
+                InstitucionPublicaRepository.GuardarInstitucionPublica(organismo);
+            }
+            else
+            {
+                ProvinciaDropDownList(organismo.ProvinciaID);
+                MunicipioDropDownList(organismo.MunicipioId);
+                DireccionRegionalDropDownList(organismo.DireccionRegionalID);
+                SRSDropDownList(organismo.SRSID);
+                DPSDropDownList(organismo.DPSID);
+                return View(new RegistroOrganismo { OrganismoID = organismo.OrganismoID });
             }
 
             var Institucionpostulante = InstitucionPostulanteRepository.InstitucionPostulantes.Where(x => x.InstitucionID == organismo.OrganismoID).FirstOrDefault();
             TempData["mensaje"] = "guardado";
+            if (Institucionpostulante == null)
+            {
+                return RedirectToAction("Index", new { mensaje = "guardado" });
+            }
             return RedirectToAction("Perfil", "InstitucionPostulante", new { InstitucionPostulanteID = Institucionpostulante.InstitucionPostulanteID, premioID = Institucionpostulante.PremioID, mensaje = "edicionCompleta" });
         }
 
 
-        [HttpGet]
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult AceptarOrganismo(int organismoId)
         {
 
