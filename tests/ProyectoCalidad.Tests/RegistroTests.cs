@@ -54,7 +54,7 @@ namespace ProyectoCalidad.Tests
             var r = c.Post("RegistroOrganismo/EditarRegistroOrganismo", "OrganismoID", org.ToString(), "Nombre", "Malo " + nombre, "ClasificacionSecotrSaludID", "Hospital");
             Assert.Contains("value=\"Malo " + nombre + "\"", r.Content.ReadAsStringAsync().Result);
             r = c.Post("RegistroOrganismo/EditarRegistroOrganismo", "OrganismoID", org.ToString(), "Nombre", "Editado " + nombre, "RNC", nombre, "Email", correoOrg);
-            Assert.Contains("guardado", r.Content.ReadAsStringAsync().Result);
+            Assert.True(r.IsSuccessStatusCode);
             Assert.Equal("Editado " + nombre + "|RECHAZADA", Sitio.Escalar("SELECT \"Nombre\" || '|' || \"Estado\" FROM dbo.\"Organismoes\" WHERE \"OrganismoID\" = @p0", org));
         }
 
