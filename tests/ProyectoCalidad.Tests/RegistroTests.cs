@@ -113,7 +113,7 @@ namespace ProyectoCalidad.Tests
             var premio = (int)Sitio.Escalar("INSERT INTO dbo.\"Premios\" (\"Descripcion\", \"Estado\", \"TipoPremioID\") VALUES (@p0, true, 1) RETURNING \"PremioID\"", "Premio " + nombre);
             Assert.Contains("Premio " + nombre, c.Get("InstitucionPremio/Perfil?id=" + usuario));
             Assert.Contains("Premio " + nombre, c.Get("InstitucionPremio/CrearNuevaInstituci%C3%B3nPremio"));
-            c.PostAsync("InstitucionPremio/EditarInstitucionPremio", new MultipartFormDataContent { { new StringContent("0"), "InstitucionPremioID" }, { new StringContent(nombre), "Nombre" } }).Wait();
+            c.PostAsync("InstitucionPremio/EditarInstitucionPremio", new MultipartFormDataContent { { new StringContent("0"), "InstitucionPremioID" }, { new StringContent(nombre), "Nombre" }, { new StringContent(""), "PremioID" } }).Wait();
             Assert.Null(Sitio.Escalar("SELECT \"PremioID\" FROM dbo.\"InstitucionPremios\" WHERE \"Nombre\" = @p0", nombre));
             var vacio = new MultipartFormDataContent { { new StringContent("0"), "InstitucionPremioID" }, { new StringContent(nombre), "Nombre" }, { new StringContent(premio.ToString()), "PremioID" }, { new ByteArrayContent(new byte[0]), "uploads", "vacio.pdf" } };
             Assert.Contains("Premio " + nombre, c.PostAsync("InstitucionPremio/EditarInstitucionPremio", vacio).Result.Content.ReadAsStringAsync().Result);
