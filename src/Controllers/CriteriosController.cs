@@ -23,7 +23,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         public ViewResult Index(int? page, string Busqueda)
         {
             var pagina = page.HasValue ? page.Value - 1 : 0;
-            if (Busqueda != null) {
+            if (Busqueda != null && page == null) {
                 pagina = 0;
             }
             ViewBag.CurrentFilter = Busqueda;
@@ -125,6 +125,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             }
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult InactivarCriterio(int id)
         {
             if (ModelState.IsValid)
@@ -141,6 +142,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             return RedirectToAction("Index");
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult InactivarCriterioGuia(int id)
         {
             if (ModelState.IsValid)

@@ -32,7 +32,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             int pageIndex = page.HasValue ? page.Value - 1 : 0;
 
             // Si se cambia el criterio de búsqueda se asigna page a 1
-            if (Busqueda != null)
+            if (Busqueda != null && page == null)
                 pageIndex = 0;
 
             // Guardar el criterio de búsqueda actual, para enviarlo nuevamente a la vista si se cambia de página
@@ -176,6 +176,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         }
 
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult InactivarEjemplo(int ejemploID)
         {
             if (ModelState.IsValid)
@@ -191,6 +192,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             return RedirectToAction("Index");
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult InactivarEjemploGuia(int ejemploID)
         {
             if (ModelState.IsValid)

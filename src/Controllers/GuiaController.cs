@@ -24,7 +24,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         {
             int pageSize = page.HasValue ? page.Value - 1 : 0;
            
-            if (Busqueda != null)
+            if (Busqueda != null && page == null)
             {
                 pageSize = 0;
             }
@@ -99,6 +99,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             return View("EditarGuia", new Guia());
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult InactivarGuia(int id)
         {
             if (ModelState.IsValid)

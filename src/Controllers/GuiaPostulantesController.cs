@@ -133,9 +133,9 @@ namespace ProyectoCalidad.WebUI.Controllers
             {
                 if (!user.Aspirante)
                 {
-                    var evaluador = EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id);
-                    var equipo = EquipoEvaluadorRepopsitory.Equipos.FirstOrDefault(x => x.EquipoID == evaluador.EquipoID);
                     var ip = InstitucionPostulanteRepository.InstitucionPostulantes.FirstOrDefault(x => x.InstitucionPostulanteID == InstitucionPostulanteID);
+                    var evaluador = EvaluadorPremioRepository.EvaluadoresPorPremio.Where(x => x.UsuarioID == user.Id).ToList().FirstOrDefault(x => ip == null || x.PremioID == ip.PremioID);
+                    var equipo = EquipoEvaluadorRepopsitory.Equipos.FirstOrDefault(x => x.EquipoID == evaluador.EquipoID);
                     var equipoevaluador = EquipoEvaluadorRepository.EquipoEvaluador.FirstOrDefault(x => x.InstitucionPostulanteID == InstitucionPostulanteID && x.EquipoID == equipo.EquipoID);
                     if (ip == null)
                     {
@@ -203,7 +203,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             var next = list.SkipWhile(x => x.GuiaPostulanteID != guiaPostulanteID).Skip(1).FirstOrDefault() ?? list.FirstOrDefault(x => x.GuiaPostulanteID == guiaPostulanteID);
             if (next == null)
             {
-                return RedirectToAction("GenerarComentarios", new { id = next.EjemploID, guiaPostulanteID = guiaPostulanteID, InstitucionPostulanteID = institucionPostulanteID, criterioSeleccionado = next.CriterioID.ToString() });
+                return RedirectToAction("Index", new { InstitucionPostulanteID = institucionPostulanteID, criterioSelecionado = criterioSelecionado });
             }
             return RedirectToAction("GenerarComentarios", new { id = next.EjemploID, guiaPostulanteID = next.GuiaPostulanteID, InstitucionPostulanteID = institucionPostulanteID, criterioSeleccionado = next.CriterioID.ToString() });
 
@@ -214,7 +214,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             var next = list.SkipWhile(x => x.GuiaPostulanteID != guiaPostulanteID).Skip(1).FirstOrDefault() ?? list.FirstOrDefault(x => x.GuiaPostulanteID == guiaPostulanteID);
             if (next == null)
             {
-                return Url.Action("GenerarComentarios", new { id = next.EjemploID, guiaPostulanteID = guiaPostulanteID, InstitucionPostulanteID = institucionPostulanteID, criterioSeleccionado = next.CriterioID.ToString() });
+                return Url.Action("Index", new { InstitucionPostulanteID = institucionPostulanteID, criterioSelecionado = criterioSelecionado });
             }
             return Url.Action("GenerarComentarios", new { id = next.EjemploID, guiaPostulanteID = next.GuiaPostulanteID, InstitucionPostulanteID = institucionPostulanteID, criterioSeleccionado = next.CriterioID.ToString() });
         }
@@ -226,7 +226,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             var next = list.SkipWhile(x => x.GuiaPostulanteID != guiaPostulanteID).Skip(1).FirstOrDefault() ?? list.FirstOrDefault(x => x.GuiaPostulanteID == guiaPostulanteID);
             if (next == null)
             {
-                return RedirectToAction("GenerarComentarios", new { id = next.EjemploID, guiaPostulanteID = guiaPostulanteID, InstitucionPostulanteID = institucionPostulanteID, criterioSeleccionado = next.CriterioID.ToString() });
+                return RedirectToAction("Index", new { InstitucionPostulanteID = institucionPostulanteID, criterioSelecionado = criterioSelecionado });
             }
             return RedirectToAction("GenerarComentarios", new { id = next.EjemploID, guiaPostulanteID = next.GuiaPostulanteID, InstitucionPostulanteID = institucionPostulanteID, criterioSeleccionado = next.CriterioID.ToString() });
         }
@@ -304,7 +304,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 if (!String.IsNullOrEmpty(guiapostulante.Comentario))
                 {
                     var user = UsuarioRepository.GetUsuariosById(User.Identity.GetUserId());
-                    var evaluador = EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id);
+                    var evaluador = EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id && x.PremioID == guiapostulante.PremioID);
                     comentariosGuardados = JsonConvert.DeserializeObject<List<ComentariosEvaluadoresViewModel>>(guiapostulante.Comentario);
                     var comentarioExistenteDeEvaluador =
                         comentariosGuardados.FirstOrDefault(x => x.EvaluadorID == evaluador.EvaluadorPremioID);
@@ -340,7 +340,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
         }
         [HttpPost]
-        [AllowAnonymous]
+        [Authorize]
         public string GuardarAndSiguienteComentariosEvaluadoresJson(ComentariosEvaluadoresViewModel model, int InstitucionPostulanteID, string criterioSeleccionado)
         {
             List<ComentariosEvaluadoresViewModel> comentarios = new List<ComentariosEvaluadoresViewModel>();
@@ -350,7 +350,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             if (!String.IsNullOrEmpty(guiapostulante.Comentario))
             {
                 var user = UsuarioRepository.GetUsuariosById(User.Identity.GetUserId());
-                var evaluador = EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id);
+                var evaluador = EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id && x.PremioID == guiapostulante.PremioID);
                 comentariosGuardados = JsonConvert.DeserializeObject<List<ComentariosEvaluadoresViewModel>>(guiapostulante.Comentario);
                 var comentarioExistenteDeEvaluador =
                     comentariosGuardados.FirstOrDefault(x => x.EvaluadorID == evaluador.EvaluadorPremioID);
@@ -543,7 +543,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                                     {
                                         var Path2 = Server.MapPath("~/Evidencias/" + ip.InstitucionNombre);
                                         Directory.CreateDirectory(Path2);
-                                        nombreArchivo = Path.Combine(Path2 + "/" + filePath.FileName);
+                                        nombreArchivo = Path.Combine(Path2 + "/" + uniqueFileNames + "_" + filePath.FileName);
                                         guiapostulante.Evidencia = nombreArchivo;
                                         evidencia.SaveAs(nombreArchivo);
                                     }

@@ -291,11 +291,11 @@ namespace ProyectoCalidad.WebUI.Controllers
                 if (user.Aspirante == false)
                 {
 
-                    EvaluadorPremio evaluador = EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id);
+                    InstitucionPostulante ip = InstitucionPostulanteRepository.InstitucionPostulantes.FirstOrDefault(x => x.InstitucionPostulanteID == InstitucionPostulanteID);
+                    EvaluadorPremio evaluador = EvaluadorPremioRepository.EvaluadoresPorPremio.Where(x => x.UsuarioID == user.Id).ToList().FirstOrDefault(x => ip == null || x.PremioID == ip.PremioID);
                     Equipos equipo = EquipoEvaluadorRepopsitory.Equipos.FirstOrDefault(x => x.EquipoID == evaluador.EquipoID);
                     
 
-                    InstitucionPostulante ip = InstitucionPostulanteRepository.InstitucionPostulantes.FirstOrDefault(x => x.InstitucionPostulanteID == InstitucionPostulanteID);
                     EquipoEvaluador ee = EquipoEvaluadorRepository.EquipoEvaluador.FirstOrDefault(x => x.InstitucionPostulanteID == InstitucionPostulanteID && x.EquipoID == equipo.EquipoID);
 
 
@@ -391,7 +391,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 
             if(uno == null)
             {
-                return RedirectToAction("GenerarComentarios", new { id = uno.EjemploID, guiaPostulanteID = guiaPostulanteID, InstitucionPostulanteID = institucionPostulanteID, criterioSelecionado = uno.CriterioID });
+                return RedirectToAction("Index", new { InstitucionPostulanteID = institucionPostulanteID, criterioSelecionado = criterioSelecionado });
             }
 
             return RedirectToAction("GenerarComentarios", new { id = uno.EjemploID, guiaPostulanteID = uno.GuiaPostulanteID, InstitucionPostulanteID = institucionPostulanteID, criterioSelecionado = uno.CriterioID });
@@ -409,7 +409,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
             if (uno == null)
             {
-                return Url.Action("GenerarComentarios", new { id = uno.EjemploID, guiaPostulanteID = guiaPostulanteID, InstitucionPostulanteID = institucionPostulanteID, criterioSelecionado = uno.CriterioID });
+                return Url.Action("Index", new { InstitucionPostulanteID = institucionPostulanteID, criterioSelecionado = criterioSelecionado });
             }
 
             return Url.Action("GenerarComentarios", new { id = uno.EjemploID, guiaPostulanteID = uno.GuiaPostulanteID, InstitucionPostulanteID = institucionPostulanteID, criterioSelecionado = uno.CriterioID });
@@ -432,7 +432,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
             if (dos == null)
             {
-                return RedirectToAction("GenerarComentarios", new { id = dos.EjemploID, guiaPostulanteID = guiaPostulanteID, InstitucionPostulanteID = institucionPostulanteID, criterioSelecionado = dos.CriterioID });
+                return RedirectToAction("Index", new { InstitucionPostulanteID = institucionPostulanteID, criterioSelecionado = criterioSelecionado });
             }
 
             return RedirectToAction("GenerarComentarios", new { id = dos.EjemploID, guiaPostulanteID = dos.GuiaPostulanteID, InstitucionPostulanteID = institucionPostulanteID, criterioSelecionado = dos.CriterioID });
@@ -445,7 +445,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             var ip = InstitucionPostulanteRepository.InstitucionPostulantes.FirstOrDefault(x => x.InstitucionPostulanteID == InstitucionPostulanteID);
             ViewBag.ipNombre = ip.InstitucionNombre;
             var gp = guiapostulantesRepository.GuiaPostulantes.FirstOrDefault(x => x.GuiaPostulanteID == guiaPostulanteID);
-            var evaluador = EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id);
+            var evaluador = EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id && x.PremioID == gp.PremioID);
 
             ComentariosEvaluadoresViewModel model = new ComentariosEvaluadoresViewModel();
             if (evaluador != null)
@@ -549,7 +549,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 if (!string.IsNullOrEmpty(guia.Comentario))
                 {
                     var user = UsuarioRepository.GetUsuariosById(User.Identity.GetUserId());
-                    var evaluador = EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id);
+                    var evaluador = EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id && x.PremioID == guia.PremioID);
 
                     comentariosListas = JsonConvert.DeserializeObject<List<ComentariosEvaluadoresViewModel>>(guia.Comentario);
                     var comentar = comentariosListas.FirstOrDefault(x => x.EvaluadorID == evaluador.EvaluadorPremioID);
@@ -591,7 +591,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         }
 
         [HttpPost]
-        [AllowAnonymous]
+        [Authorize]
         public string GuardarAndSiguienteComentariosEvaluadoresJson(ComentariosEvaluadoresViewModel model, int InstitucionPostulanteID, string criterioSeleccionado)
         {
 
@@ -605,7 +605,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             if (!string.IsNullOrEmpty(guia.Comentario))
             {
                 var user = UsuarioRepository.GetUsuariosById(User.Identity.GetUserId());
-                var evaluador = EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id);
+                var evaluador = EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id && x.PremioID == guia.PremioID);
                 comentariosListas = JsonConvert.DeserializeObject<List<ComentariosEvaluadoresViewModel>>(guia.Comentario);
                 var comentar = comentariosListas.FirstOrDefault(x => x.EvaluadorID == evaluador.EvaluadorPremioID);
 
@@ -855,7 +855,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                                         string archivocarpeta = Server.MapPath("~/Evidencias/" + ip.InstitucionNombre);
 
                                         System.IO.Directory.CreateDirectory(archivocarpeta);
-                                        FileNameAndPath = Path.Combine(archivocarpeta + '/' + fp.FileName);
+                                        FileNameAndPath = Path.Combine(archivocarpeta + '/' + guid + "_" + fp.FileName);
                                         guiapostulante.Evidencia = FileNameAndPath;
                                         ev.SaveAs(FileNameAndPath);
                                        

@@ -143,9 +143,9 @@ namespace ProyectoCalidad.WebUI.Controllers
                 {
                     if (user.Aspirante == false)
                     {
-                        EvaluadorPremio evaluador = this.EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id);
-                        Equipos equipo = this.EquipoEvaluadorRepopsitory.Equipos.FirstOrDefault(x => x.EquipoID == evaluador.EquipoID);
                         InstitucionPostulante ip = this.InstitucionPostulanteRepository.InstitucionPostulantes.FirstOrDefault(x => x.InstitucionPostulanteID == InstitucionPostulanteID);
+                        EvaluadorPremio evaluador = this.EvaluadorPremioRepository.EvaluadoresPorPremio.Where(x => x.UsuarioID == user.Id).ToList().FirstOrDefault(x => ip == null || x.PremioID == ip.PremioID);
+                        Equipos equipo = this.EquipoEvaluadorRepopsitory.Equipos.FirstOrDefault(x => x.EquipoID == evaluador.EquipoID);
                         EquipoEvaluador equipoEvaluador = EquipoEvaluadorRepository.EquipoEvaluador.FirstOrDefault(x => x.InstitucionPostulanteID == InstitucionPostulanteID && x.EquipoID == equipo.EquipoID);
 
                         if (ip == null)
@@ -223,7 +223,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
             if (returnGuiaPostulante == null)
             {
-                return RedirectToAction("GenerarComentarios", new { id = returnGuiaPostulante.EjemploID, guiaPostulanteID, institucionPostulanteID, criterioSeleccionado = returnGuiaPostulante.CriterioID.ToString() });
+                return RedirectToAction("Index", new { InstitucionPostulanteID = institucionPostulanteID, criterioSelecionado });
             }
             return RedirectToAction("GenerarComentarios", new { id = returnGuiaPostulante.EjemploID, guiaPostulanteID = returnGuiaPostulante.GuiaPostulanteID, institucionPostulanteID, criterioSeleccionado = returnGuiaPostulante.CriterioID.ToString() });
 
@@ -236,7 +236,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
             if (returnGuiaPostulante == null)
             {
-                return Url.Action("GenerarComentarios", new { id = returnGuiaPostulante.EjemploID, guiaPostulanteID, institucionPostulanteID, criterioSeleccionado = returnGuiaPostulante.CriterioID.ToString() });
+                return Url.Action("Index", new { InstitucionPostulanteID = institucionPostulanteID, criterioSelecionado });
             }
 
             return Url.Action("GenerarComentarios", new { id = returnGuiaPostulante.EjemploID, guiaPostulanteID = returnGuiaPostulante.GuiaPostulanteID, institucionPostulanteID, criterioSeleccionado = returnGuiaPostulante.CriterioID.ToString() });
@@ -253,7 +253,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
             if (returnGuiaPostulante == null)
             {
-                return RedirectToAction("GenerarComentarios", new { id = returnGuiaPostulante.EjemploID, guiaPostulanteID, institucionPostulanteID, criterioSeleccionado = returnGuiaPostulante.CriterioID.ToString() });
+                return RedirectToAction("Index", new { InstitucionPostulanteID = institucionPostulanteID, criterioSelecionado });
             }
             return RedirectToAction("GenerarComentarios", new { id = returnGuiaPostulante.EjemploID, guiaPostulanteID = returnGuiaPostulante.GuiaPostulanteID, institucionPostulanteID, criterioSeleccionado = returnGuiaPostulante.CriterioID.ToString() });
         }
@@ -265,7 +265,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             ViewBag.ipNombre = ip.InstitucionNombre;
 
             GuiaPostulantes gp = this.guiapostulantesRepository.GuiaPostulantes.FirstOrDefault(x => x.GuiaPostulanteID == guiaPostulanteID);
-            EvaluadorPremio evaluador = this.EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id);
+            EvaluadorPremio evaluador = this.EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id && x.PremioID == gp.PremioID);
             ComentariosEvaluadoresViewModel comentario = new ComentariosEvaluadoresViewModel();
 
             if (evaluador != null)
@@ -351,7 +351,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 if (!String.IsNullOrEmpty(gp.Comentario))
                 {
                     ApplicationUser user = UsuarioRepository.GetUsuariosById(User.Identity.GetUserId());
-                    EvaluadorPremio evaluador = this.EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id);
+                    EvaluadorPremio evaluador = this.EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id && x.PremioID == gp.PremioID);
                     comentariosInterno = JsonConvert.DeserializeObject<List<ComentariosEvaluadoresViewModel>>(gp.Comentario);
                     ComentariosEvaluadoresViewModel existingComentario = comentariosInterno.FirstOrDefault(x => x.EvaluadorID == evaluador.EvaluadorPremioID);
 
@@ -388,7 +388,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         }
 
         [HttpPost]
-        [AllowAnonymous]
+        [Authorize]
         public string GuardarAndSiguienteComentariosEvaluadoresJson(ComentariosEvaluadoresViewModel model, int InstitucionPostulanteID, string criterioSeleccionado)
         {
             List<ComentariosEvaluadoresViewModel> comentarios = new List<ComentariosEvaluadoresViewModel>();
@@ -399,7 +399,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             if (!String.IsNullOrEmpty(gp.Comentario))
             {
                 ApplicationUser user = UsuarioRepository.GetUsuariosById(User.Identity.GetUserId());
-                EvaluadorPremio evaluador = this.EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id);
+                EvaluadorPremio evaluador = this.EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id && x.PremioID == gp.PremioID);
                 comentariosInterno = JsonConvert.DeserializeObject<List<ComentariosEvaluadoresViewModel>>(gp.Comentario);
                 ComentariosEvaluadoresViewModel existingComentario = comentariosInterno.FirstOrDefault(x => x.EvaluadorID == evaluador.EvaluadorPremioID);
 
@@ -609,7 +609,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                                         var directoryPath = Server.MapPath("~/Evidencias/" + ip.InstitucionNombre);
                                         System.IO.Directory.CreateDirectory(directoryPath);
 
-                                        filePath = Path.Combine(directoryPath + "/" + file.FileName);
+                                        filePath = Path.Combine(directoryPath + "/" + Guid.NewGuid().ToString() + "_" + file.FileName);
                                         guiapostulante.Evidencia = filePath;
 
                                         evidencia.SaveAs(filePath);
