@@ -135,6 +135,29 @@ namespace ProyectoCalidad.Tests
             Tiene("Ejemplo dos", segundo);
             Tiene("AnteriorEjemplo", segundo);
             Tiene("guiaPostulanteID=" + d.gp2, Texto(d.c.Post("GuiaPostulantes/GuardarAndSiguienteComentariosEvaluadoresJson", Formulario(segundo, "Fortalezas", "Última"))));
+            // An evaluator also in another award works under this award's record; a visitor not signed in saves nothing; an example not in the guide leads back to the guide.
+            var otro = Sitio.Cliente();
+            var usuario = otro.Sesion("EVALUADOR-EXTERNO");
+            var otroPremio = Id("INSERT INTO dbo.\"Premios\" (\"Descripcion\", \"Version\", \"Estado\", \"TipoPremioID\") SELECT @p0, '2025', false, \"TipoPremioID\" FROM dbo.\"TipoPremios\" WHERE \"Siglas\" = 'PNC' RETURNING \"PremioID\"", "Otro " + d.u);
+            const string alta = "INSERT INTO dbo.\"EvaluadorPremios\" (\"UsuarioID\", \"PremioID\", \"EquipoID\", \"EquipoEvaluadorID\", \"IsActive\", \"IsManager\", \"IsNew\") SELECT @p0, @p1, {0}, 0, true, false, false RETURNING \"EvaluadorPremioID\"";
+            Id(string.Format(alta, "NULL"), usuario, otroPremio);
+            var ev2 = Id(string.Format(alta, "(SELECT \"EquipoID\" FROM dbo.\"EvaluadorPremios\" WHERE \"EvaluadorPremioID\" = @p2)"), usuario, d.premio, d.ev);
+            var vacia = Id("INSERT INTO dbo.\"GuiaPostulantes\" (\"InstitucionPostulanteID\", \"PremioID\", \"GuiaID\", \"CriterioID\", \"CriterioCodigo\", \"SubCriterioID\", \"SubCriterioCodigo\", \"EjemploID\") VALUES (0, @p0, @p1, @p2, 'C9', 0, '9.9', 0) RETURNING \"GuiaPostulanteID\"", d.premio, d.guia, d.crit);
+            foreach (var g in new[] { "GuiaPostulantes", "GuiaPostulantesPPC", "GuiaPostulantesPPCpdca" })
+            {
+                Tiene(d.nombre, otro.Get(g + "/IndexPostVisita?InstitucionPostulanteID=" + d.ip));
+                var p = otro.Get(g + "/IniciarEvaluacion?subCriterioID=" + d.sub + "&InstitucionPostulanteID=" + d.ip + "&criterioSeleccionado=" + d.crit);
+                Tiene("name=\"EvaluadorID\" type=\"hidden\" value=\"" + ev2 + "\"", p);
+                otro.Post(g + "/GuardarComentariosEvaluadoresJson", Formulario(p, "Fortalezas", "Primera " + g));
+                otro.Post(g + "/GuardarComentariosEvaluadoresJson", Formulario(p, "Fortalezas", "Segunda " + g));
+                Sitio.Cliente().Post(g + "/GuardarAndSiguienteComentariosEvaluadoresJson", "GuiaPostulanteID", vacia.ToString(), "InstitucionPostulanteID", "0", "Fortalezas", "Sin sesión");
+                Tiene(d.nombre, otro.Get(g + "/SiguienteEjemplo?guiaPostulanteID=0&institucionPostulanteID=" + d.ip));
+                Tiene(d.nombre, otro.Get(g + "/AnteriorEjemplo?guiaPostulanteID=0&institucionPostulanteID=" + d.ip));
+            }
+            json = (string)Sitio.Escalar("SELECT \"Comentario\" FROM dbo.\"GuiaPostulantes\" WHERE \"GuiaPostulanteID\" = @p0", d.gp1);
+            Assert.Single(Regex.Matches(json, "\"EvaluadorID\":" + ev2 + "\\b"));
+            Tiene("Segunda GuiaPostulantesPPCpdca", json);
+            Assert.Equal(DBNull.Value, Sitio.Escalar("SELECT \"Comentario\" FROM dbo.\"GuiaPostulantes\" WHERE \"GuiaPostulanteID\" = @p0", vacia));
         }
 
         [Fact]
@@ -200,12 +223,15 @@ namespace ProyectoCalidad.Tests
                 Assert.Equal("/GuiaPostulantes/GuiaInstitucion", r.RequestMessage.RequestUri.AbsolutePath);
                 Tiene("Ejemplo " + d.u, Texto(r));
                 Coincide("Subcriterio 1.1[\\s\\S]*Subcriterio 1.2", a.Get("GuiaPostulantes/Index?InstitucionPostulanteID=" + d.ip2));
-                Assert.True(File.Exists(Path.Combine(carpeta, "evidencia.pdf")));
-                var fila = Id("SELECT \"GuiaPostulanteID\" FROM dbo.\"GuiaPostulantes\" WHERE \"InstitucionPostulanteID\" = @p0 AND \"Evidencia\" LIKE '%/evidencia.pdf'", d.ip2);
+                Assert.Single(Directory.GetFiles(carpeta, "*evidencia.pdf"));
+                var fila = Id("SELECT \"GuiaPostulanteID\" FROM dbo.\"GuiaPostulantes\" WHERE \"InstitucionPostulanteID\" = @p0 AND \"Evidencia\" LIKE '%evidencia.pdf'", d.ip2);
                 var edicion = a.Get("GuiaPostulantes/EditarGuiaPostulante/" + fila);
                 var invalido = Texto(a.PostAsync("GuiaPostulantes/EditarGuiaPostulante", Multipart("programa.exe", Formulario(edicion, "Ejemplo", "Cambio"))).Result);
                 Tiene("no es valido", invalido);
                 Assert.Equal(1L, Sitio.Escalar("SELECT count(*) FROM dbo.\"GuiaPostulantes\" WHERE \"GuiaPostulanteID\" = @p0 AND \"Ejemplo\" = @p1", fila, "Ejemplo " + d.u));
+                // A second evidence with the same name is kept beside the first.
+                a.PostAsync("GuiaPostulantes/EditarGuiaPostulante", Multipart("evidencia.pdf", Formulario(edicion, "PremioID", d.premio.ToString(), "GuiaID", d.guia.ToString(), "EjemploID", d.ej1.ToString()))).Wait();
+                Assert.Equal(2, Directory.GetFiles(carpeta, "*evidencia.pdf").Length);
             }
             finally
             {

@@ -59,6 +59,13 @@ namespace ProyectoCalidad.Tests
             Assert.Contains(nombre, c.Get("Guia?Busqueda=" + Uri.EscapeDataString(nombre)));
             var id = (int)Sitio.Escalar("SELECT \"GuiaID\" FROM dbo.\"Guias\" WHERE \"Descripcion\" = @p0", nombre);
             Assert.Contains("Guardar criterio", c.Get("Guia/Index/" + id));
+            Sitio.Escalar("INSERT INTO dbo.\"Guias\" (\"Descripcion\", \"Estado\") SELECT @p0 || to_char(i, 'FM00'), true FROM generate_series(1, 11) i", nombre);
+            Assert.Contains("Página 2 de 2", c.Get("Guia?page=2&Busqueda=" + Uri.EscapeDataString(nombre)));
+            Assert.Contains("page=2&amp;Busqueda=", c.Get("Guia?Busqueda=" + Uri.EscapeDataString(nombre)));
+            c.Get("Guia/InactivarGuia/" + id);
+            Assert.Equal(true, Sitio.Escalar("SELECT \"Estado\" FROM dbo.\"Guias\" WHERE \"GuiaID\" = @p0", id));
+            c.Enviar("Guia?Busqueda=" + Uri.EscapeDataString(nombre), "Guia/InactivarGuia/" + id);
+            Assert.Equal(false, Sitio.Escalar("SELECT \"Estado\" FROM dbo.\"Guias\" WHERE \"GuiaID\" = @p0", id));
         }
 
         [Fact]
@@ -72,6 +79,14 @@ namespace ProyectoCalidad.Tests
             var id = (int)Sitio.Escalar("SELECT \"CriterioID\" FROM dbo.\"Criterios\" WHERE \"Descripcion\" = @p0 AND \"GuiaID\" = @p1", nombre, guia);
             Assert.Contains("criterioId=" + id, r.RequestMessage.RequestUri.Query);
             Assert.Contains("Guardar subcriterio", Texto(r));
+            Sitio.Escalar("INSERT INTO dbo.\"Criterios\" (\"Codigo\", \"Descripcion\", \"Estado\", \"GuiaID\") SELECT 'C2', @p0 || to_char(i, 'FM00'), true, @p1 FROM generate_series(1, 11) i", nombre, guia);
+            Assert.Contains("Página 2 de 2", c.Get("Criterios?page=2&Busqueda=" + Uri.EscapeDataString(nombre)));
+            Assert.Contains("page=2&amp;Busqueda=", c.Get("Criterios?Busqueda=" + Uri.EscapeDataString(nombre)));
+            c.Get("Criterios/InactivarCriterio/" + id);
+            c.Get("Criterios/InactivarCriterioGuia/" + id);
+            Assert.Equal(true, Sitio.Escalar("SELECT \"Estado\" FROM dbo.\"Criterios\" WHERE \"CriterioID\" = @p0", id));
+            c.Enviar("Guia/Index/" + guia, "Criterios/InactivarCriterioGuia/" + id);
+            Assert.Equal(false, Sitio.Escalar("SELECT \"Estado\" FROM dbo.\"Criterios\" WHERE \"CriterioID\" = @p0", id));
         }
 
         [Fact]
@@ -105,6 +120,15 @@ namespace ProyectoCalidad.Tests
             var r = c.Post("Ejemplos/NuevoEjemplo", "EjemploID", "0", "SubCriterioID", s.ToString(), "Codigo", "E1", "Descripcion", nombre, "Estado", "true");
             Assert.Contains(nombre, Texto(r));
             Assert.Equal(1L, Sitio.Escalar("SELECT count(*) FROM dbo.\"Ejemploes\" WHERE \"Descripcion\" = @p0 AND \"SubCriterioID\" = @p1", nombre, s));
+            var ej = (int)Sitio.Escalar("SELECT \"EjemploID\" FROM dbo.\"Ejemploes\" WHERE \"Descripcion\" = @p0", nombre);
+            Sitio.Escalar("INSERT INTO dbo.\"Ejemploes\" (\"Codigo\", \"Descripcion\", \"Estado\", \"SubCriterioID\") SELECT 'E2', @p0 || to_char(i, 'FM00'), true, @p1 FROM generate_series(1, 11) i", nombre, s);
+            Assert.Contains("Página 2 de 2", c.Get("Ejemplos?page=2&Busqueda=" + Uri.EscapeDataString(nombre)));
+            Assert.Contains("page=2&amp;Busqueda=", c.Get("Ejemplos?Busqueda=" + Uri.EscapeDataString(nombre)));
+            c.Get("Ejemplos/InactivarEjemplo?ejemploID=" + ej);
+            c.Get("Ejemplos/InactivarEjemploGuia?ejemploID=" + ej);
+            Assert.Equal(true, Sitio.Escalar("SELECT \"Estado\" FROM dbo.\"Ejemploes\" WHERE \"EjemploID\" = @p0", ej));
+            c.Enviar("Ejemplos?Busqueda=" + Uri.EscapeDataString(nombre), "Ejemplos/InactivarEjemplo?ejemploID=" + ej);
+            Assert.Equal(false, Sitio.Escalar("SELECT \"Estado\" FROM dbo.\"Ejemploes\" WHERE \"EjemploID\" = @p0", ej));
         }
 
         [Fact]
