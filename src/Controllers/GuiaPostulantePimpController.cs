@@ -82,7 +82,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 {
                     var guiaList = guiapostulantesRepository.GuiaPostulantes.Where(x => x.PremioID ==  ip.PremioID && x.InstitucionPostulanteID == InstitucionPostulanteID).OrderBy(x => x.CriterioCodigo).ToList();
                     List<ComentariosJuradoModel> comentariosJuradoModelList = new List<ComentariosJuradoModel>();
-                    if(guiaPostulantePuntuacion != null) 
+                    if(guiaPostulantePuntuacion != null && !String.IsNullOrEmpty(guiaPostulantePuntuacion.ComentarioJurado)) 
                     {
                         comentariosJuradoModelList = JsonConvert.DeserializeObject<List<ComentariosJuradoModel>>(guiaPostulantePuntuacion.ComentarioJurado);
                     }
@@ -131,7 +131,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             var guiaPostulantePuntuacion = GuiaPostulantePuntuacionPimpRepository.JuradoPimpPuntuaciones.Where(x => x.Estado && x.InstitucionPostulanteID == institucionPostulanteID).FirstOrDefault();
             var guiaList = guiapostulantesRepository.GuiaPostulantes.Where(x => x.PremioID == ip.PremioID && x.InstitucionPostulanteID == institucionPostulanteID).OrderBy(x => x.CriterioCodigo).ToList();
             List<ComentariosJuradoModel> comentariosJuradoModelList = new List<ComentariosJuradoModel>();
-            if (guiaPostulantePuntuacion != null)
+            if (guiaPostulantePuntuacion != null && !String.IsNullOrEmpty(guiaPostulantePuntuacion.ComentarioJurado))
             {
                 comentariosJuradoModelList = JsonConvert.DeserializeObject<List<ComentariosJuradoModel>>(guiaPostulantePuntuacion.ComentarioJurado);
 
@@ -228,7 +228,8 @@ namespace ProyectoCalidad.WebUI.Controllers
         }
 
         [HttpPost]
-        [AllowAnonymous]
+        [AuthorizedJurado(Siglas = "PIMP")]
+        [ValidateAntiForgeryToken]
         public bool GuardarComentariosJuradoJson(ComentariosJuradoModel model, int InstitucionPostulanteID)
         {
             if (User.Identity.IsAuthenticated)
@@ -238,7 +239,8 @@ namespace ProyectoCalidad.WebUI.Controllers
                 string json = "";
 
                 GuiaPostulantePuntuacionPimp guiaPostulantePuntuacionPimp = GuiaPostulantePuntuacionPimpRepository.JuradoPimpPuntuaciones.Where(x => x.InstitucionPostulanteID == model.InstitucionPostulanteID && x.Estado).FirstOrDefault();
-                if (guiaPostulantePuntuacionPimp == null)
+                string usuarioId = User.Identity.GetUserId();
+                if (guiaPostulantePuntuacionPimp == null || !JuradoInstitucionRepository.JuradoInstitucion.Any(x => x.JuradoInstitucionID == guiaPostulantePuntuacionPimp.JuradoInstitucionID && x.Jurado.UsuarioId == usuarioId))
                 {
                     return false;
                 }

@@ -85,7 +85,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
             if (puntuacion != null)
             {
-                comentarios = JsonConvert.DeserializeObject<List<ComentariosJuradoModel>>(puntuacion.ComentarioJurado);
+                comentarios = String.IsNullOrEmpty(puntuacion.ComentarioJurado) ? comentarios : JsonConvert.DeserializeObject<List<ComentariosJuradoModel>>(puntuacion.ComentarioJurado);
             }
             else
             {
@@ -115,13 +115,13 @@ namespace ProyectoCalidad.WebUI.Controllers
 
             if (puntuacion != null)
             {
-                puntuacion.ComentarioJurado = puntuacion.ComentarioJurado;
+                puntuacion.ComentarioJurado = model.ComentarioJurado != null ? JsonConvert.SerializeObject(model.ComentarioJurado) : puntuacion.ComentarioJurado;
                 puntuacion.UltimaActualizacion = DateTime.Now;
 
 
                 if (model.PuntuacionCriterioUno != puntuacion.PuntuacionCriterioUno)
                 {
-                    puntuacion.PuntuacionCriterioUno = model.PuntuacionCriterioUno * 3;
+                    puntuacion.PuntuacionCriterioUno = model.PuntuacionCriterioUno;
                 }
                 if (model.PuntuacionCriterioDos != puntuacion.PuntuacionCriterioDos)
                 {

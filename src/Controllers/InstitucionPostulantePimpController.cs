@@ -110,6 +110,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
 
         }
+        [AuthorizedJurado(Siglas = "PIMP")]
         public ActionResult VerinformeRetornoFinal(int InstitucionPostulanteID)
         {
             InstitucionPostulante institucionPostulante = InstitucionPostulanteRepository.GetInstitucionPostulanteById(InstitucionPostulanteID);
@@ -128,6 +129,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             Response.AddHeader("Content-Disposition", "inline; filename=InformeRetornoFinal");
             return File(rutaInforme, "application/pdf");
         }
+        [AuthorizedJurado(Siglas = "PIMP")]
         public ActionResult VerMemoria(int institucionPostulanteID)
         {
             var memoria = MemoriaRepository.Memorias.Where(x => x.InstitucionPostulanteID == institucionPostulanteID)

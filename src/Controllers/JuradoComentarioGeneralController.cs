@@ -6,6 +6,7 @@ namespace ProyectoCalidad.WebUI.Controllers
     using ProyectoCalidad.WebUI.Models;
     using System;
     using System.Linq;
+    using System.Net;
     using System.Web.Mvc;
 
     public class JuradoComentarioGeneralController : Controller
@@ -96,10 +97,16 @@ namespace ProyectoCalidad.WebUI.Controllers
         }
 
         [HttpPost]
+        [Authorize(Roles = "JURADO")]
         [ValidateAntiForgeryToken]
         public ActionResult GuardarJuradoComentario(JuradoComentarioGeneral model)
         {
             var mensajes = new Mensajes();
+            var jurado = JuradoRepository.GetJuradoByUsuarioId(User.Identity.GetUserId());
+            if (jurado == null || model.JuradoID != jurado.JuradoID || JuradoComentarioGeneralRepository.Juradocomentarios.Any(x => x.JuradoComentarioGeneralID == model.JuradoComentarioGeneralID && x.JuradoID != jurado.JuradoID))
+            {
+                return new HttpStatusCodeResult(HttpStatusCode.Forbidden);
+            }
             if (ModelState.IsValid)
             {
                 try

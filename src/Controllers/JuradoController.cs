@@ -94,6 +94,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             return View(jurado);
         }
 
+        [HttpPost, AuthorizedJurado, ValidateAntiForgeryToken]
         public ActionResult DelegarPresidencia(int id, string siglas, string url)
         {
             Jurado jurado = JuradoRepository.GetJuradoById(id);
@@ -189,8 +190,6 @@ namespace ProyectoCalidad.WebUI.Controllers
         [ValidateAntiForgeryTokenAttribute]
         public ActionResult EditarJurado(Jurado jurado)
         {
-            this.ModelState.Clear();
-
             if (ModelState.IsValid)
             {
                 JuradoRepository.GuardarJurado(jurado);

@@ -277,11 +277,8 @@ namespace ProyectoCalidad.WebUI.Controllers
                 }
                 catch (Exception ex)
                 {
-                    return RedirectToAction("Index", 
-                                new { userID = userID, premioID = model.PremioID,
-                                      mensaje = "Lista actualizada", 
-                                      texto = "", 
-                                      tipo = "success" });
+                    Console.WriteLine(ex);
+                    return RedirectToAction("ErrorPage", "Home", new { ex = ex.Message });
                 }
             }
             else
@@ -524,7 +521,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 mailer.Send();
                 message = "Mensaje enviado al postulante";
             }
-            catch (Exception e) { message = "Mensaje no enviado al postulante. Error:" + e.Message; }
+            catch (Exception e) { message = "Mensaje no enviado al postulante. Error:" + e.Message; TempData["MensajeEmail"] = message; throw; }
 
             TempData["MensajeEmail"] = message;
 
@@ -546,7 +543,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 mailer.Send();
                 message = "Mensaje enviado al postulante";
             }
-            catch (Exception e) { message = "Mensaje no enviado al postulante. Error:" + e.Message; }
+            catch (Exception e) { message = "Mensaje no enviado al postulante. Error:" + e.Message; TempData["MensajeEmail"] = message; throw; }
 
             TempData["MensajeEmail"] = message;
 

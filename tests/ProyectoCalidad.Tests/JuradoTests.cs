@@ -99,22 +99,32 @@ namespace ProyectoCalidad.Tests
             c.Sesion("ADMIN");
             var r = c.Enviar("Jurado/CrearJurado", "Jurado/EditarJurado", "JuradoID", "0", "UsuarioId", u1, "PremioID", D.Propio.ToString(), "Estado", "true", "Presidente", "true");
             Assert.Equal("/Jurado", r.RequestMessage.RequestUri.AbsolutePath);
+            r = c.Enviar("Jurado/CrearJurado", "Jurado/EditarJurado", "JuradoID", "0", "UsuarioId", u2, "PremioID", "", "Estado", "true");
+            Assert.Equal(HttpStatusCode.OK, r.StatusCode);
+            Assert.Contains("Nuevo jurado", Texto(r));
+            Assert.Equal(0L, Sitio.Escalar("SELECT count(*) FROM dbo.\"Juradoes\" WHERE \"UsuarioId\" = @p0", u2));
             var j1 = Id("SELECT \"JuradoID\" FROM dbo.\"Juradoes\" WHERE \"UsuarioId\" = @p0 AND \"PremioID\" = @p1 AND \"Presidente\"", u1, D.Propio);
             c.Get("Jurado/AsignarJurado?userID=" + u2 + "&InstitucionPostulanteID=" + ip);
             var j2 = Id("SELECT \"JuradoID\" FROM dbo.\"Juradoes\" WHERE \"UsuarioId\" = @p0 AND \"PremioID\" = @p1 AND \"Estado\"", u2, D.Propio);
             Assert.Contains("value=\"" + u1 + "\"", Ver(c, "Jurado/EditarJurado?juradoID=" + j1));
 
-            r = c.GetAsync("Jurado/DelegarPresidencia?id=" + j2 + "&siglas=" + D.Siglas + "&url=" + Uri.EscapeDataString("/Jurado/SinAsignacion?premioID=" + D.Propio)).Result;
+            var ajeno = Sitio.Cliente();
+            ajeno.Sesion("EVALUADOR-EXTERNO");
+            ajeno.Enviar("Jurado/CrearJurado", "Jurado/DelegarPresidencia", "id", j2.ToString(), "siglas", D.Siglas);
+            Assert.Equal(0L, Sitio.Escalar("SELECT count(*) FROM dbo.\"Juradoes\" WHERE \"JuradoID\" = @p0 AND \"Presidente\"", j2));
+            r = c.Enviar("Jurado/CrearJurado", "Jurado/DelegarPresidencia", "id", j2.ToString(), "siglas", D.Siglas, "url", "/Jurado/SinAsignacion?premioID=" + D.Propio);
             Assert.Equal("/Jurado/SinAsignacion", r.RequestMessage.RequestUri.AbsolutePath);
             var n2 = (string)Sitio.Escalar("SELECT \"Nombre\" FROM dbo.\"AspNetUsers\" WHERE \"Id\" = @p0", u2);
             Assert.Contains(n2, Texto(r));
             Assert.Equal("false,false|true,true", Sitio.Escalar("SELECT string_agg(j.\"Presidente\" || ',' || u.\"IsJurado\", '|' ORDER BY j.\"JuradoID\") FROM dbo.\"Juradoes\" j JOIN dbo.\"AspNetUsers\" u ON u.\"Id\" = j.\"UsuarioId\" WHERE j.\"PremioID\" = @p0", D.Propio));
-            c.Get("Jurado/DelegarPresidencia?id=" + j2 + "&siglas=" + D.Siglas);
+            c.Enviar("Jurado/CrearJurado", "Jurado/DelegarPresidencia", "id", j2.ToString(), "siglas", D.Siglas);
             Assert.Equal("true,true", Sitio.Escalar("SELECT j.\"Presidente\" || ',' || u.\"IsJurado\" FROM dbo.\"Juradoes\" j JOIN dbo.\"AspNetUsers\" u ON u.\"Id\" = j.\"UsuarioId\" WHERE j.\"JuradoID\" = @p0", j2));
             Assert.Contains("Correo: ", Ver(c, "Jurado/Perfil?userID=" + u2));
             Sitio.Escalar("INSERT INTO dbo.\"JuradoInstitucions\" (\"JuradoID\", \"InstitucionPostulanteID\", \"PremioID\", \"Estado\", \"FechaModificacion\") VALUES (@p0, @p1, @p2, true, now())", j2, ip, D.Propio);
             Assert.DoesNotContain(n2, Ver(c, "Jurado/SinAsignacion?premioID=" + D.Propio));
-            Assert.Contains("Perfil?userID=" + u2, Ver(c, "Jurado/Index"));
+            var indice = Ver(c, "Jurado/Index");
+            Assert.Contains("Perfil?userID=" + u2, indice);
+            Assert.Contains("value=\"Delegar presidencia\"", indice);
         }
 
         [Fact]
@@ -123,7 +133,7 @@ namespace ProyectoCalidad.Tests
             var j = Jurado(Sitio.Cliente().Sesion("JURADO"), D.Propio);
             var c = SinRedirecciones();
             c.Sesion("ADMIN");
-            var r = c.GetAsync("Jurado/DelegarPresidencia?id=" + j + "&siglas=" + D.Siglas + "&url=" + Uri.EscapeDataString("http://otro.example/x")).Result;
+            var r = c.Enviar("Jurado/CrearJurado", "Jurado/DelegarPresidencia", "id", j.ToString(), "siglas", D.Siglas, "url", "http://otro.example/x");
             Assert.Equal(HttpStatusCode.Redirect, r.StatusCode);
             Assert.Equal("/Jurado", r.Headers.Location.OriginalString);
         }
@@ -156,6 +166,9 @@ namespace ProyectoCalidad.Tests
             Assert.Contains("b'To: " + correo + "'", correos);
             Assert.Contains(correos.Split(new[] { "MESSAGE FOLLOWS" }, StringSplitOptions.None), m => m.Contains("To: pimp@localhost") && m.Contains("<li>" + alta + "</li>"));
 
+            Sitio.Escalar("UPDATE dbo.\"AspNetUsers\" SET \"Email\" = '' WHERE \"Id\" = @p0", usuario);
+            Assert.Contains("Hubo un error", Ver(c, "JuradoInstitucion/EnviarNotificacionJuradosAsignados/" + j));
+
             c.Post("JuradoInstitucion/EditarEquipoJurado", "JuradoID", j.ToString(), "PremioID", D.Pimp.ToString());
             Assert.Equal("false,false", Sitio.Escalar("SELECT ji.\"Estado\" || ',' || p.\"Estado\" FROM dbo.\"JuradoInstitucions\" ji JOIN dbo.\"GuiaPostulantePuntuacionPimps\" p ON p.\"JuradoInstitucionID\" = ji.\"JuradoInstitucionID\" WHERE ji.\"JuradoID\" = @p0", j));
         }
@@ -174,6 +187,10 @@ namespace ProyectoCalidad.Tests
             Assert.Contains("Muy buena " + nombre, Ver(c, "JuradoComentarioGeneral/JuradoComentario/" + ip));
             Assert.Contains("Muy buena " + nombre, Ver(c, "JuradoComentarioGeneral/IndexByJurado"));
             Assert.Contains("Muy buena " + nombre, Ver(c, "JuradoComentarioGeneral/CrearJuradoComentario?InstitucionPostulanteID=" + ip));
+            var otro = Sitio.Cliente();
+            Jurado(otro.Sesion("JURADO"), D.Pimp);
+            Formulario(otro, "JuradoComentarioGeneral/CrearJuradoComentario?InstitucionPostulanteID=" + ip, "JuradoComentarioGeneral/GuardarJuradoComentario", null, "Comentario", "Otro " + nombre);
+            Assert.Equal("Muy buena " + nombre, Sitio.Escalar("SELECT string_agg(\"Comentario\", '|') FROM dbo.\"JuradoComentarioGenerals\" WHERE \"InstitucionPostulanteID\" = @p0", ip));
         }
 
         static readonly byte[] Pdf = System.Text.Encoding.ASCII.GetBytes("%PDF-1.4\n%%EOF\n");
@@ -220,6 +237,10 @@ namespace ProyectoCalidad.Tests
             Assert.Contains("No existe", Ver(c, "InstitucionPostulantePimp/VerMemoria?institucionPostulanteID=" + ip));
             var r = c.GetAsync("InstitucionPostulantePimp/VerinformeRetornoFinal?InstitucionPostulanteID=" + ip).Result;
             Assert.Contains("No hay documento", Texto(r));
+            var ajeno = SinRedirecciones();
+            ajeno.Sesion("POSTULANTE");
+            Assert.Contains("Account/Login", "" + ajeno.GetAsync("InstitucionPostulantePimp/VerMemoria?institucionPostulanteID=" + ip).Result.Headers.Location);
+            Assert.Contains("Account/Login", "" + ajeno.GetAsync("InstitucionPostulantePimp/VerinformeRetornoFinal?InstitucionPostulanteID=" + ip).Result.Headers.Location);
 
             var admin = Sitio.Cliente();
             admin.Sesion("ADMIN");
@@ -248,7 +269,11 @@ namespace ProyectoCalidad.Tests
             Assert.Contains("GuardarComentariosJuradoJson", pagina);
             Assert.Contains("VerEvidencia/" + ev, pagina);
             Assert.Contains("name=\"JuradoID\" value=\"" + j + "\"", pagina);
-            Assert.Equal("True", Texto(c.Post("GuiaPostulantePimp/GuardarComentariosJuradoJson", "CriterioID", D.Criterios[0].ToString(), "InstitucionPostulanteID", ip.ToString(), "JuradoID", j.ToString(), "PuntosFuertes", "Fuerte " + nombre, "AreaMejora", "Mejorar")));
+            var revisar = r.RequestMessage.RequestUri.PathAndQuery;
+            Assert.Equal("True", Texto(c.Enviar(revisar, "GuiaPostulantePimp/GuardarComentariosJuradoJson", "CriterioID", D.Criterios[0].ToString(), "InstitucionPostulanteID", ip.ToString(), "JuradoID", j.ToString(), "PuntosFuertes", "Fuerte " + nombre, "AreaMejora", "Mejorar")));
+            var otro = Sitio.Cliente();
+            Jurado(otro.Sesion("JURADO"), D.Pimp);
+            Assert.Equal("False", Texto(otro.Enviar(revisar, "GuiaPostulantePimp/GuardarComentariosJuradoJson", "CriterioID", D.Criterios[0].ToString(), "InstitucionPostulanteID", ip.ToString(), "JuradoID", j.ToString(), "PuntosFuertes", "Otro", "AreaMejora", "Otro")));
             Assert.Contains("\"JuradoID\":" + j + ",\"PuntosFuertes\":\"Fuerte " + nombre + "\"", (string)Sitio.Escalar("SELECT \"ComentarioJurado\" FROM dbo.\"GuiaPostulantePuntuacionPimps\" WHERE \"InstitucionPostulanteID\" = @p0", ip));
             Assert.Contains("Fuerte " + nombre, Ver(c, "GuiaPostulantePimp/Index?InstitucionPostulanteID=" + ip));
 
@@ -276,6 +301,16 @@ namespace ProyectoCalidad.Tests
                 "PuntuacionCriterioDos", "7", "PuntuacionCriterioOcho", "9");
             Assert.Contains("Évaluación registrada", Texto(r));
             Assert.Equal("7,9", Sitio.Escalar("SELECT \"PuntuacionCriterioDos\" || ',' || \"PuntuacionCriterioOcho\" FROM dbo.\"GuiaPostulantePuntuacionPimps\" WHERE \"GuiaPostulantePuntuacionPimpID\" = @p0", int.Parse(id)));
+            Assert.Contains("\"CriterioID\":" + D.Criterios[2] + ",", (string)Sitio.Escalar("SELECT \"ComentarioJurado\" FROM dbo.\"GuiaPostulantePuntuacionPimps\" WHERE \"GuiaPostulantePuntuacionPimpID\" = @p0", int.Parse(id)));
+            c.Post("GuiaPostulantePuntuacionPimp/GuardarPuntuacion", "GuiaPostulantePuntuacionPimpID", id, "PuntuacionCriterioUno", "5",
+                "ComentarioJurado[0].CriterioID", D.Criterios[0].ToString(), "ComentarioJurado[0].InstitucionPostulanteID", ip.ToString(), "ComentarioJurado[0].JuradoID", j.ToString(), "ComentarioJurado[0].PuntosFuertes", "Puntual");
+            Assert.Equal(5, Sitio.Escalar("SELECT \"PuntuacionCriterioUno\" FROM dbo.\"GuiaPostulantePuntuacionPimps\" WHERE \"GuiaPostulantePuntuacionPimpID\" = @p0", int.Parse(id)));
+            Assert.Contains("Puntual", Ver(c, "GuiaPostulantePuntuacionPimp/CalificarCriterioPIMP?institucionPostulanteID=" + ip));
+
+            Sitio.Escalar("UPDATE dbo.\"GuiaPostulantePuntuacionPimps\" SET \"ComentarioJurado\" = '' WHERE \"GuiaPostulantePuntuacionPimpID\" = @p0", int.Parse(id));
+            Assert.Contains("Ejemplo 3.1", Ver(c, "GuiaPostulantePimp/Index?InstitucionPostulanteID=" + ip));
+            Assert.Contains("Criterio de prueba 2", Ver(c, "GuiaPostulantePimp/ComentarCriterio?CriterioID=" + D.Criterios[1] + "&institucionPostulanteID=" + ip));
+            Assert.Contains("Puntuación de Calificada", Ver(c, "GuiaPostulantePuntuacionPimp/CalificarCriterioPIMP?institucionPostulanteID=" + ip));
         }
     }
 }
