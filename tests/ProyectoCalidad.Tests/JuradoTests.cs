@@ -307,7 +307,7 @@ namespace ProyectoCalidad.Tests
             Assert.Equal(5, Sitio.Escalar("SELECT \"PuntuacionCriterioUno\" FROM dbo.\"GuiaPostulantePuntuacionPimps\" WHERE \"GuiaPostulantePuntuacionPimpID\" = @p0", int.Parse(id)));
             Assert.Contains("Puntual", Ver(c, "GuiaPostulantePuntuacionPimp/CalificarCriterioPIMP?institucionPostulanteID=" + ip));
 
-            Sitio.Escalar("UPDATE dbo.\"GuiaPostulantePuntuacionPimps\" SET \"ComentarioJurado\" = '' WHERE \"GuiaPostulantePuntuacionPimpID\" = @p0", int.Parse(id));
+            Sitio.Escalar("UPDATE dbo.\"GuiaPostulantePuntuacionPimps\" SET \"ComentarioJurado\" = NULL WHERE \"GuiaPostulantePuntuacionPimpID\" = @p0", int.Parse(id));
             Assert.Contains("Ejemplo 3.1", Ver(c, "GuiaPostulantePimp/Index?InstitucionPostulanteID=" + ip));
             Assert.Contains("Criterio de prueba 2", Ver(c, "GuiaPostulantePimp/ComentarCriterio?CriterioID=" + D.Criterios[1] + "&institucionPostulanteID=" + ip));
             Assert.Contains("Puntuación de Calificada", Ver(c, "GuiaPostulantePuntuacionPimp/CalificarCriterioPIMP?institucionPostulanteID=" + ip));
