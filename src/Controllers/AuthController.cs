@@ -1,3 +1,4 @@
+using Microsoft.AspNet.Identity;
 using ProyectoCalidad.Domain.Concrete;
 using ProyectoCalidad.Domain.Entities;
 using System.Data.Entity;
@@ -31,11 +32,12 @@ namespace ProyectoCalidad.WebUI.Controllers
 
             using (EFDbContext db = new EFDbContext())
             {
-                var _user = db.UsuarioChat.FirstOrDefault(u => u.UserName == user_name);
+                var usuarioID = User.Identity.GetUserId();
+                var _user = db.UsuarioChat.FirstOrDefault(u => u.UserName == user_name && u.UserID == usuarioID);
 
                 if (_user == null)
                 {
-                    _user = new UsuarioChat { UserName = user_name };
+                    _user = new UsuarioChat { UserName = user_name, UserID = usuarioID };
                     db.UsuarioChat.Add(_user);
                     db.SaveChanges();
                 }
@@ -72,7 +74,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 return Json(presenceAuth);
             }
 
-            if (channel_name.IndexOf(user.ConnectionId.ToString()) == -1)
+            if (("-" + channel_name + "-").IndexOf("-" + user.ConnectionId + "-") == -1) // the user's id must be a whole part of the channel name
             {
                 return Json(new { error = "User cannot join channel" });
             }

@@ -62,7 +62,11 @@ namespace ProyectoCalidad.WebUI.Controllers
             ViewBag.roomId = id;
             Equipos room = EquipoRepository.GetEquipoById(id);
             ApplicationUser usuario = UsuarioRepository.GetUsuariosById(User.Identity.GetUserId());// TRAE EL USUARIO LOGUEADO CON SESION
-            EvaluadorPremio evaluador = db.EvaluadorPremio.FirstOrDefault(x => x.UsuarioID == usuario.Id); // busco el evaluador que tenga el mismo ID del usuario logueado
+            EvaluadorPremio evaluador = db.EvaluadorPremio.FirstOrDefault(x => x.UsuarioID == usuario.Id && x.EquipoID == id); // busco el evaluador del equipo de la sala que tenga el mismo ID del usuario logueado
+            if (evaluador == null)
+            {
+                return RedirectToAction("Index", "Home", new { valor = "sinequipo" });
+            }
 
             Session["ChatUserID"] = usuario.Id;
             Session["UserName"] = usuario.NombreApellido;
@@ -81,6 +85,10 @@ namespace ProyectoCalidad.WebUI.Controllers
         {
             ApplicationUser usuario = UsuarioRepository.GetUsuariosById(User.Identity.GetUserId());// TRAE EL USUARIO LOGUEADO CON SESION
             EvaluadorPremio evaluador = db.EvaluadorPremio.FirstOrDefault(x => x.UsuarioID == usuario.Id); // busco el evaluador que tenga el mismo ID del usuario logueado
+            if (evaluador == null)
+            {
+                return RedirectToAction("Index", "Home", new { valor = "sinequipo" });
+            }
 
             Session["RoomID"] = evaluador.EquipoID;
             Session["ChatUserID"] = usuario.Id;

@@ -1,4 +1,5 @@
 using Microsoft.Ajax.Utilities;
+using Microsoft.AspNet.Identity;
 using Microsoft.AspNet.SignalR;
 using ProyectoCalidad.Domain.Concrete;
 using ProyectoCalidad.Domain.Entities;
@@ -19,21 +20,28 @@ namespace ProyectoCalidad.WebUI.Models
         public void Connect(string userName, string roomID, string usuarioID)
         {
             var id = Context.ConnectionId;
+            usuarioID = Context.User.Identity.GetUserId(); // the caller is the signed-in user, whatever name and id the client sends
+            userName = ConnC.Users.Find(usuarioID).NombreApellido;
 
-            if (ConnectedUsers.Count(x => x.ConnectionId == id) == 0)
-            {               
-                string userImg = GetUserImage(userName);
-                var currentTime = DateTime.Now.ToString();                
-                ConnectedUsers.Add(new UsuarioChat { ConnectionId = id, UserName = userName, UserImage = userImg, LoginTime = currentTime, RoomID = roomID });                
-                if (!string.IsNullOrEmpty(roomID))
-                {
-                    ConnectedUsers = (ConnectedUsers.Where(x => x.RoomID == roomID).DistinctBy(x => x.UserName)).ToList();
-                    Groups.Add(Context.ConnectionId, roomID);
-                    var equipoEvaluador = ConnC.EvaluadorPremio.FirstOrDefault(x => x.UsuarioID == usuarioID);
-                    // send to caller
-                    Clients.Caller.onConnected(id, userName, ConnectedUsers, CurrentMessage, DateTime.Now.ToShortTimeString(), roomID, equipoEvaluador.EquipoID);
-                    // send to all except caller client
-                    Clients.AllExcept(id).onNewUserConnectedToGroup(id, userName, userImg, currentTime, roomID, DateTime.Now.ToShortTimeString(), equipoEvaluador.EquipoID);                    
+            lock (ConnectedUsers)
+            {
+                if (ConnectedUsers.Count(x => x.ConnectionId == id) == 0 && EsEvaluadorDeSala(usuarioID, roomID))
+                {               
+                    string userImg = GetUserImage(userName);
+                    var currentTime = DateTime.Now.ToString();                
+                    ConnectedUsers.Add(new UsuarioChat { ConnectionId = id, UserName = userName, UserImage = userImg, LoginTime = currentTime, RoomID = roomID });                
+                    if (!string.IsNullOrEmpty(roomID))
+                    {
+                        var usuariosSala = (ConnectedUsers.Where(x => x.RoomID == roomID).DistinctBy(x => x.UserName)).ToList();
+                        Groups.Add(Context.ConnectionId, roomID);
+                        var equipoEvaluador = ConnC.EvaluadorPremio.FirstOrDefault(x => x.UsuarioID == usuarioID);
+                        List<Messages> mensajesSala;
+                        lock (CurrentMessage) mensajesSala = CurrentMessage.Where(x => x.Grupo == roomID || x.Grupo == null).ToList();
+                        // send to caller
+                        Clients.Caller.onConnected(id, userName, usuariosSala, mensajesSala, DateTime.Now.ToShortTimeString(), roomID, equipoEvaluador.EquipoID);
+                        // send to all except caller client
+                        Clients.AllExcept(id).onNewUserConnectedToGroup(id, userName, userImg, currentTime, roomID, DateTime.Now.ToShortTimeString(), equipoEvaluador.EquipoID);                    
+                    }
                 }
             }
         }
@@ -46,11 +54,16 @@ namespace ProyectoCalidad.WebUI.Models
 
         public System.Threading.Tasks.Task JoinGroup(string grupo)
         {
+            if (!EsEvaluadorDeSala(Context.User.Identity.GetUserId(), grupo))
+                return Task.FromResult(0);
             return Groups.Add(Context.ConnectionId, grupo);
         }
         public void SendMessageToGroup(string userName, string message, string time, int roomID, string usuarioID)
         {
-            
+            usuarioID = Context.User.Identity.GetUserId(); // the sender is the signed-in user, whatever name and id the client sends
+            userName = ConnC.Users.Find(usuarioID).NombreApellido;
+            if (!EsEvaluadorDeSala(usuarioID, roomID.ToString()))
+                return;
             string UserImg = GetUserImage(userName);
 
             ProyectoCalidad.Domain.Entities.Messages mensaje = new ProyectoCalidad.Domain.Entities.Messages();
@@ -69,7 +82,7 @@ namespace ProyectoCalidad.WebUI.Models
                 throw;
             }
 
-            CurrentMessage.Add(new Messages { UserName = userName, Message = message, Grupo = roomID.ToString() });
+            AddMessageinCache(userName, message, time, UserImg, roomID);
 
             //Getting the group name of the room the message is sent from
             String groupName = roomID.ToString();
@@ -80,15 +93,26 @@ namespace ProyectoCalidad.WebUI.Models
 
         private void AddAllMessageinCache(string userName, string message, string time, string UserImg)
         {
-            CurrentMessage.Add(new Messages { UserName = userName, Message = message, Time = time, UserImage = UserImg });
-            if (CurrentMessage.Count > 100)
-                CurrentMessage.RemoveAt(0);
+            lock (CurrentMessage)
+            {
+                CurrentMessage.Add(new Messages { UserName = userName, Message = message, Time = time, UserImage = UserImg });
+                if (CurrentMessage.Count > 100)
+                    CurrentMessage.RemoveAt(0);
+            }
         }
         private void AddMessageinCache(string userName, string message, string time, string UserImg, int roomID)
         {
-            CurrentMessage.Add(new Messages { UserName = userName, Message = message, Time = time, UserImage = UserImg, Grupo = roomID.ToString() });
-            if (CurrentMessage.Count > 100)
-                CurrentMessage.RemoveAt(0);
+            lock (CurrentMessage)
+            {
+                CurrentMessage.Add(new Messages { UserName = userName, Message = message, Time = time, UserImage = UserImg, Grupo = roomID.ToString() });
+                if (CurrentMessage.Count > 100)
+                    CurrentMessage.RemoveAt(0);
+            }
+        }
+        private bool EsEvaluadorDeSala(string usuarioID, string roomID)
+        {
+            // only the evaluators assigned to the team enter its room
+            return ConnC.EvaluadorPremio.Any(x => x.UsuarioID == usuarioID && x.EquipoID.ToString() == roomID);
         }
         public string GetUserImage(string username)
         {
@@ -109,10 +133,11 @@ namespace ProyectoCalidad.WebUI.Models
         }
         public override Task OnDisconnected(bool stopCalled)
         {
-            var item = ConnectedUsers.FirstOrDefault(x => x.ConnectionId == Context.ConnectionId);
+            UsuarioChat item;
+            lock (ConnectedUsers) item = ConnectedUsers.FirstOrDefault(x => x.ConnectionId == Context.ConnectionId);
             if (item != null)
             {
-                ConnectedUsers.Remove(item);
+                lock (ConnectedUsers) ConnectedUsers.Remove(item);
 
                 var id = Context.ConnectionId;
                 Clients.All.onUserDisconnected(id, item.UserName);

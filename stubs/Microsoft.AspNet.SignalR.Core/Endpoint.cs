@@ -158,7 +158,7 @@ namespace Microsoft.AspNet.SignalR
         {
             var clientes = new Clientes(tipo.Name, id);
             var hub = (Hub)Activator.CreateInstance(tipo);
-            hub.Context = new HubCallerContext(id);
+            hub.Context = new HubCallerContext(id, HttpContext.Current.User);
             hub.Clients = clientes;
             hub.Groups = clientes;
             var resultado = llamada(hub);

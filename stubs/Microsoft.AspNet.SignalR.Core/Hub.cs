@@ -3,14 +3,16 @@ using System;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
+using System.Security.Principal;
 using System.Threading.Tasks;
 
 namespace Microsoft.AspNet.SignalR
 {
     public class HubCallerContext
     {
-        public HubCallerContext(string connectionId) { ConnectionId = connectionId; }
+        public HubCallerContext(string connectionId, IPrincipal user) { ConnectionId = connectionId; User = user; }
         public string ConnectionId { get; private set; }
+        public IPrincipal User { get; private set; }
     }
 
     public interface IHubCallerConnectionContext<T>
