@@ -34,14 +34,18 @@ namespace ProyectoCalidad.Tests
                 var yo = i;
                 hub.On<string, string, string, string, string, string, int>("onNewUserConnectedToGroup", (cid, usuario, img, hora, room, t, equipo) => recibidos.Enqueue(yo + " ve a " + usuario));
                 hub.On<string, string, string, string>("getMessages", (usuario, texto, hora, img) => recibidos.Enqueue(yo + " lee " + texto));
+                hub.On<string, string>("onUserDisconnected", (cid, usuario) => recibidos.Enqueue(yo + " ve salir a " + usuario));
                 conexiones[i].Start(new LongPollingTransport()).Wait();
                 hub.Invoke("Connect", "Evaluador " + i, salas[i].ToString(), id).Wait();
             }
             hubs[0].Invoke("JoinGroup", salas[2].ToString()).Wait();
-            hubs[0].Invoke("SendMessageToGroup", "Evaluador 1", "hola equipo", "10:00", sala, ids[1]).Wait();
             hubs[2].Invoke("SendMessageToGroup", "Evaluador 2", "hola B", "10:01", salas[2], "x").Wait();
-            for (int n = 0; n < 50 && !(recibidos.Contains("1 lee hola equipo") && recibidos.Contains("2 lee hola B")); n++) System.Threading.Thread.Sleep(200);
+            hubs[0].Invoke("SendMessageToGroup", "Evaluador 1", "hola equipo", "10:00", sala, ids[1]).Wait();
+            for (int n = 0; n < 50 && !(recibidos.Contains("0 lee hola equipo") && recibidos.Contains("1 lee hola equipo") && recibidos.Contains("2 lee hola B")); n++) System.Threading.Thread.Sleep(200);
+            conexiones[0].Stop();
+            for (int n = 0; n < 50 && !recibidos.Contains("1 ve salir a " + nombres[0]); n++) System.Threading.Thread.Sleep(200);
             foreach (var c in conexiones) c.Stop();
+            Assert.Contains("1 ve salir a " + nombres[0], recibidos);
             Assert.Contains("0 ve a " + nombres[1], recibidos);
             Assert.Contains("1 lee hola equipo", recibidos);
             Assert.Contains("2 lee hola B", recibidos);
