@@ -221,6 +221,10 @@ namespace ProyectoCalidad.WebUI.Controllers
         public ActionResult SignOut(int id)
         {
             var db = new EFDbContext();
+            if (Session["ChatUserID"] == null) // ya salio de la sala (p. ej. al recargar la pagina)
+            {
+                return View("Index");
+            }
             string usuarioid = Session["ChatUserID"].ToString();
 
             //REMOVE THE USER FROM THE CHATUSER TABLE

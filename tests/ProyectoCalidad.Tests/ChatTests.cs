@@ -27,7 +27,12 @@ namespace ProyectoCalidad.Tests
                 var id = ids[i] = c.Sesion("EVALUADOR-EXTERNO");
                 Sitio.Escalar("INSERT INTO dbo.\"EvaluadorPremios\" (\"UsuarioID\", \"PremioID\", \"EquipoID\", \"EquipoEvaluadorID\", \"IsActive\", \"IsManager\", \"IsNew\") VALUES (@p0, @p1, @p2, 0, true, false, false)", id, premio, salas[i]);
                 Assert.Contains("Equipo chat", c.Get("Chat/Index/" + salas[i]));
-                if (i == 0) Assert.DoesNotContain("Sala: Equipo chat B", c.Get("Chat/Index/" + salas[2]));
+                if (i == 0)
+                {
+                    Assert.DoesNotContain("Sala: Equipo chat B", c.Get("Chat/Index/" + salas[2]));
+                    c.Get("Chat/SignOut/" + sala);
+                    Assert.Contains("Ha salido de la sala", c.Get("Chat/SignOut/" + sala));
+                }
                 nombres[i] = (string)Sitio.Escalar("SELECT \"Nombre\" || ' ' || \"Apellido\" FROM dbo.\"AspNetUsers\" WHERE \"Id\" = @p0", id);
                 conexiones[i] = new HubConnection(Sitio.Url) { CookieContainer = cookies };
                 var hub = hubs[i] = conexiones[i].CreateHubProxy("ChatHub");
