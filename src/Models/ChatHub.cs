@@ -47,6 +47,7 @@ namespace ProyectoCalidad.WebUI.Models
         }
         public void SendMessageToAll(string userName, string message, string time)
         {
+            userName = ConnC.Users.Find(Context.User.Identity.GetUserId()).NombreApellido; // the sender is the signed-in user
             string UserImg = GetUserImage(userName);
             AddAllMessageinCache(userName, message, time, UserImg);            
             Clients.All.messageReceived(userName, message, time, UserImg);
