@@ -104,6 +104,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 .Where(x => x.PremioID == id)
                 .OrderBy(a => a.InstitucionNombre)
                 .ToList();
+            institucionPostulantes.RemoveAll(x => equiposAsociados.Contains(x.InstitucionPostulanteID));
 
             // Obtiene la lista de equipos activos
             List<Equipos> equipos = EquipoRepository.Equipos.Where(x => x.Estado == true).ToList();
@@ -179,9 +180,9 @@ namespace ProyectoCalidad.WebUI.Controllers
             var postulantesSeleccionados = new HashSet<int>(ListaPostulantes ?? new int[0]);
             var idsEquipoEvaluador = EquipoEvaluadorRepository.EquipoEvaluador
                 .Where(x => x.PremioID == model.PremioID)
-                .Where(x => x.EquipoID == model.EquipoID)
+                .Where(x => x.EquipoID == model.EquipoID && x.Estado == true)
                 .ToList();
-            var postulantes = InstitucionPostulanteRepository.InstitucionPostulantes.OrderBy(a => a.InstitucionNombre);
+            var postulantes = InstitucionPostulanteRepository.InstitucionPostulantes.Where(x => x.Estado == "POSTULANDO").OrderBy(a => a.InstitucionNombre);
 
             List<int> postulantesNuevos = new List<int>();
             List<int> equiposExistentesIDAEliminar = new List<int>();
@@ -263,13 +264,13 @@ namespace ProyectoCalidad.WebUI.Controllers
         {
             var usuarioActual = User.Identity.GetUserId();
             ApplicationUser user = UsuarioRespository.GetUsuariosById(usuarioActual);
-            var usuarioPremio = EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id);
+            var usuarioPremio = EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id && x.PremioID == premioID);
             if (usuarioPremio == null)
             {
                 return false;
             }
 
-            var equipo = EquipoEvaluadorRepository.EquipoEvaluador.FirstOrDefault(x => x.InstitucionPostulanteID == id && x.PremioID == premioID && x.Estado == true);
+            var equipo = EquipoEvaluadorRepository.EquipoEvaluador.FirstOrDefault(x => x.InstitucionPostulanteID == id && x.PremioID == premioID && x.Estado == true && x.EquipoID == usuarioPremio.EquipoID);
             if (equipo == null)
             {
                 return false;
@@ -319,13 +320,13 @@ namespace ProyectoCalidad.WebUI.Controllers
         {
             var usuarioActual = User.Identity.GetUserId();
             ApplicationUser user = UsuarioRespository.GetUsuariosById(usuarioActual);
-            var usuarioPremio = EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id);
+            var usuarioPremio = EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id && x.PremioID == premioID);
             if (usuarioPremio == null)
             {
                 return false;
             }
 
-            var equipo = EquipoEvaluadorRepository.EquipoEvaluador.FirstOrDefault(x => x.InstitucionPostulanteID == id && x.PremioID == premioID && x.Estado == true);
+            var equipo = EquipoEvaluadorRepository.EquipoEvaluador.FirstOrDefault(x => x.InstitucionPostulanteID == id && x.PremioID == premioID && x.Estado == true && x.EquipoID == usuarioPremio.EquipoID);
             if (equipo == null)
             {
                 return false;
@@ -373,7 +374,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         }
 
         [HttpPost]
-        [AllowAnonymous]
+        [Authorize]
         public ActionResult GetEquipoEvaluadorInfo(int EquipoEvaluadorID, int evaluadorID)
         {
             var redirect = "error";

@@ -164,7 +164,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             return true;
         }
         [HttpGet]
-        [AllowAnonymous ] 
+        [Authorize]
         public ActionResult GetEvaluadorInfo(int id)
         {
             var item = JsonConvert.SerializeObject(EvaluadorPremioRepository.GetEvaluadorPremioById(id), Formatting.Indented,
@@ -513,7 +513,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 return RedirectToAction("EditarEvaluador", new { eID = EvaluadorPremio.EvaluadorPremioID,mensaje="Equipo sin memoria",texto= "El equipo debe tener por lo menos 1 memoria asiganda para la asignación de evaluadores",tipo="warning" });
             } 
            List<string> ips = new List<string>();
-            foreach (var equipoE in equipoEvaluadors)
+            foreach (var equipoE in equipoEvaluadors.Where(x => x.InstitucionPostulanteID > 0))
             {
                 var ip = InstitucionPostulanteRepository.GetInstitucionPostulanteById(equipoE.InstitucionPostulanteID);
                 ips.Add(ip.InstitucionNombre);

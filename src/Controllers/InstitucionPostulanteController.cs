@@ -280,7 +280,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                     if (!user.Aspirante)
                     {
                         var evaluador = EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == userID);
-                        var equipoEvaluador = EquipoEvaluadorRepopsitory.GetEquipoEvaluadorById(evaluador.EquipoEvaluadorID);
+                        var equipoEvaluador = evaluador == null ? null : EquipoEvaluadorRepopsitory.GetEquipoEvaluadorById(evaluador.EquipoEvaluadorID);
                         if (equipoEvaluador == null)
                         {
                             ViewBag.sinequipo = "sinequipo";
@@ -407,6 +407,10 @@ namespace ProyectoCalidad.WebUI.Controllers
             {
                 var queryInstitucionPostulante = postulantesRepository.InstitucionPostulantes.FirstOrDefault(x => x
                 .InstitucionPostulanteID == InstitucionPostulanteID && (premioID == null || x.PremioID == premioID));
+                if (queryInstitucionPostulante == null)
+                {
+                    return View("NoExiste");
+                }
                 var postulantes = PostulanteRepository.PostulantesByPremioIdAndInstitucionId(premioID, queryInstitucionPostulante.InstitucionID).ToList();
                 if (postulantes.Any())
                 {
@@ -958,6 +962,9 @@ namespace ProyectoCalidad.WebUI.Controllers
             return View(Comentarios);
         }
 
+        [ValidateAntiForgeryToken]
+        [Authorize]
+        [HttpPost]
         public ActionResult CambiarEstado(int InstitucionPostulanteID, string estado, int? premioID)
         {
             var currentUserId = User.Identity.GetUserId();

@@ -156,13 +156,15 @@ namespace ProyectoCalidad.WebUI.Controllers
 
                 }
 
-            var instPostulanteEditada = InstitucionPostulanteRepository.InstitucionPostulantes.FirstOrDefault(x => x.InstitucionID == organismo.OrganismoID);
+            ProvinciaDropDownList(organismo.ProvinciaID);
+            MunicipioDropDownList(organismo.MunicipioId);
+            DireccionRegionalDropDownList(organismo.DireccionRegionalID);
+            SRSDropDownList(organismo.SRSID);
+            DPSDropDownList(organismo.DPSID);
 
+            ViewBag.editarTitle = "Formulario para editar la institución";
 
-
-            TempData["mensaje"] = "guardado";
-
-            return RedirectToAction("Perfil", "InstitucionPostulante", new { InstitucionPostulanteID = instPostulanteEditada.InstitucionPostulanteID, premioID = instPostulanteEditada.PremioID, mensaje = "edicionCompleta" });
+            return View("EditarOrganismo", organismo);
 
 
 

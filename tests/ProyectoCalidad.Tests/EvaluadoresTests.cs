@@ -104,10 +104,12 @@ namespace ProyectoCalidad.Tests
             c.Sesion("ADMIN");
             Assert.Contains(nombre, c.Get("Evaluador/EvaluadoresSinAginacion/" + D.Premio));
             Assert.Contains("PNC Equipo", c.Get("Evaluador/EditarEvaluador?eID=" + ep));
+            var sinMemoria = Asignar(equipo, 0);
 
             var r = c.Post("Evaluador/EditarEvaluador", "EvaluadorPremio.EvaluadorPremioID", ep.ToString(), "EvaluadorPremio.UsuarioID", usuario,
                 "EvaluadorPremio.EquipoEvaluadorID", asignacion.ToString(), "EvaluadorPremio.IsActive", "True", "premioID", D.Premio.ToString(),
                 "EvaluadorPremio.EquipoID", equipo.ToString(), "IsManager", "true");
+            Sitio.Escalar("DELETE FROM dbo.\"EquipoEvaluadors\" WHERE \"EquipoEvaluadorID\" = @p0", sinMemoria);
             Assert.Equal("/Evaluador/Index/" + D.Premio, r.RequestMessage.RequestUri.AbsolutePath);
             Assert.Contains(nombre, Texto(r));
             Assert.Equal(1L, Contar("SELECT count(*) FROM dbo.\"EvaluadorPremios\" WHERE \"EvaluadorPremioID\" = @p0 AND \"EquipoID\" = @p1 AND \"IsManager\"", ep, equipo));
@@ -169,9 +171,15 @@ namespace ProyectoCalidad.Tests
             var r = c.Post("EquipoEvaluador/EditarEquipoEvaluador", "EquipoID", equipo.ToString(), "PremioID", D.Premio.ToString(), "ListaPostulantes", ips[0].ToString(), "ListaPostulantes", ips[1].ToString());
             Assert.Equal("/EquipoEvaluador/Index/" + D.Premio, r.RequestMessage.RequestUri.AbsolutePath);
             Assert.Contains(memorias[1], Texto(r));
+            Assert.DoesNotContain(memorias[1], c.Get("EquipoEvaluador/CrearEquipoEvaluador/" + D.Premio));
             var editar = c.Get("EquipoEvaluador/EditarEquipoEvaluador/" + equipo + "?premioID=" + D.Premio);
             Assert.Contains("value=\"" + equipo + "\" selected", editar);
             Assert.Contains("value=\"" + ips[1] + "\" checked", editar);
+            const string estado = "UPDATE dbo.\"InstitucionPostulantes\" SET \"Estado\" = @p1 WHERE \"InstitucionPostulanteID\" = @p0";
+            Sitio.Escalar(estado, ips[1], "DELIBERACIÓN");
+            c.Post("EquipoEvaluador/EditarEquipoEvaluador", "EquipoID", equipo.ToString(), "PremioID", D.Premio.ToString(), "ListaPostulantes", ips[0].ToString());
+            Assert.Equal(2L, Contar("SELECT count(*) FROM dbo.\"EquipoEvaluadors\" WHERE \"EquipoID\" = @p0", equipo));
+            Sitio.Escalar(estado, ips[1], "POSTULANDO");
             c.Post("EquipoEvaluador/EditarEquipoEvaluador", "EquipoID", equipo.ToString(), "PremioID", D.Premio.ToString(), "ListaPostulantes", ips[0].ToString());
             Assert.Equal(1L, Contar("SELECT count(*) FROM dbo.\"EquipoEvaluadors\" WHERE \"EquipoID\" = @p0", equipo));
 
@@ -184,6 +192,8 @@ namespace ProyectoCalidad.Tests
             r = c.GetAsync("EquipoEvaluador/CambiarEstado/" + asignacion).Result;
             Assert.Equal("/EquipoEvaluador/Index/" + D.Premio, r.RequestMessage.RequestUri.AbsolutePath);
             Assert.DoesNotContain(memorias[0], Texto(r));
+            c.Post("EquipoEvaluador/EditarEquipoEvaluador", "EquipoID", equipo.ToString(), "PremioID", D.Premio.ToString(), "ListaPostulantes", ips[0].ToString());
+            Assert.Equal(1L, Contar("SELECT count(*) FROM dbo.\"EquipoEvaluadors\" WHERE \"EquipoID\" = @p0 AND \"Estado\"", equipo));
         }
 
         [Fact]
@@ -204,6 +214,9 @@ namespace ProyectoCalidad.Tests
             }
             const string estado = "SELECT coalesce(e.\"AprobacionVisita\", '-') || '/' || coalesce(e.\"FormularioVisita\", '-') || '/' || i.\"Estado\" FROM dbo.\"EquipoEvaluadors\" e JOIN dbo.\"InstitucionPostulantes\" i ON i.\"InstitucionPostulanteID\" = e.\"InstitucionPostulanteID\" WHERE e.\"InstitucionPostulanteID\" = @p0";
             var consensuar = "EquipoEvaluador/Consensuar/{0}?premioID=" + D.Premio;
+            var otro = Sitio.Cliente();
+            Evaluador(otro.Sesion("EVALUADOR-EXTERNO"), Equipo("PNC Equipo " + Nuevo()));
+            Assert.Equal("False", otro.Get(string.Format(consensuar, alta)));
 
             Assert.Equal("True", c.Get(string.Format(consensuar, alta)));
             Assert.Equal("COMPLETO/-/POSTULANDO", Sitio.Escalar(estado, alta));
@@ -215,6 +228,8 @@ namespace ProyectoCalidad.Tests
 
             Assert.Equal("True", c.Get("EquipoEvaluador/RevertirConsensuar/" + baja + "?premioID=" + D.Premio));
             Assert.Equal("-/-/POSTULANDO", Sitio.Escalar(estado, baja));
+            Assert.Equal("False", otro.Get("EquipoEvaluador/RevertirConsensuar/" + alta + "?premioID=" + D.Premio));
+            Assert.Equal("COMPLETO/COMPLETO/DELIBERACIÓN", Sitio.Escalar(estado, alta));
         }
 
         [Fact]
@@ -248,12 +263,14 @@ namespace ProyectoCalidad.Tests
             var usuario = Sitio.Cliente().Sesion("EVALUADOR-EXTERNO");
             var ep = Evaluador(usuario, equipo, asignacion);
             var anonimo = Sitio.Cliente();
-            Assert.Contains("\\\"EquipoEvaluadorID\\\": " + asignacion, anonimo.Get("Evaluador/GetEvaluadorInfo/" + ep));
+            Assert.DoesNotContain("EquipoEvaluadorID", anonimo.Get("Evaluador/GetEvaluadorInfo/" + ep));
             var organismo = (string)Sitio.Escalar("SELECT \"Nombre\" FROM dbo.\"Organismoes\" WHERE \"OrganismoID\" = @p0", D.Organismo);
-            Assert.Contains(organismo, Texto(anonimo.Post("EquipoEvaluador/GetEquipoEvaluadorInfo", "EquipoEvaluadorID", asignacion.ToString(), "evaluadorID", ep.ToString())));
+            Assert.DoesNotContain(organismo, Texto(anonimo.Post("EquipoEvaluador/GetEquipoEvaluadorInfo", "EquipoEvaluadorID", asignacion.ToString(), "evaluadorID", ep.ToString())));
 
             var c = Sitio.Cliente();
             c.Sesion("ADMIN");
+            Assert.Contains("\\\"EquipoEvaluadorID\\\": " + asignacion, c.Get("Evaluador/GetEvaluadorInfo/" + ep));
+            Assert.Contains(organismo, Texto(c.Post("EquipoEvaluador/GetEquipoEvaluadorInfo", "EquipoEvaluadorID", asignacion.ToString(), "evaluadorID", ep.ToString())));
             var r = c.Post("EquipoEvaluador/GetEquipoEvaluadorInfo", "EquipoEvaluadorID", "0", "evaluadorID", ep.ToString());
             Assert.Equal("/Evaluador/EditarEvaluador", r.RequestMessage.RequestUri.AbsolutePath);
             Assert.Contains("No se pudo encontrar un EquipoEvaluador con el ID: 0", Texto(r));

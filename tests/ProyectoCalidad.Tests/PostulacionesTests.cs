@@ -65,6 +65,9 @@ namespace ProyectoCalidad.Tests
             var pagina = c.Get("Home/Index?PremioID=" + PremioID);
             Assert.Contains(nombre, pagina);
             Assert.Contains("210.00", pagina);
+            var externo = Sitio.Cliente();
+            var sinPremio = externo.Sesion("EVALUADOR-EXTERNO");
+            Assert.Contains("no tiene un equipo evaluador asignado", externo.Get("InstitucionPostulante/IndexPIMP?userID=" + sinPremio));
         }
 
         [Fact]
@@ -106,7 +109,9 @@ namespace ProyectoCalidad.Tests
             var perfil = "InstitucionPostulante/Perfil?InstitucionPostulanteID=" + ip + "&premioID=" + PremioID;
             c.Get("InstitucionPostulante/AceptarMemoria?InstitucionPostulanteID=" + ip + "&premioID=" + PremioID);
             Assert.Equal("POSTULANDO|", Estado(ip));
-            c.Get("InstitucionPostulante/CambiarEstado?InstitucionPostulanteID=" + ip + "&premioID=" + PremioID + "&estado=DELIBERACIÓN");
+            c.Get("InstitucionPostulante/CambiarEstado?InstitucionPostulanteID=" + ip + "&premioID=" + PremioID + "&estado=CERRADO");
+            Assert.Equal("POSTULANDO|", Estado(ip));
+            c.Enviar(perfil, "InstitucionPostulante/CambiarEstado", "InstitucionPostulanteID", ip.ToString(), "premioID", PremioID.ToString(), "estado", "DELIBERACIÓN");
             Assert.Equal("DELIBERACIÓN|", Estado(ip));
             c.Enviar(perfil, "InstitucionPostulante/RechazarMemoria", "InstitucionPostulanteID", ip.ToString(), "premioID", PremioID.ToString(), "motivo", "Memoria incompleta");
             Assert.Equal("MEMORIA-RECHAZADA|Memoria incompleta", Estado(ip));
@@ -128,6 +133,7 @@ namespace ProyectoCalidad.Tests
             Assert.Equal("%PDF historico", c.Get("InstitucionPostulante/VerHistorico" + consulta));
             Assert.Equal("%PDF informe", c.Get("InstitucionPostulante/DescargarInformeRetorno" + consulta));
             Assert.Equal("%PDF final", c.Get("InstitucionPostulante/VerinformeRetornoFinal" + consulta));
+            Assert.Contains("<h2>No existe</h2>", c.Get("InstitucionPostulante/VerCompromisoPostulacion?InstitucionPostulanteID=" + int.MaxValue));
         }
 
         [Fact]

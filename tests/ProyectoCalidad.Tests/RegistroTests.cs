@@ -67,6 +67,9 @@ namespace ProyectoCalidad.Tests
                 "FuncionarioNombre", "Ana " + n, "FuncionarioApellido", "Paz", "FuncionarioCargo", "Directora");
             Assert.Contains("Editado " + n, r.Content.ReadAsStringAsync().Result);
             Assert.Equal(municipio + "|Ana " + n, Sitio.Escalar("SELECT o.\"MunicipioId\" || '|' || f.\"Nombre\" FROM dbo.\"Organismoes\" o JOIN dbo.\"Funcionarios\" f USING (\"FuncionarioID\") WHERE o.\"OrganismoID\" = @p0", org));
+            r = c.Post("Organismo/EditarOrganismo", "OrganismoID", org.ToString(), "Nombre", "Sin guardar " + n, "RNC", "RNC" + n, "ClasificacionSecotrSaludID", "Hospital");
+            Assert.Contains("value=\"Hospital\"", r.Content.ReadAsStringAsync().Result);
+            Assert.Equal("Editado " + n, Sitio.Escalar("SELECT \"Nombre\" FROM dbo.\"Organismoes\" WHERE \"OrganismoID\" = @p0", org));
 
             r = c.Post("Organismo/EditarOrganismo", "OrganismoID", otro.ToString(), "Nombre", "Otro " + n, "RNC", "RNC" + n);
             Assert.Contains("Account/Register", r.RequestMessage.RequestUri.ToString());
