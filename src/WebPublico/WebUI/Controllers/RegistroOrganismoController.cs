@@ -162,7 +162,7 @@ namespace WebPublico.WebUI.Controllers
                     return RedirectToAction("Register", "Account", new { identificador = "postulante" });
                 }
 
-                // The form does not carry the state nor the user who registered the institution
+                // El formulario no trae el estado ni el usuario que registró la institución
                 Organismo organismoGuardado = InstitucionPublicaRepository.GetInstitucionById(organismo.OrganismoID) ?? organismo;
                 organismo.Estado = organismoGuardado.Estado;
                 organismo.UsuarioID = organismoGuardado.UsuarioID;
