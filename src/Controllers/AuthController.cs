@@ -62,7 +62,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             {
                 var presenceData = new PusherServer.PresenceChannelData
                 {
-                    user_id = user.ConnectionId.ToString(),
+                    user_id = user.ConnectionId,
                     user_info = new
                     {
                         name = user.ConnectionId,

@@ -124,7 +124,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 u.UserName = loggedInUser.UserName;
                 u.LoginTime = System.DateTime.Now.ToShortDateString();
                 u.RoomID = id.ToString();
-                u.UserImage = ((ApplicationUser)loggedInUser).Imagen;
+                u.UserImage = loggedInUser.Imagen;
                 db.UsuarioChat.Add(u);
                 db.SaveChanges();
             }
