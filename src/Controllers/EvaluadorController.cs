@@ -41,13 +41,13 @@ namespace ProyectoCalidad.WebUI.Controllers
         private IGuiaPostulantePuntuacionRepository GuiaPostulantePuntuacionRepository;
         private IGuiaPostulantesRepository GuiaPostulanteRepository;
         private readonly IEquiposRepository _equipos;
-        public EvaluadorController(IUsuariosRepository usuarioRepository, IEvaluadorPremioRepository evaluadorPremioRepository, IPremioRepository premioRepository, IEquiposRepository equipoRepository, IEquipoEvaluadorRepository equipoEvaluadorRepopsitory, IInstitucionPostulanteRepository institucionPostulanteRepository, ISubCriterioRepository subcriterioRepository, IGuiaPostulantesRepository guiaPostulanteRepository, IGuiaPostulantePuntuacionRepository guiaPostulantePuntuacionRepository, IEquiposRepository equipos)
+        public EvaluadorController(IUsuariosRepository usuarioRepository, IEvaluadorPremioRepository evaluadorPremioRepository, IPremioRepository premioRepository, IEquiposRepository equipoRepository, IEquipoEvaluadorRepository equipoEvaluadorRepository, IInstitucionPostulanteRepository institucionPostulanteRepository, ISubCriterioRepository subcriterioRepository, IGuiaPostulantesRepository guiaPostulanteRepository, IGuiaPostulantePuntuacionRepository guiaPostulantePuntuacionRepository, IEquiposRepository equipos)
         {
             UsuarioRepository = usuarioRepository;
             EvaluadorPremioRepository = evaluadorPremioRepository;
             PremioRepository = premioRepository;
             EquipoRepository = equipoRepository;
-            EquipoEvaluadorRepository = equipoEvaluadorRepopsitory;
+            EquipoEvaluadorRepository = equipoEvaluadorRepository;
             InstitucionPostulanteRepository = institucionPostulanteRepository;
             SubcriterioRepository = subcriterioRepository;
             GuiaPostulantePuntuacionRepository = guiaPostulantePuntuacionRepository;
@@ -101,15 +101,15 @@ namespace ProyectoCalidad.WebUI.Controllers
         public bool GenerarGuiaPuntuacion(int equipoID)
         { 
             var evaluadorespremio = EvaluadorPremioRepository.EvaluadoresPorPremio.Where(x=>x.EquipoID==equipoID).ToList();
-            var asiganciones =  EquipoEvaluadorRepository.EquipoEvaluador.Where(e => e.EquipoID == equipoID ).ToList();
-            foreach (var asigancion in asiganciones)
+            var asignaciones =  EquipoEvaluadorRepository.EquipoEvaluador.Where(e => e.EquipoID == equipoID ).ToList();
+            foreach (var asignacion in asignaciones)
             {
-                if(asiganciones == null) {
+                if(asignaciones == null) {
                     //error
                     return false;
                 }
                 //obtener institucionpostulante
-                var ip = InstitucionPostulanteRepository.GetInstitucionPostulanteById(asigancion.InstitucionPostulanteID);
+                var ip = InstitucionPostulanteRepository.GetInstitucionPostulanteById(asignacion.InstitucionPostulanteID);
                 if (ip == null)
                 {
                     //error
@@ -119,7 +119,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 if (guiaID == 0)
                     return false;
                 //obtener subcriterios
-                var query = GuiaPostulanteRepository.GuiaPostulantes.Where(x => x.InstitucionPostulanteID == asigancion.InstitucionPostulanteID && x.GuiaID == guiaID );
+                var query = GuiaPostulanteRepository.GuiaPostulantes.Where(x => x.InstitucionPostulanteID == asignacion.InstitucionPostulanteID && x.GuiaID == guiaID );
                 if (!query.Any())
                 {
                     continue;
@@ -179,10 +179,10 @@ namespace ProyectoCalidad.WebUI.Controllers
         { 
             // quitar de equipoevaluador
             var evaluador = EvaluadorPremioRepository.GetEvaluadorPremioById(id);
-            var equipevaluador = EquipoEvaluadorRepository.EquipoEvaluador.Where(x => x.PremioID == evaluador.PremioID).FirstOrDefault(a=>a.EquipoEvaluadorID==eeid);
-            if (equipevaluador != null)
+            var equipoEvaluador = EquipoEvaluadorRepository.EquipoEvaluador.Where(x => x.PremioID == evaluador.PremioID).FirstOrDefault(a=>a.EquipoEvaluadorID==eeid);
+            if (equipoEvaluador != null)
             {
-                if (evaluador.EquipoID == equipevaluador.EquipoID)
+                if (evaluador.EquipoID == equipoEvaluador.EquipoID)
                 {
                     
                     evaluador.EquipoID = null;
@@ -647,12 +647,12 @@ namespace ProyectoCalidad.WebUI.Controllers
                         emailBody = emailBody.Replace(match.Value, eNombre);
                         break;
                     case "[memorias]":
-                        string orgnization = "";
+                        string organization = "";
                         foreach (string s in org)
                         {
-                            orgnization += "<li>" + s + "</li>";
+                            organization += "<li>" + s + "</li>";
                         }
-                        emailBody = emailBody.Replace(match.Value, orgnization);
+                        emailBody = emailBody.Replace(match.Value, organization);
                         break;
                     case "[motivos]":
                         emailBody = emailBody.Replace(match.Value, motivo);
