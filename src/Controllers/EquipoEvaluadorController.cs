@@ -22,7 +22,7 @@ namespace ProyectoCalidad.WebUI.Controllers
     public class EquipoEvaluadorController : Controller
     {
         private readonly IEquipoEvaluadorRepository EquipoEvaluadorRepository;
-        private readonly IUsuariosRepository UsuarioRespository;
+        private readonly IUsuariosRepository UsuarioRepository;
         private readonly IPremioRepository PremioRepository;
         private readonly IInstitucionPostulanteRepository InstitucionPostulanteRepository;
         private readonly IEquiposRepository EquipoRepository;
@@ -34,11 +34,11 @@ namespace ProyectoCalidad.WebUI.Controllers
         List<sp_CalculoPuntuacion> Puntuacion = new List<sp_CalculoPuntuacion>();
         
 
-        public EquipoEvaluadorController(IEquipoEvaluadorRepository equipoEvaluadorRepository, IUsuariosRepository usuarioRespository, IPremioRepository premioRepository, IInstitucionPostulanteRepository institucionPostulanteRepository, IEquiposRepository equipoRepository, IEvaluadorPremioRepository evaluadorPremioRepository,
+        public EquipoEvaluadorController(IEquipoEvaluadorRepository equipoEvaluadorRepository, IUsuariosRepository usuarioRepository, IPremioRepository premioRepository, IInstitucionPostulanteRepository institucionPostulanteRepository, IEquiposRepository equipoRepository, IEvaluadorPremioRepository evaluadorPremioRepository,
             IGuiaPostulantePuntuacionRepository guiaPostulantePuntuacionRepository, IInstitucionPublicaRepository organismoRepository)
         {
             EquipoEvaluadorRepository = equipoEvaluadorRepository;
-            UsuarioRespository = usuarioRespository;
+            UsuarioRepository = usuarioRepository;
             PremioRepository = premioRepository;
             InstitucionPostulanteRepository = institucionPostulanteRepository;
             EquipoRepository = equipoRepository;
@@ -129,7 +129,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             // busca los elementos del equipo
             List<EquipoEvaluador> equipoEvaluadores = EquipoEvaluadorRepository.EquipoEvaluador.Where(x => x.EquipoID == id && x.Estado == true).ToList();
 
-            int[] equiposAsociados2 = equipoEvaluadores.Select(e => e.InstitucionPostulanteID).ToArray();
+            int[] institucionesDelEquipo = equipoEvaluadores.Select(e => e.InstitucionPostulanteID).ToArray();
 
             int[] institucionesOtrosEquipos = EquipoEvaluadorRepository.EquipoEvaluador.Where(x => x.EquipoID != id && x.Estado == true)
                                             .Select(x => x.InstitucionPostulanteID)
@@ -150,7 +150,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             EquiposListViewModel viewModel = new EquiposListViewModel
             {
                 Postulantes = institucionPostulantes,
-                InstitucionPostulanteID = equiposAsociados2,
+                InstitucionPostulanteID = institucionesDelEquipo,
                 EquipoDescripcion = equipoEvaluadores.First().Equipo.Descripcion,
                 EquipoID = equipoEvaluadores.First().EquipoID,
                 Estado = equipoEvaluadores.First().Estado,
@@ -263,7 +263,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         public bool Consensuar(int id, int premioID)
         {
             var usuarioActual = User.Identity.GetUserId();
-            ApplicationUser user = UsuarioRespository.GetUsuariosById(usuarioActual);
+            ApplicationUser user = UsuarioRepository.GetUsuariosById(usuarioActual);
             var usuarioPremio = EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id && x.PremioID == premioID);
             if (usuarioPremio == null)
             {
@@ -319,7 +319,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         public bool RevertirConsensuar(int id, int premioID)
         {
             var usuarioActual = User.Identity.GetUserId();
-            ApplicationUser user = UsuarioRespository.GetUsuariosById(usuarioActual);
+            ApplicationUser user = UsuarioRepository.GetUsuariosById(usuarioActual);
             var usuarioPremio = EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id && x.PremioID == premioID);
             if (usuarioPremio == null)
             {
@@ -410,12 +410,12 @@ namespace ProyectoCalidad.WebUI.Controllers
 
         private void PremiosActivosDropDownList(object PremioSeleccionado = null)
         {
-            var postulantes = from d in PremioRepository.Premio
+            var premios = from d in PremioRepository.Premio
                               where d.Estado == true
                               orderby d.Descripcion
                               select d;
 
-            ViewBag.PremioID = new SelectList(postulantes, "PremioID", "Descripcion", PremioSeleccionado);
+            ViewBag.PremioID = new SelectList(premios, "PremioID", "Descripcion", PremioSeleccionado);
         }
 
         private void InstitucionesPostulantesActivasDropDownList(object InstitucionPostulanteSeleccionada = null)
@@ -578,9 +578,9 @@ namespace ProyectoCalidad.WebUI.Controllers
             // En esta seccion del código se busca los valores de los que están entre corchetes, en la plantilla.
             foreach (Match match in rx.Matches(emailBody))
             {
-                string dummy;
+                string listaMemorias;
 
-                string dummy2;
+                string filasMiembros;
 
                 // De esta forma @match.Value tomaría el valor que está entre los corchetes que definimos en la plantilla.
                 switch (match.Value)
@@ -589,17 +589,17 @@ namespace ProyectoCalidad.WebUI.Controllers
                         emailBody = emailBody.Replace(match.Value, eNombre);
                         break;
                     case "[memorias]":
-                        dummy = "";
+                        listaMemorias = "";
                         foreach (string memorias in org)
                         {
-                            dummy = dummy + "<li>" + memorias + "</li>";
+                            listaMemorias = listaMemorias + "<li>" + memorias + "</li>";
                         }
-                        emailBody = emailBody.Replace(match.Value, dummy);
+                        emailBody = emailBody.Replace(match.Value, listaMemorias);
                         break;
 
 
                     case "[miembros]":
-                        dummy2 = "";
+                        filasMiembros = "";
                         foreach (EvaluadorPremio item in evaluadores)
                         {
                             string rol = "";
@@ -611,10 +611,10 @@ namespace ProyectoCalidad.WebUI.Controllers
                             {
                                 rol = "Evaluador";
                             }
-                            dummy2 = dummy2 + "<tr ><td style='width: 50 %; margin-bottom: 1rem; color: #212529; border: 1px solid #dee2e6;'>" + item.Usuario.NombreCompleto(item.Usuario.Nombre, item.Usuario.Apellido) + "</td>" +
+                            filasMiembros = filasMiembros + "<tr ><td style='width: 50 %; margin-bottom: 1rem; color: #212529; border: 1px solid #dee2e6;'>" + item.Usuario.NombreCompleto(item.Usuario.Nombre, item.Usuario.Apellido) + "</td>" +
                                 "<td style='width: 50 %; margin-bottom: 1rem; color: #212529; border: 1px solid #dee2e6;'>" + rol + "</tr>";
                         }
-                        emailBody = emailBody.Replace(match.Value, dummy2);
+                        emailBody = emailBody.Replace(match.Value, filasMiembros);
                         break;
                 }
             }
