@@ -25,7 +25,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         }
         public ActionResult Index(int Id)
         {
-            var postulantes = EquipoPostulanteRepository.EquipoEvaluador.Where(e => e.PremioID == Id).
+            var equipos = EquipoPostulanteRepository.EquipoEvaluador.Where(e => e.PremioID == Id).
                                   GroupBy(e => new { e.EquipoID, e.Equipo.Descripcion, e.Estado,e.PremioID}).
                                   Select(e => new EquipoEvaluadorViewModel(){
                                       EquipoID = e.Key.EquipoID,
@@ -36,7 +36,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                                   }).ToList();
             Premio premio = PremioRepository.GetPremioGetById(Id);
             ViewBag.Premio = premio;
-            return View(postulantes);
+            return View(equipos);
         }
 
         public ActionResult CrearEquipoPostulante(int id)
