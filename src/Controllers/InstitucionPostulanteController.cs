@@ -29,7 +29,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         private IEquipoEvaluadorRepository EquipoEvaluadorRepopsitory;
         private IGuiaPostulantesRepository GuiaPostulanteRepository;
         private ICriteriosRepository CriterioRepository;
-        private IInstitucionPostulante_EquipoEvaluadorRepository InsituInstitucionPostulante_EquipoEvaluadorRepository;
+        private IInstitucionPostulante_EquipoEvaluadorRepository InstitucionPostulante_EquipoEvaluadorRepository;
         private IEquiposRepository EquipoRepository;
         private IJuradoRepository JuradoRepository;
         private readonly IPremioGuiaRepository PremioGuiaRepository;
@@ -56,12 +56,12 @@ namespace ProyectoCalidad.WebUI.Controllers
             IPostulanteRepository postulanteRepository,
             IEvaluadorPremioRepository evaluadorPremioRepository,
             IEquipoEvaluadorRepository equipoEvaluadorRepopsitory,
-            IGuiaPostulantesRepository guuPostulantesRepository,
+            IGuiaPostulantesRepository guiaPostulantesRepository,
             ICriteriosRepository criterioRepository,
             IGuiaPostulantePuntuacionRepository guiaPostulantePuntuacionRepository,
             IEquiposRepository equipoRepository,
             IInstitucionPostulante_EquipoEvaluadorRepository 
-            insituInstitucionPostulante_EquipoEvaluadorRepository,
+            institucionPostulante_EquipoEvaluadorRepository,
             IPremioGuiaRepository premioGuiaRepository,
             IEquipoEvaluadorRepository equipoEvaluadorRepository,
             IPremioRepository premioRepository,
@@ -74,10 +74,10 @@ namespace ProyectoCalidad.WebUI.Controllers
             this.UsuarioRepository = UsuarioRepo;
             this.EvaluadorPremioRepository = evaluadorPremioRepository;
             this.EquipoEvaluadorRepopsitory = equipoEvaluadorRepopsitory;
-            this.GuiaPostulanteRepository = guuPostulantesRepository;
+            this.GuiaPostulanteRepository = guiaPostulantesRepository;
             this.GuiaPostulantePuntuacionRepository = guiaPostulantePuntuacionRepository;
             this.CriterioRepository = criterioRepository;
-            this.InsituInstitucionPostulante_EquipoEvaluadorRepository = insituInstitucionPostulante_EquipoEvaluadorRepository;
+            this.InstitucionPostulante_EquipoEvaluadorRepository = institucionPostulante_EquipoEvaluadorRepository;
             this.EquipoRepository = equipoRepository;
             this.JuradoRepository = juradoRepository;
             this.PremioGuiaRepository = premioGuiaRepository;
