@@ -140,9 +140,9 @@ namespace ProyectoCalidad.WebUI.Controllers
                         var PuntuacionTotal = new List<PuntuacionTotalPorInstitucion>();
                         foreach (var item in queryEquipoEvaluador)
                         {
-                            var GuiasAsignadas = postulantesRepository.InstitucionPostulantes.FirstOrDefault(x => x
+                            var institucionAsignada = postulantesRepository.InstitucionPostulantes.FirstOrDefault(x => x
                             .InstitucionPostulanteID == item.InstitucionPostulanteID);
-                            q.Add(GuiasAsignadas);
+                            q.Add(institucionAsignada);
                             PuntuacionesTotales(item.PremioID, item.InstitucionPostulanteID);
                             PuntuacionTotalPorInstitucion p = new PuntuacionTotalPorInstitucion()
                             {
@@ -162,9 +162,9 @@ namespace ProyectoCalidad.WebUI.Controllers
                 }
                 else if (user.Role == "JURADO" || user.Role == "SECRETARIA-JURADO")
                 {
-                    var PremioIDJurado = JuradoRepository.Jurado.OrderByDescending(x=>x.PremioID).FirstOrDefault(x => x.UsuarioId == user.Id);
+                    var jurado = JuradoRepository.Jurado.OrderByDescending(x=>x.PremioID).FirstOrDefault(x => x.UsuarioId == user.Id);
                     var secretaria = SecretariaRepository.GetSecretariaByUsuarioId(userID);
-                    if (PremioIDJurado != null && PremioIDJurado.Premio.TipoPremio.Siglas == siglas)
+                    if (jurado != null && jurado.Premio.TipoPremio.Siglas == siglas)
                     {
 
 
@@ -191,7 +191,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                         var seleccionadas = filtradas.Where(item => Asignadas.Any(a => a.InstitucionPostulanteID.Equals(item.InstitucionPostulanteID))).ToList();
                         var model = new InstitucionPostulanteModel
                         {
-                            Jurado = PremioIDJurado,
+                            Jurado = jurado,
                             Usuario = user,
                             InstitucionPostulantes = filtradas,
                             Selecionadas = seleccionadas,
@@ -230,7 +230,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                             }
                             var model = new InstitucionPostulanteModel
                             {
-                                Jurado = PremioIDJurado,
+                                Jurado = jurado,
                                 Usuario = user,
                                 InstitucionPostulantes = filtradas,
                                 Selecionadas = null
@@ -1355,7 +1355,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         private void CumpleCompromisoPostulacionEmail(Organismo org)
         {
             var message = "";
-            var v = "http://sgp.example/sgp/InstitucionPostulante/Perfil/" + org.Nombre;
+            var enlacePerfil = "http://sgp.example/sgp/InstitucionPostulante/Perfil/" + org.Nombre;
             var queryEmails = UsuarioRepository.Usuarios.Where(x => x.InstitucionPublicaID == org.OrganismoID).Select(x => x.Email);
             if (!queryEmails.Any())
             {
@@ -1399,7 +1399,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         private void NoCumpleCompromisoPostulacionEmail(Organismo org, string motivo)
         {
             var queryEmails = UsuarioRepository.Usuarios.Where(x => x.InstitucionPublicaID == org.OrganismoID);
-            string v = "";
+            string message = "";
             var text = new StreamReader(Request.PhysicalApplicationPath + "Content\\EmailTemplates\\PIMP-Aceptada-Postulacion.html").ReadToEnd();
             var emailBody = replaceTextInEmailTemplate(text, org, motivo);
             string body = String.Format("Señores {0}, Hemos determinado que su compromiso de postulación <strong>no cumple</strong> con los requisitos establecidos, por lo que deberá aplicar las correcciones señaladas y remitirlo antes de concluir el plazo establecido. <br /> MOTIVOS: {1}", org.Nombre, motivo);
@@ -1413,13 +1413,13 @@ namespace ProyectoCalidad.WebUI.Controllers
                 try
                 {
                     mailer.Send();
-                    v = "Mensaje enviado al postulante";
+                    message = "Mensaje enviado al postulante";
                 }
                 catch (Exception ex)
                 {
-                    v = "Mensaje no enviado al postulante. Error:" + ex.Message;
+                    message = "Mensaje no enviado al postulante. Error:" + ex.Message;
                 }
-                TempData["MensajeEmail"] = v;
+                TempData["MensajeEmail"] = message;
             }
             mailer.ToEmail = org.Email;
             mailer.Subject = "SGP - Compromiso Postulación";
@@ -1428,19 +1428,19 @@ namespace ProyectoCalidad.WebUI.Controllers
             try
             {
                 mailer.Send();
-                v = "Mensaje enviado al postulante";
+                message = "Mensaje enviado al postulante";
             }
             catch (Exception ex)
             {
-                v = "Mensaje no enviado al postulante. Error:" + ex.Message;
+                message = "Mensaje no enviado al postulante. Error:" + ex.Message;
             }
-            TempData["MensajeEmail"] = v;
+            TempData["MensajeEmail"] = message;
         }
 
         private void RechazarMemoriaEmail(Organismo org)
         {
             var queryEmails = UsuarioRepository.Usuarios.Where(x => x.InstitucionPublicaID == org.OrganismoID);
-            string v = "";
+            string message = "";
             var body = String.Format("Señores {0}, hemos determinado que la memoria de postulación <strong>no cumple</strong> con los requisitos establecidos, por lo que deberá aplicar las correcciones señaladas y remitirlo antes de concluir el plazo fijado. <br /> MOTIVOS: {1}", org.Nombre, ViewBag.motivo);
             var mailer = new GMailer();
             foreach (var item in queryEmails)
@@ -1452,13 +1452,13 @@ namespace ProyectoCalidad.WebUI.Controllers
                 try
                 {
                     mailer.Send();
-                    v = "Mensaje enviado al postulante";
+                    message = "Mensaje enviado al postulante";
                 }
                 catch (Exception ex)
                 {
-                    v = "Mensaje no enviado al postulante. Error:" + ex.Message;
+                    message = "Mensaje no enviado al postulante. Error:" + ex.Message;
                 }
-                TempData["MensajeEmail"] = v;
+                TempData["MensajeEmail"] = message;
             }
             mailer.ToEmail = org.Email;
             mailer.Subject = "Remisión de Memoria";
@@ -1467,19 +1467,19 @@ namespace ProyectoCalidad.WebUI.Controllers
             try
             {
                 mailer.Send();
-                v = "Mensaje enviado al postulante";
+                message = "Mensaje enviado al postulante";
             }
             catch (Exception ex)
             {
-                v = "Mensaje no enviado al postulante. Error:" + ex.Message;
+                message = "Mensaje no enviado al postulante. Error:" + ex.Message;
             }
-            TempData["MensajeEmail"] = v;
+            TempData["MensajeEmail"] = message;
         }
 
         private void AceptarMemoriaEmail(Organismo org, Premio p)
         {
             var queryEmails = UsuarioRepository.Usuarios.Where(x => x.InstitucionPublicaID == org.OrganismoID);
-            string v = "";
+            string message = "";
             var body = String.Format("<p>Señores {0}, hemos determinado que la memoria de postulación <strong> cumple con los requisitos establecidos,</strong> por lo que la organización inicia el proceso de postulación en la presente versión del {1}.</p><br/>", org.Nombre, p.Descripcion);
             var mailer = new GMailer();
             mailer.Subject = "SGP - Notificación";
@@ -1491,26 +1491,26 @@ namespace ProyectoCalidad.WebUI.Controllers
                 try
                 {
                     mailer.Send();
-                    v = "Mensaje enviado al postulante";
+                    message = "Mensaje enviado al postulante";
                 }
                 catch (Exception ex)
                 {
-                    v = "Mensaje no enviado al postulante. Error:" + ex.Message;
+                    message = "Mensaje no enviado al postulante. Error:" + ex.Message;
                 }
-                TempData["MensajeEmail"] = v;
+                TempData["MensajeEmail"] = message;
             }
             mailer.ToEmail = org.Email;
             mailer.Body = body;
             try
             {
                 mailer.Send();
-                v = "Mensaje enviado al postulante";
+                message = "Mensaje enviado al postulante";
             }
             catch (Exception ex)
             {
-                v = "Mensaje no enviado al postulante. Error:" + ex.Message;
+                message = "Mensaje no enviado al postulante. Error:" + ex.Message;
             }
-            TempData["MensajeEmail"] = v;
+            TempData["MensajeEmail"] = message;
         }
         string replaceTextInEmailTemplate(string emailBody, Organismo org)
         {
@@ -1530,7 +1530,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
         private void PuntuacionesTotales(int premioId, int institucionId)
         {
-            var foo = db.Database.SqlQuery<sp_CalculoPuntuacion>("sp_CalcularPuntuacion");
+            var consultaSinParametros = db.Database.SqlQuery<sp_CalculoPuntuacion>("sp_CalcularPuntuacion");
             var res1 = new NpgsqlParameter("@premioID", premioId);
             var res2 = new NpgsqlParameter("@institucionid", institucionId);
             result = db.Database.SqlQuery<sp_CalculoPuntuacion>("EXEC sp_CalcularPuntuacion @premioID, @institucionid", res1, res2).ToList();
@@ -1592,7 +1592,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         }
         void sp_CalculoPuntuacion(int premioId, int institucionId)
         {
-            var foo = db.Database.SqlQuery<sp_CalculoPuntuacion>("sp_CalculoPuntuacion");
+            var consultaSinParametros = db.Database.SqlQuery<sp_CalculoPuntuacion>("sp_CalculoPuntuacion");
             var res1 = new NpgsqlParameter("@premioID", premioId);
             var res2 = new NpgsqlParameter("@institucionid", institucionId);
             Puntuacion = db.Database.SqlQuery<sp_CalculoPuntuacion>("EXEC sp_CalcularPuntuacion @premioID, @institucionid", res1, res2).ToList();
