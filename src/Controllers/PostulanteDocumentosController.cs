@@ -11,15 +11,15 @@ namespace ProyectoCalidad.WebUI.Controllers
 {
     public class PostulanteDocumentosController : Controller
     {
-        private IPostulanteDocumentosRepository porstulanteDocumentosRepository;
+        private IPostulanteDocumentosRepository postulanteDocumentosRepository;
         private const int defaultPageSize = 10;
         public int PageSize = 4;
 
         #region constructors
 
-        public PostulanteDocumentosController(IPostulanteDocumentosRepository porstulanteDocumentosRepo)
+        public PostulanteDocumentosController(IPostulanteDocumentosRepository postulanteDocumentosRepo)
         {
-            porstulanteDocumentosRepository = porstulanteDocumentosRepo;
+            postulanteDocumentosRepository = postulanteDocumentosRepo;
         }
         #endregion
 
@@ -43,7 +43,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
             string userId = User.Identity.GetUserId();
 
-            var Resultados = (from r in porstulanteDocumentosRepository.PostulanteDocumentos.OrderByDescending(a => a.Documento)
+            var Resultados = (from r in postulanteDocumentosRepository.PostulanteDocumentos.OrderByDescending(a => a.Documento)
                               select r);
 
 
@@ -63,15 +63,15 @@ namespace ProyectoCalidad.WebUI.Controllers
         {
             // busca el registros por el id osea el principal
 
-            PostulanteDocumentos porstulanteDocumentos = porstulanteDocumentosRepository.PostulanteDocumentos
+            PostulanteDocumentos postulanteDocumentos = postulanteDocumentosRepository.PostulanteDocumentos
             .FirstOrDefault(p => p.PostulanteDocumentoID == porstulanteDocumentosID);
 
             ViewBag.FechaCreada = DateTime.Now.ToString();
             ViewBag.FechaModificada = DateTime.Now.ToString();
-            PoblarTipoDocumentoDropDownList(porstulanteDocumentos.TipoDocumentoID);
-            PoblarPostulantesDropDownList(porstulanteDocumentos.PostulanteID);
-            PoblarPremioDropDownList(porstulanteDocumentos.PremioID);
-            return View(porstulanteDocumentos);
+            PoblarTipoDocumentoDropDownList(postulanteDocumentos.TipoDocumentoID);
+            PoblarPostulantesDropDownList(postulanteDocumentos.PostulanteID);
+            PoblarPremioDropDownList(postulanteDocumentos.PremioID);
+            return View(postulanteDocumentos);
 
         }
 
@@ -88,7 +88,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 PoblarPremioDropDownList(postulanteDocumento.PremioID);
                 PoblarPremioDropDownList(postulanteDocumento.PremioID);
                 //guarda la actualizacion     
-                porstulanteDocumentosRepository.GuardarPostulanteDocumento(postulanteDocumento);
+                postulanteDocumentosRepository.GuardarPostulanteDocumento(postulanteDocumento);
                 TempData["message"] = string.Format("El {0} ha sido actualizado correctamente", postulanteDocumento.PostulanteDocumentoID);
                 return RedirectToAction("Index");
             }
@@ -121,7 +121,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         {
             if (ModelState.IsValid)
             {
-                porstulanteDocumentosRepository.InactivarPostulanteDocumento(postulanteDocumentoID);
+                postulanteDocumentosRepository.InactivarPostulanteDocumento(postulanteDocumentoID);
 
                 TempData["message"] = string.Format("El Estado {0} ha sido actualizada correctamente",
                     postulanteDocumentoID);
@@ -138,7 +138,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         #region DROPDOWNLIST
         private void PoblarTipoDocumentoDropDownList(object tipoDocumentoSeleccionado = null)
         {
-            var TipoDocumentosQuery = from a in porstulanteDocumentosRepository.TipoDocumento
+            var TipoDocumentosQuery = from a in postulanteDocumentosRepository.TipoDocumento
                                  .Where(e => e.Estado == true)
                                  .OrderBy(e => e.Descripcion)
                                       select a;
@@ -148,7 +148,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
         private void PoblarPostulantesDropDownList(object postulanteSeleccionado = null)
         {
-            var PostulantesQuery = from a in porstulanteDocumentosRepository.Postulantes
+            var PostulantesQuery = from a in postulanteDocumentosRepository.Postulantes
                                  .OrderBy(e => e.InstitucionPostulanteID)
                                    select a;
 
@@ -157,7 +157,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
         private void PoblarPremioDropDownList(object premioSeleccionado = null)
         {
-            var PremiosQuery = from a in porstulanteDocumentosRepository.Premio
+            var PremiosQuery = from a in postulanteDocumentosRepository.Premio
                                    .Where(e => e.Estado == true)
                                  .OrderBy(e => e.Descripcion)
                                select a;
