@@ -12,23 +12,23 @@ namespace ProyectoCalidad.WebUI.Controllers
     public class JuradoComentarioGeneralController : Controller
     {
         private readonly IJuradoComentarioGeneralRepository JuradoComentarioGeneralRepository;
-        private readonly IInstitucionPostulanteRepository InsitucionPostulanteRepository;
+        private readonly IInstitucionPostulanteRepository InstitucionPostulanteRepository;
         private readonly IPremioRepository PremioRepository;
         private readonly IJuradoRepository JuradoRepository;
-        private readonly IJuradoInstitucionRepository JuradpInstitucionRepository;
+        private readonly IJuradoInstitucionRepository JuradoInstitucionRepository;
         private readonly IUsuariosRepository UsuariosRepository;
 
         public JuradoComentarioGeneralController(IJuradoComentarioGeneralRepository juradoComentarioGeneralRepository,
-                                            IInstitucionPostulanteRepository InsitucionPostulanteRepository,
+                                            IInstitucionPostulanteRepository InstitucionPostulanteRepository,
                                             IPremioRepository PremioRepository, IJuradoRepository JuradoRepository,
-                                            IJuradoInstitucionRepository JuradpInstitucionRepository,
+                                            IJuradoInstitucionRepository JuradoInstitucionRepository,
                                             IUsuariosRepository UsuariosRepository)
         {
             JuradoComentarioGeneralRepository = juradoComentarioGeneralRepository;
-            this.InsitucionPostulanteRepository = InsitucionPostulanteRepository;
+            this.InstitucionPostulanteRepository = InstitucionPostulanteRepository;
             this.PremioRepository = PremioRepository;
             this.JuradoRepository = JuradoRepository;
-            this.JuradpInstitucionRepository = JuradpInstitucionRepository;
+            this.JuradoInstitucionRepository = JuradoInstitucionRepository;
             this.UsuariosRepository = UsuariosRepository;
 
         }
@@ -75,7 +75,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             {
                 InstitucionPostulanteID = InstitucionPostulanteID,
                 FechaModificaicon = DateTime.Now,
-                InstitucionPostulante = InsitucionPostulanteRepository.GetInstitucionPostulanteById(InstitucionPostulanteID),
+                InstitucionPostulante = InstitucionPostulanteRepository.GetInstitucionPostulanteById(InstitucionPostulanteID),
                 Jurado = JuradoRepository.GetJuradoByUsuarioId(User.Identity.GetUserId())
             };
             modelo.JuradoID = modelo.Jurado.JuradoID;
