@@ -48,8 +48,8 @@ namespace ProyectoCalidad.WebUI.Controllers
         {
             var jurados = JuradoRepository.Jurado.Where(x => x.Estado == true).ToList();
 
-            var listaJuradoInstucion = JuradoInstitucionRepository.JuradoInstitucion.AsEnumerable().DistinctBy(x => x.JuradoID).ToList();
-            var juradosFiltrados = jurados.Where(x => listaJuradoInstucion.Any(a => a.JuradoID.Equals(x.JuradoID))).ToList();
+            var listaJuradoInstitucion = JuradoInstitucionRepository.JuradoInstitucion.AsEnumerable().DistinctBy(x => x.JuradoID).ToList();
+            var juradosFiltrados = jurados.Where(x => listaJuradoInstitucion.Any(a => a.JuradoID.Equals(x.JuradoID))).ToList();
             var jmodel = new List<JuradoViewModel>();
 
             foreach (Jurado juradosTemp in juradosFiltrados)

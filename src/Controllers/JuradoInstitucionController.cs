@@ -68,7 +68,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         {
 
             var todosLosJurados = JuradoRepository.Jurado.Where(x => x.Estado && x.PremioID == premioID).ToList();
-            var listaJuradoInstucion = JuradoInstitucionRepository.JuradoInstitucion
+            var listaJuradoInstitucion = JuradoInstitucionRepository.JuradoInstitucion
                                       .AsEnumerable()
                                       .Where(x => x.Estado && x.PremioID == premioID)
                                       .DistinctBy(x => x.JuradoID)
@@ -76,7 +76,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
            
             var equipos = todosLosJurados
-                        .Where(x => listaJuradoInstucion
+                        .Where(x => listaJuradoInstitucion
                         .Any(a => a.JuradoID.Equals(x.JuradoID)))
                         .ToList();
 
@@ -299,22 +299,22 @@ namespace ProyectoCalidad.WebUI.Controllers
 
                     if (JuradoInst == null)
                     {
-                        JuradoInstitucion JuradoInstitucions2 = new JuradoInstitucion();
-                        JuradoInstitucions2.UsuarioCreador = userID;
-                        JuradoInstitucions2.Descripcion = "";
-                        JuradoInstitucions2.FechaModificacion = DateTime.Now;
-                        JuradoInstitucions2.InstitucionPostulanteID = ip;
-                        JuradoInstitucions2.Estado = true;
-                        JuradoInstitucions2.JuradoID = model.JuradoID;
+                        JuradoInstitucion nuevoJuradoInstitucion = new JuradoInstitucion();
+                        nuevoJuradoInstitucion.UsuarioCreador = userID;
+                        nuevoJuradoInstitucion.Descripcion = "";
+                        nuevoJuradoInstitucion.FechaModificacion = DateTime.Now;
+                        nuevoJuradoInstitucion.InstitucionPostulanteID = ip;
+                        nuevoJuradoInstitucion.Estado = true;
+                        nuevoJuradoInstitucion.JuradoID = model.JuradoID;
                         if (model.PremioID.HasValue)
                         {
-                            JuradoInstitucions2.PremioID = model.PremioID.Value;
+                            nuevoJuradoInstitucion.PremioID = model.PremioID.Value;
                         }
 
                         try
                         {
-                            JuradoInstitucionRepository.GuardarEquipoJuradoLogger(JuradoInstitucions2, userID, "JuradoInstitucion", "JuradoInstitucionID");
-                            listaActualizada.Add(JuradoInstitucions2);
+                            JuradoInstitucionRepository.GuardarEquipoJuradoLogger(nuevoJuradoInstitucion, userID, "JuradoInstitucion", "JuradoInstitucionID");
+                            listaActualizada.Add(nuevoJuradoInstitucion);
                         }
                         catch (Exception ex)
                         {
@@ -348,19 +348,19 @@ namespace ProyectoCalidad.WebUI.Controllers
         {
 
             var jurado = JuradoRepository.GetJuradoById(juradoID);
-            var juradoInsititucion = JuradoInstitucionRepository.JuradoInstitucion
+            var juradoInstitucion = JuradoInstitucionRepository.JuradoInstitucion
                                                                 .Where(e => e.JuradoID == juradoID &&
                                                                     e.Estado).ToList();
 
-            foreach (var juradoInsitucionItem in juradoInsititucion)
+            foreach (var juradoInstitucionItem in juradoInstitucion)
             {
 
-                if (juradoInsitucionItem == null)
+                if (juradoInstitucionItem == null)
                 {
                     return false;
                 }
 
-                var memoria = InstitucionPostulanteRepository.GetInstitucionPostulanteById(juradoInsitucionItem.InstitucionPostulanteID);
+                var memoria = InstitucionPostulanteRepository.GetInstitucionPostulanteById(juradoInstitucionItem.InstitucionPostulanteID);
                 if (memoria == null)
                 {
                     return false;
@@ -370,7 +370,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                                     .Where(x => x.GuiaID == memoria.PremioGuia.GuiaID && x.Estado)
                                     .ToList();
 
-                foreach (var item in juradoInsititucion)
+                foreach (var item in juradoInstitucion)
                 {
                     var juradoPuntuacion = GuiaPostulantePuntuacionPimpRepository.JuradoPimpPuntuaciones
                                                                 .FirstOrDefault(x => x.InstitucionPostulanteID == item.InstitucionPostulanteID
@@ -391,7 +391,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                         }
 
 
-                        GuiaPostulantePuntuacionPimp guiaPostulantePimPuntuacion = new GuiaPostulantePuntuacionPimp
+                        GuiaPostulantePuntuacionPimp guiaPostulantePuntuacionPimp = new GuiaPostulantePuntuacionPimp
                         {
                             InstitucionPostulanteID = item.InstitucionPostulanteID,
                             JuradoInstitucionID = item.JuradoInstitucionID,
@@ -409,7 +409,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                             ComentarioJurado = comments
                         };
 
-                        GuiaPostulantePuntuacionPimpRepository.GuardarJuradoPimpPuntuacion(guiaPostulantePimPuntuacion, jurado.UsuarioId);
+                        GuiaPostulantePuntuacionPimpRepository.GuardarJuradoPimpPuntuacion(guiaPostulantePuntuacionPimp, jurado.UsuarioId);
 
                     }
                 }
