@@ -159,7 +159,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
         private void ListaPuntosDropDown(object puntoSeleccionado = null)
         {
-            var departamentoQuery = new List<PuntosModel> {
+            var listaPuntos = new List<PuntosModel> {
                     new PuntosModel {
                           Value = 0,
                           Indice = "0"
@@ -205,7 +205,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                           Indice = "10"
                      }
                  };
-            ViewBag.puntos = new SelectList(departamentoQuery, "Value", "Indice", puntoSeleccionado);
+            ViewBag.puntos = new SelectList(listaPuntos, "Value", "Indice", puntoSeleccionado);
         }
 
     }

@@ -187,7 +187,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
             try
             {
-                AsignacionEvaluadorEmail(ajem);
+                AsignacionJuradoEmail(ajem);
             }
             catch (Exception ex)
             {
@@ -499,7 +499,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
         #region Functions
 
-        private void AsignacionEvaluadorEmail(AsignacionJuradoToEmailModel ajem)
+        private void AsignacionJuradoEmail(AsignacionJuradoToEmailModel ajem)
         {
             var path = Request.PhysicalApplicationPath;
             string htmlBody = new StreamReader(path + "Content\\EmailTemplates\\PNC-asignacion-memoria-miembro-jurado.html").ReadToEnd();
