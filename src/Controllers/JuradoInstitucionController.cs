@@ -94,7 +94,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                     .Select(x => new InstitucionPostulante
                     {
                         InstitucionPostulanteID = x.InstitucionPostulanteID,
-                        PremioID = (int)x.PremioID,
+                        PremioID = x.PremioID,
                         InstitucionNombre = x.InstitucionPostulante.InstitucionNombre
                     }).ToList();
 
