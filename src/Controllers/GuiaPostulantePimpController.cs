@@ -351,7 +351,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             {
                 string extencion = Path.GetExtension(nombreArchivo);
                 extencion = extencion.ToLower();
-                if (extencion.ToLower() == ".jpg" || extencion.ToLower() == ".png")
+                if (extencion == ".jpg" || extencion == ".png")
                 {
                     Response.AddHeader("Content-Disposition", "inline; filename=" + nombreArchivo);
                     return File(rutaCompleta, "image/jpeg");

@@ -144,7 +144,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 string fileExtension = Path.GetExtension(path);
                 string fileName = Path.GetFileName(path);
                 fileExtension = fileExtension.ToLower();
-                if (fileExtension.ToLower() == ".jpg" || fileExtension.ToLower() == ".png")
+                if (fileExtension == ".jpg" || fileExtension == ".png")
                 {
                     Response.AddHeader("Content-Disposition", "inline; filename=" + fileName);
                     return File(path, "image/jpeg");
