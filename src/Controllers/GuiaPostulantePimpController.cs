@@ -23,7 +23,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         IGuiaRepository GuiaRepository;
         IUsuariosRepository UsuarioRepository;
         IEvaluadorPremioRepository EvaluadorPremioRepository;
-        IEquiposRepository EquiposRepository;
+        IEquiposRepository EquipoRepository;
         IEquipoEvaluadorRepository EquipoEvaluadorRepository;
         IMemoriaGuiaPostulanteRepository MemoriaGuiaPostulanteRepository;
         IGuiaPostulantePuntuacionRepository GuiaPostulantePuntuacionRepository;
@@ -36,7 +36,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         private const int defaultPageSize = 10;
         public int PageSize = 4;
 
-        public GuiaPostulantePimpController(IGuiaRepository GuiaRepo, IGuiaPostulantesRepository guiapostulantesRepo, IPremioRepository PremioRepo, IEjemplosRepository ejemploRepository, IInstitucionPostulanteRepository InstitucionPostulanteRepo, IUsuariosRepository usuarioRepository, IEvaluadorPremioRepository evaluadorPremioRepository, IEquiposRepository equiposRepository, IEquipoEvaluadorRepository equipoEvaluadorRepository, IMemoriaGuiaPostulanteRepository memoriaGuiaPostulanteRepository, IGuiaPostulantePuntuacionRepository guiaPostulantePuntuacionRepository, IJuradoInstitucionRepository juradoInstitucionRepository, IGuiaPostulantePuntuacionPimpRepository guiaPostulantePuntuacionPimpRepository, ICriteriosRepository criterioRepository, IJuradoRepository juradoRepository, IEvidenciasRepository evidenciaRepository)
+        public GuiaPostulantePimpController(IGuiaRepository GuiaRepo, IGuiaPostulantesRepository guiapostulantesRepo, IPremioRepository PremioRepo, IEjemplosRepository ejemploRepository, IInstitucionPostulanteRepository InstitucionPostulanteRepo, IUsuariosRepository usuarioRepository, IEvaluadorPremioRepository evaluadorPremioRepository, IEquiposRepository equipoRepository, IEquipoEvaluadorRepository equipoEvaluadorRepository, IMemoriaGuiaPostulanteRepository memoriaGuiaPostulanteRepository, IGuiaPostulantePuntuacionRepository guiaPostulantePuntuacionRepository, IJuradoInstitucionRepository juradoInstitucionRepository, IGuiaPostulantePuntuacionPimpRepository guiaPostulantePuntuacionPimpRepository, ICriteriosRepository criterioRepository, IJuradoRepository juradoRepository, IEvidenciasRepository evidenciaRepository)
         {
             guiapostulantesRepository = guiapostulantesRepo;
             PremioRepository = PremioRepo;
@@ -45,7 +45,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             GuiaRepository = GuiaRepo;
             UsuarioRepository = usuarioRepository;
             EvaluadorPremioRepository = evaluadorPremioRepository;
-            EquiposRepository = equiposRepository;
+            EquipoRepository = equipoRepository;
             MemoriaGuiaPostulanteRepository = memoriaGuiaPostulanteRepository;
             GuiaPostulantePuntuacionRepository = guiaPostulantePuntuacionRepository;
             EvidenciaRepository = evidenciaRepository;

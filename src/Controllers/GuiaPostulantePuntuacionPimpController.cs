@@ -22,7 +22,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         IGuiaRepository GuiaRepository;
         IUsuariosRepository UsuarioRepository;
         IEvaluadorPremioRepository EvaluadorPremioRepository;
-        IEquiposRepository EquiposRepository;
+        IEquiposRepository EquipoRepository;
         IEquipoEvaluadorRepository EquipoEvaluadorRepository;
         IMemoriaGuiaPostulanteRepository MemoriaGuiaPostulanteRepository;
         IGuiaPostulantePuntuacionRepository GuiaPostulantePuntuacionRepository;
@@ -37,7 +37,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         public int PageSize = 4;
 
 
-        public GuiaPostulantePuntuacionPimpController(IGuiaRepository GuiaRepo, IGuiaPostulantesRepository guiapostulantesRepo, IPremioRepository PremioRepo, IEjemplosRepository ejemploRepository, IInstitucionPostulanteRepository InstitucionPostulanteRepo, IUsuariosRepository usuarioRepository, IEvaluadorPremioRepository evaluadorPremioRepository, IEquiposRepository equiposRepository, IEquipoEvaluadorRepository equipoEvaluadorRepository, IMemoriaGuiaPostulanteRepository memoriaGuiaPostulanteRepository, IGuiaPostulantePuntuacionRepository guiaPostulantePuntuacionRepository, IGuiaPostulantePuntuacionPimpRepository guiaPostulantePuntuacionPimpRepository, IJuradoRepository juradoRepository, IJuradoInstitucionRepository juradoInstitucionRepository, IMemoriaGuiaPostulanteRepository memoriaRepository, ICriteriosRepository criterioRepository, IEvidenciasRepository evidenciaRepository)
+        public GuiaPostulantePuntuacionPimpController(IGuiaRepository GuiaRepo, IGuiaPostulantesRepository guiapostulantesRepo, IPremioRepository PremioRepo, IEjemplosRepository ejemploRepository, IInstitucionPostulanteRepository InstitucionPostulanteRepo, IUsuariosRepository usuarioRepository, IEvaluadorPremioRepository evaluadorPremioRepository, IEquiposRepository equipoRepository, IEquipoEvaluadorRepository equipoEvaluadorRepository, IMemoriaGuiaPostulanteRepository memoriaGuiaPostulanteRepository, IGuiaPostulantePuntuacionRepository guiaPostulantePuntuacionRepository, IGuiaPostulantePuntuacionPimpRepository guiaPostulantePuntuacionPimpRepository, IJuradoRepository juradoRepository, IJuradoInstitucionRepository juradoInstitucionRepository, IMemoriaGuiaPostulanteRepository memoriaRepository, ICriteriosRepository criterioRepository, IEvidenciasRepository evidenciaRepository)
         {
             guiapostulantesRepository = guiapostulantesRepo;
             PremioRepository = PremioRepo;
@@ -46,7 +46,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             GuiaRepository = GuiaRepo;
             UsuarioRepository = usuarioRepository;
             EvaluadorPremioRepository = evaluadorPremioRepository;
-            EquiposRepository = equiposRepository;
+            EquipoRepository = equipoRepository;
             MemoriaGuiaPostulanteRepository = memoriaGuiaPostulanteRepository;
             GuiaPostulantePuntuacionRepository = guiaPostulantePuntuacionRepository;
             EvidenciaRepository = evidenciaRepository;
