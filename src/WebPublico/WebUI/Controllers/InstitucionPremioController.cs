@@ -23,14 +23,14 @@ namespace WebPublico.WebUI.Controllers
         public ActionResult CrearNuevaInstituciónPremio()
         {
             InstitucionPremio institucionPremio = new InstitucionPremio();
-            PremiosDorpDownList();
+            PremiosDropDownList();
             return View("EditarInstitucionPremio", institucionPremio);
         }
 
         public ActionResult EditarInstitucionPremio(int InsticionID)
         {
             InstitucionPremio institucionPremio = InstitucionPremioRepository.GetInstitucionById(InsticionID);
-            PremiosDorpDownList(institucionPremio.PremioID);
+            PremiosDropDownList(institucionPremio.PremioID);
             return View(institucionPremio);
         }
 
@@ -134,7 +134,7 @@ namespace WebPublico.WebUI.Controllers
             {
                 // there is something wrong with the data entered
                 TempData["message"] = string.Format("Ha sucedido un inconveniente al intentar actualizar la Guia");
-                PremiosDorpDownList(institucionPremio.PremioID);
+                PremiosDropDownList(institucionPremio.PremioID);
                 return View(institucionPremio);
             }
 
@@ -149,7 +149,7 @@ namespace WebPublico.WebUI.Controllers
         }
 
         // To manage dropdownlist Premio
-        private void PremiosDorpDownList(object PremioSeleccionado = null)
+        private void PremiosDropDownList(object PremioSeleccionado = null)
         {
             var PremioQuery = PremioRepository.Premio.OrderBy(p => p.PremioID).Where(p => p.Estado != false);
             ViewBag.PremioID = new SelectList(PremioQuery, "PremioID", "Descripcion", PremioSeleccionado);
