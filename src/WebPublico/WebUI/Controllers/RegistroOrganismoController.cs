@@ -110,17 +110,17 @@ namespace WebPublico.WebUI.Controllers
 
             ViewBag.editar = "Editar";
 
-            Organismo organismo2 = InstitucionPublicaRepository.Instituciones.Where(x => x.RNC == organismo.RNC).FirstOrDefault();
+            Organismo organismoMismoRNC = InstitucionPublicaRepository.Instituciones.Where(x => x.RNC == organismo.RNC).FirstOrDefault();
 
-            if (organismo2 != null && organismo.RNC != null && organismo2.OrganismoID != organismo.OrganismoID)
+            if (organismoMismoRNC != null && organismo.RNC != null && organismoMismoRNC.OrganismoID != organismo.OrganismoID)
             {
                 TempData["mensaje"] = "existe";
                 ViewBag.mensaje = "Una institucíon con este numero de RNC: " + organismo.RNC + " ya existe";
                 return RedirectToAction("Register", "Account", new { identificador = "postulante" });
             }
-            Organismo organismo3 = InstitucionPublicaRepository.Instituciones.Where(x => x.CodigoCentroEducativo == organismo.CodigoCentroEducativo).FirstOrDefault();
+            Organismo organismoMismoCodigo = InstitucionPublicaRepository.Instituciones.Where(x => x.CodigoCentroEducativo == organismo.CodigoCentroEducativo).FirstOrDefault();
 
-            if (organismo3 != null && organismo.CodigoCentroEducativo != null && organismo3.OrganismoID != organismo.OrganismoID)
+            if (organismoMismoCodigo != null && organismo.CodigoCentroEducativo != null && organismoMismoCodigo.OrganismoID != organismo.OrganismoID)
             {
                 TempData["mensaje"] = "existe";
                 ViewBag.mensaje = "Una institucíon con este código: " + organismo.CodigoCentroEducativo + " ya existe";
@@ -128,21 +128,21 @@ namespace WebPublico.WebUI.Controllers
             }
             if (ModelState.IsValid)
             {
-                Funcionario funcionario1 = FuncionarioRepository.Funcionarios.Where(x => x.Nombre == organismo.FuncionarioNombre && x.Apellidos == organismo.FuncionarioApellido).FirstOrDefault();
-                Funcionario funcionario2 = new Funcionario();
-                if (funcionario1 == null)
+                Funcionario funcionarioExistente = FuncionarioRepository.Funcionarios.Where(x => x.Nombre == organismo.FuncionarioNombre && x.Apellidos == organismo.FuncionarioApellido).FirstOrDefault();
+                Funcionario funcionarioNuevo = new Funcionario();
+                if (funcionarioExistente == null)
                 {
-                    funcionario2.Apellidos = organismo.FuncionarioApellido;
-                    funcionario2.Cargo = organismo.FuncionarioCargo;
-                    funcionario2.FullName = organismo.FuncionarioNombre + " " + organismo.FuncionarioApellido;
-                    funcionario2.Nombre = organismo.FuncionarioNombre;
+                    funcionarioNuevo.Apellidos = organismo.FuncionarioApellido;
+                    funcionarioNuevo.Cargo = organismo.FuncionarioCargo;
+                    funcionarioNuevo.FullName = organismo.FuncionarioNombre + " " + organismo.FuncionarioApellido;
+                    funcionarioNuevo.Nombre = organismo.FuncionarioNombre;
 
-                    FuncionarioRepository.GuardarFuncionario(funcionario2);
-                    organismo.FuncionarioID = funcionario2.FuncionarioID;
+                    FuncionarioRepository.GuardarFuncionario(funcionarioNuevo);
+                    organismo.FuncionarioID = funcionarioNuevo.FuncionarioID;
                 }
                 else
                 {
-                    organismo.FuncionarioID = funcionario1.FuncionarioID;
+                    organismo.FuncionarioID = funcionarioExistente.FuncionarioID;
                 }
 
                 if (organismo.OrganismoID != 0)
