@@ -22,11 +22,11 @@ namespace ProyectoCalidad.WebUI.Controllers
 
         public ActionResult Index(int? id, int? criterioId, int? subcriterioId, int? page, string Busqueda)
         {
-            int pageSize = page.HasValue ? page.Value - 1 : 0;
+            int pageIndex = page.HasValue ? page.Value - 1 : 0;
            
             if (Busqueda != null && page == null)
             {
-                pageSize = 0;
+                pageIndex = 0;
             }
           
             ViewBag.CurrentFilter = Busqueda;
@@ -39,7 +39,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             }
             GuiaIndexData viewModel = new GuiaIndexData
             {
-                Guia = guias.ToList().ToPagedList(pageSize, defaultPageSize),                
+                Guia = guias.ToList().ToPagedList(pageIndex, defaultPageSize),                
                 Guias = guiaRepository.Guias.Include(i => i.Criterios.Select(c => c.Guia)).OrderBy(i => i.Descripcion)
             };
 
