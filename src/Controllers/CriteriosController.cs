@@ -39,10 +39,8 @@ namespace ProyectoCalidad.WebUI.Controllers
         public ViewResult EditarCriterio(int criterioID)
         {
             var current = criteriosRepository.Criterios.FirstOrDefault(p => p.CriterioID == criterioID);
-            var f1 = DateTime.Now.ToString();
-            ViewBag.FechaCreada = f1;
-            var f2 = DateTime.Now.ToString();
-            ViewBag.FechaModificada = f2;
+            ViewBag.FechaCreada = DateTime.Now.ToString();
+            ViewBag.FechaModificada = DateTime.Now.ToString();
             PoblarGuiasDropDownList(current.GuiaID);
             return View(current);
         }
@@ -50,10 +48,8 @@ namespace ProyectoCalidad.WebUI.Controllers
         public ActionResult EditarCriterioPartial(int id)
         {
             var current = criteriosRepository.Criterios.FirstOrDefault(p => p.CriterioID == id);
-            var f1 = DateTime.Now.ToString();
-            ViewBag.FechaCreada = f1;
-            var f2 = DateTime.Now.ToString();
-            ViewBag.FechaModificada = f2;
+            ViewBag.FechaCreada = DateTime.Now.ToString();
+            ViewBag.FechaModificada = DateTime.Now.ToString();
             return PartialView("_CreateCriterio", current);
         }
 
@@ -79,10 +75,8 @@ namespace ProyectoCalidad.WebUI.Controllers
         public ViewResult CrearCriterio(int? id)
         {
             PoblarGuiasDropDownList();
-            var f1 = DateTime.Now.ToString();
-            ViewBag.FechaCreada = f1;
-            var f2 = DateTime.Now.ToString();
-            ViewBag.FechaModificada = f2;
+            ViewBag.FechaCreada = DateTime.Now.ToString();
+            ViewBag.FechaModificada = DateTime.Now.ToString();
 
             var c = new Criterio();
             if (id !=null)
@@ -95,10 +89,8 @@ namespace ProyectoCalidad.WebUI.Controllers
 
         public ActionResult NuevoCriterio(int? id)
         {
-            var f1 = DateTime.Now.ToString();
-            ViewBag.FechaCreada = f1;
-            var f2 = DateTime.Now.ToString();
-            ViewBag.FechaModificada = f2;
+            ViewBag.FechaCreada = DateTime.Now.ToString();
+            ViewBag.FechaModificada = DateTime.Now.ToString();
 
             var c = new Criterio();
             if (id != null)

@@ -499,10 +499,8 @@ namespace ProyectoCalidad.WebUI.Controllers
         {
             GuiaPostulantes guiapostulante = guiapostulantesRepository.GuiaPostulantes
              .FirstOrDefault(p => p.GuiaPostulanteID == id);
-            var FechaCreada = DateTime.Now.ToString();
-            ViewBag.FechaCreada = FechaCreada;
-            var FechaModificada = DateTime.Now.ToString();
-            ViewBag.FechaModificada = FechaModificada;
+            ViewBag.FechaCreada = DateTime.Now.ToString();
+            ViewBag.FechaModificada = DateTime.Now.ToString();
             PoblarGuiasDropDownList(guiapostulante.GuiaID);
             PoblarPremioDropDownList(guiapostulante.PremioID);
             PoblarEjemploDropDownList(guiapostulante.EjemploID);
@@ -606,10 +604,8 @@ namespace ProyectoCalidad.WebUI.Controllers
             PoblarEjemploDropDownList();
             PoblarEquipoPostulancionesDropDownList();
             PoblarPremioPersonaDropDownList();
-            var FechaCreada = DateTime.Now.ToString();
-            ViewBag.FechaCreada = FechaCreada;
-            var FechaModificada = DateTime.Now.ToString();
-            ViewBag.FechaModificada = FechaModificada;
+            ViewBag.FechaCreada = DateTime.Now.ToString();
+            ViewBag.FechaModificada = DateTime.Now.ToString();
             return View("EditarGuiaPostulante", new GuiaPostulantes());
         }
         private void PoblarGuiasDropDownList(object guiaSeleccionado = null)

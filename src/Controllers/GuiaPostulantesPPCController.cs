@@ -805,11 +805,9 @@ namespace ProyectoCalidad.WebUI.Controllers
         {
             GuiaPostulantes guiapostulante = guiapostulantesRepository.GuiaPostulantes.FirstOrDefault(p => p.GuiaPostulanteID == id);
 
-            string now = DateTime.Now.ToString();
-            ViewBag.FechaCreada = now;
+            ViewBag.FechaCreada = DateTime.Now.ToString();
 
-            string ModificadoAhora = DateTime.Now.ToString();
-            ViewBag.FechaModificada = ModificadoAhora;
+            ViewBag.FechaModificada = DateTime.Now.ToString();
 
             PoblarGuiasDropDownList(guiapostulante.GuiaID);
             PoblarPremioDropDownList(guiapostulante.PremioID);
@@ -931,16 +929,11 @@ namespace ProyectoCalidad.WebUI.Controllers
             PoblarEquipoPostulancionesDropDownList();
             PoblarPremioPersonaDropDownList();
 
-            string now = DateTime.Now.ToString();
-            ViewBag.FechaCreada = now;
+            ViewBag.FechaCreada = DateTime.Now.ToString();
 
-            string ModificadoAhora = DateTime.Now.ToString();
-            ViewBag.FechaModificada = ModificadoAhora;
+            ViewBag.FechaModificada = DateTime.Now.ToString();
 
-            var guiapostulante = new GuiaPostulantes();
-
-
-            return View("EditarGuiaPostulante", guiapostulante);
+            return View("EditarGuiaPostulante", new GuiaPostulantes());
         }
 
         private void PoblarGuiasDropDownList(object guiaSeleccionado = null)

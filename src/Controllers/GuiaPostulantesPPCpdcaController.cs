@@ -565,10 +565,8 @@ namespace ProyectoCalidad.WebUI.Controllers
         {
             // aqui llega el codigo del postulante
             GuiaPostulantes guiapostulantes = guiapostulantesRepository.GuiaPostulantes.FirstOrDefault(p => p.GuiaPostulanteID == id);
-            var date = System.DateTime.Now.ToString();
-            ViewBag.FechaCreada = date;
-            var date2 = System.DateTime.Now.ToString();
-            ViewBag.FechaModificada = date2;
+            ViewBag.FechaCreada = System.DateTime.Now.ToString();
+            ViewBag.FechaModificada = System.DateTime.Now.ToString();
             this.PoblarGuiasDropDownList(guiapostulantes.GuiaID);
             this.PoblarPremioDropDownList(guiapostulantes.PremioID);
             this.PoblarEjemploDropDownList(guiapostulantes.EjemploID);
@@ -675,10 +673,8 @@ namespace ProyectoCalidad.WebUI.Controllers
             this.PoblarEquipoPostulancionesDropDownList();
             this.PoblarPremioPersonaDropDownList();
 
-            var date = System.DateTime.Now.ToString();
-            ViewBag.FechaCreada = date;
-            var date2 = System.DateTime.Now.ToString();
-            ViewBag.FechaModificada = date2;
+            ViewBag.FechaCreada = System.DateTime.Now.ToString();
+            ViewBag.FechaModificada = System.DateTime.Now.ToString();
             return View("EditarGuiaPostulante", new GuiaPostulantes());
         }
 

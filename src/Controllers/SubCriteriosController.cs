@@ -67,10 +67,8 @@ namespace ProyectoCalidad.WebUI.Controllers
             SubCriterio subCriterio = subcriteriosRepository.SubCriterios
               .FirstOrDefault(p => p.SubCriterioID == id);
 
-            string fechaCreacion = DateTime.Now.ToString();
-            ViewBag.FechaCreada = fechaCreacion;
-            string fechaModificacion = DateTime.Now.ToString();
-            ViewBag.FechaModificada = fechaModificacion;
+            ViewBag.FechaCreada = DateTime.Now.ToString();
+            ViewBag.FechaModificada = DateTime.Now.ToString();
 
 
             return PartialView("_CreateSubCriterio", subCriterio);
@@ -83,10 +81,8 @@ namespace ProyectoCalidad.WebUI.Controllers
 
 
 
-            string fechaCreacion = DateTime.Now.ToString();
-            ViewBag.FechaCreada = fechaCreacion;
-            string fechaModificacion = DateTime.Now.ToString();
-            ViewBag.FechaModificada = fechaModificacion;
+            ViewBag.FechaCreada = DateTime.Now.ToString();
+            ViewBag.FechaModificada = DateTime.Now.ToString();
 
             PoblarCriteriosDropDownList(subcriterio.CriterioID);
             return View(subcriterio);
@@ -114,10 +110,8 @@ namespace ProyectoCalidad.WebUI.Controllers
 
             PoblarCriteriosDropDownList();
 
-            string fechaCreacion = DateTime.Now.ToString();
-            ViewBag.FechaCreada = fechaCreacion;
-            string fechaModificacion = DateTime.Now.ToString();
-            ViewBag.FechaModificada = fechaModificacion;
+            ViewBag.FechaCreada = DateTime.Now.ToString();
+            ViewBag.FechaModificada = DateTime.Now.ToString();
 
             return View("EditarSubCriterio", new SubCriterio());
         }
@@ -127,10 +121,8 @@ namespace ProyectoCalidad.WebUI.Controllers
         {
 
 
-            string fechaCreacion = DateTime.Now.ToString();
-            ViewBag.FechaCreada = fechaCreacion;
-            string fechaModificacion = DateTime.Now.ToString();
-            ViewBag.FechaModificada = fechaModificacion;
+            ViewBag.FechaCreada = DateTime.Now.ToString();
+            ViewBag.FechaModificada = DateTime.Now.ToString();
 
 
             var model = new SubCriterio();
