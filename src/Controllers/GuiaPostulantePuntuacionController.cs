@@ -18,19 +18,19 @@ namespace ProyectoCalidad.WebUI.Controllers
         public List<sp_CalculoPuntuacion> result ;
         public List<sp_CalcularPuntuacionSubCriterios> resultSubCriterios ;
         private ProyectoCalidad.Domain.Concrete.EFDbContext db = new ProyectoCalidad.Domain.Concrete.EFDbContext();
-        private IGuiaPostulantePuntuacionRepository GuiaPuntuacion;
-        private IGuiaPostulantesRepository GuiaPostulante;
-        private IInstitucionPostulanteRepository InstitucionPostulanteRespository;
-        private ICriteriosRepository CriterioResRepository;
-        private ISubCriterioRepository SubcriterioRespository;
+        private IGuiaPostulantePuntuacionRepository GuiaPuntuacionRepository;
+        private IGuiaPostulantesRepository GuiaPostulantesRepository;
+        private IInstitucionPostulanteRepository InstitucionPostulanteRepository;
+        private ICriteriosRepository CriterioRepository;
+        private ISubCriterioRepository SubCriterioRepository;
 
-        public GuiaPostulantePuntuacionController (IGuiaPostulantePuntuacionRepository guiaPuntuacion, ICriteriosRepository criterioResRepository, IGuiaPostulantesRepository guiaPostulantesRepository, ISubCriterioRepository subCriterioRepository, IInstitucionPostulanteRepository institucionPostulanteRepository)
+        public GuiaPostulantePuntuacionController (IGuiaPostulantePuntuacionRepository guiaPuntuacionRepository, ICriteriosRepository criterioRepository, IGuiaPostulantesRepository guiaPostulantesRepository, ISubCriterioRepository subCriterioRepository, IInstitucionPostulanteRepository institucionPostulanteRepository)
         {
-            GuiaPuntuacion = guiaPuntuacion;
-            CriterioResRepository = criterioResRepository;
-            InstitucionPostulanteRespository = institucionPostulanteRepository;
-            GuiaPostulante = guiaPostulantesRepository;
-            SubcriterioRespository = subCriterioRepository;
+            GuiaPuntuacionRepository = guiaPuntuacionRepository;
+            CriterioRepository = criterioRepository;
+            InstitucionPostulanteRepository = institucionPostulanteRepository;
+            GuiaPostulantesRepository = guiaPostulantesRepository;
+            SubCriterioRepository = subCriterioRepository;
     }
 
 
@@ -48,7 +48,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             { 
                 if (gpp.PuntuacionP > 0 || gpp.PuntuacionA > 0 || gpp.PuntuacionC > 0 || gpp.PuntuacionD > 0)
                 {
-                    var criterio = CriterioResRepository.Criterios.FirstOrDefault(x => x.CriterioID.ToString() == criterioSelecionado);
+                    var criterio = CriterioRepository.Criterios.FirstOrDefault(x => x.CriterioID.ToString() == criterioSelecionado);
                     return RedirectToAction("puntuarSubCriterio", "GuiaPostulantes", new { GuiaPostulantePuntuacionID = gpp.GuiaPostulantePuntuacionID, criterioID = criterio.CriterioID, vista, mensaje = "Campo Requerido", texto = "El campo <b><u>Comentarios Finales del Subcriterio </u></b> es requerido", tipo = "error" });
                 }
             }
@@ -57,7 +57,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             for (int i = 0; i < values.Length; i++)
             {
                 if (values[i] < 0 || values[i] > 100) {
-                    var criterioCode = GuiaPostulante.GuiaPostulantes.Where(x => x.SubCriterioID == gpp.SubCriterioID).Select(x => x.CriterioCodigo).FirstOrDefault();
+                    var criterioCode = GuiaPostulantesRepository.GuiaPostulantes.Where(x => x.SubCriterioID == gpp.SubCriterioID).Select(x => x.CriterioCodigo).FirstOrDefault();
                     return RedirectToAction("puntuarSubCriterio", "GuiaPostulantes", new { GuiaPostulantePuntuacionID = gpp.GuiaPostulantePuntuacionID, criterioID = criterioCode, vista, mensaje = "Puntuación Incorrecta", texto = "El valor de puntuación debe ser entre '0' - '100'.", tipo = "warning"});
 
                 }
@@ -73,7 +73,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                     gpp.PuntuacionAPostVisita = gpp.PuntuacionA;
                     gpp.ComentarioPostVisita = gpp.Comentario;
                 }
-                GuiaPuntuacion.GuardarGuiaPostulantePuntuacion(gpp, User.Identity.GetUserId());
+                GuiaPuntuacionRepository.GuardarGuiaPostulantePuntuacion(gpp, User.Identity.GetUserId());
             }
             ViewBag.evaluador = gpp.EvaluadorID;
             
@@ -87,7 +87,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         // GET: GuiaPostulantePuntuacion/Resumen/5
         public ActionResult Resumen (int id)
         {
-            var institucion = InstitucionPostulanteRespository.GetInstitucionPostulanteById(id);
+            var institucion = InstitucionPostulanteRepository.GetInstitucionPostulanteById(id);
             var premioId = institucion.PremioID;
             var institucionId = institucion.InstitucionPostulanteID;
             

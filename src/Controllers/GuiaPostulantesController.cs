@@ -28,20 +28,20 @@ namespace ProyectoCalidad.WebUI.Controllers
         private IGuiaRepository GuiaRepository;
         private IUsuariosRepository UsuarioRepository;
         private IEvaluadorPremioRepository EvaluadorPremioRepository;
-        private IEquiposRepository EquipoEvaluadorRepopsitory;
+        private IEquiposRepository EquipoRepository;
         private IEquipoEvaluadorRepository EquipoEvaluadorRepository;
         private IMemoriaGuiaPostulanteRepository MemoriaGuiaPostulanteRepository;
         private IGuiaPostulantePuntuacionRepository GuiaPostulantePuntuacionRepository;
         private IEvidenciasRepository EvidenciaRepository;
         private IEjemplosRepository EjemploRepository;
-        private ICriteriosRepository CriterioRespository;
+        private ICriteriosRepository CriterioRepository;
         private EFDbContext db = new EFDbContext();
         private const int defaultPageSize = 10;
         public int PageSize = 4;
 
         public GuiaPostulantesController(IGuiaRepository GuiaRepo, IGuiaPostulantesRepository guiapostulantesRepo, IPremioRepository PremioRepo, IEjemplosRepository ejemploRepository, IInstitucionPostulanteRepository InstitucionPostulanteRepo, 
-            IUsuariosRepository usuarioRepository, IEvaluadorPremioRepository evaluadorPremioRepository, IEquiposRepository equipoEvaluadorRepopsitory, IEquipoEvaluadorRepository equipoEvaluadorRepository,
-            IMemoriaGuiaPostulanteRepository memoriaGuiaPostulanteRepository, IGuiaPostulantePuntuacionRepository guiaPostulantePuntuacionRepository, ICriteriosRepository ciCriterioRespository, IEvidenciasRepository evidenciaRepository)
+            IUsuariosRepository usuarioRepository, IEvaluadorPremioRepository evaluadorPremioRepository, IEquiposRepository equipoRepository, IEquipoEvaluadorRepository equipoEvaluadorRepository,
+            IMemoriaGuiaPostulanteRepository memoriaGuiaPostulanteRepository, IGuiaPostulantePuntuacionRepository guiaPostulantePuntuacionRepository, ICriteriosRepository criterioRepository, IEvidenciasRepository evidenciaRepository)
         {
             guiapostulantesRepository = guiapostulantesRepo;
             PremioRepository = PremioRepo;
@@ -50,11 +50,11 @@ namespace ProyectoCalidad.WebUI.Controllers
             GuiaRepository = GuiaRepo;
             UsuarioRepository = usuarioRepository;
             EvaluadorPremioRepository = evaluadorPremioRepository;
-            EquipoEvaluadorRepopsitory = equipoEvaluadorRepopsitory;
+            EquipoRepository = equipoRepository;
             MemoriaGuiaPostulanteRepository = memoriaGuiaPostulanteRepository;
             GuiaPostulantePuntuacionRepository = guiaPostulantePuntuacionRepository;
             EvidenciaRepository = evidenciaRepository;
-            CriterioRespository = ciCriterioRespository;
+            CriterioRepository = criterioRepository;
             EquipoEvaluadorRepository = equipoEvaluadorRepository;
         }
         // GET: GuiaPostulantes
@@ -75,7 +75,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 if (!user.Aspirante)
                 {
                     var evaluador = EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id && x.PremioID == ip.PremioID);
-                    var equipo = EquipoEvaluadorRepopsitory.Equipos.FirstOrDefault(x => x.EquipoID == evaluador.EquipoID);
+                    var equipo = EquipoRepository.Equipos.FirstOrDefault(x => x.EquipoID == evaluador.EquipoID);
                     var equipoevaluador= EquipoEvaluadorRepository.EquipoEvaluador.FirstOrDefault(x => x.InstitucionPostulanteID == InstitucionPostulanteID && x.EquipoID == equipo.EquipoID && x.Estado == true);
                     if (ip == null)
                     {
@@ -135,7 +135,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 {
                     var ip = InstitucionPostulanteRepository.InstitucionPostulantes.FirstOrDefault(x => x.InstitucionPostulanteID == InstitucionPostulanteID);
                     var evaluador = EvaluadorPremioRepository.EvaluadoresPorPremio.Where(x => x.UsuarioID == user.Id).ToList().FirstOrDefault(x => ip == null || x.PremioID == ip.PremioID);
-                    var equipo = EquipoEvaluadorRepopsitory.Equipos.FirstOrDefault(x => x.EquipoID == evaluador.EquipoID);
+                    var equipo = EquipoRepository.Equipos.FirstOrDefault(x => x.EquipoID == evaluador.EquipoID);
                     var equipoevaluador = EquipoEvaluadorRepository.EquipoEvaluador.FirstOrDefault(x => x.InstitucionPostulanteID == InstitucionPostulanteID && x.EquipoID == equipo.EquipoID);
                     if (ip == null)
                     {
@@ -167,7 +167,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                     List<Criterio> criterioss = new List<Criterio>();
                      foreach (int i in list.Select(x=>x.CriterioID).Distinct()) 
                      { 
-                           criterioss.Add(CriterioRespository.Criterios.FirstOrDefault(x=>x.CriterioID ==i)); 
+                           criterioss.Add(CriterioRepository.Criterios.FirstOrDefault(x=>x.CriterioID ==i)); 
                      }
                         ViewBag.criterios = criterioss;
                     var evaluadoresEquipo = EvaluadorPremioRepository.EvaluadoresPorPremio.Where(x => x.EquipoID == equipo.EquipoID).ToList();

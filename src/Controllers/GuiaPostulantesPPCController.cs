@@ -31,14 +31,14 @@ namespace ProyectoCalidad.WebUI.Controllers
         private IGuiaRepository GuiaRepository;
         private IUsuariosRepository UsuarioRepository;
         private IEvaluadorPremioRepository EvaluadorPremioRepository;
-        private IEquiposRepository EquipoEvaluadorRepopsitory;
+        private IEquiposRepository EquipoRepository;
         private IEquipoEvaluadorRepository EquipoEvaluadorRepository;
         private IMemoriaGuiaPostulanteRepository MemoriaGuiaPostulanteRepository;
         private IGuiaPostulantePuntuacionRepository GuiaPostulantePuntuacionRepository;
         private IEvidenciasRepository EvidenciaRepository;
         private IEjemplosRepository EjemploRepository;
-        private ICriteriosRepository CriterioRespository;
-        private ISubCriterioRepository SubCriterioRespository;
+        private ICriteriosRepository CriterioRepository;
+        private ISubCriterioRepository SubCriterioRepository;
         private readonly IGuiaPostulantePuntuacionPPCRepository GuiaPPC;
         EFDbContext db = new EFDbContext();
 
@@ -47,8 +47,8 @@ namespace ProyectoCalidad.WebUI.Controllers
 
         public GuiaPostulantesPPCController(IGuiaRepository GuiaRepo, IGuiaPostulantesRepository guiapostulantesRepo,
             IPremioRepository PremioRepo ,IEjemplosRepository ejemploRepository, IInstitucionPostulanteRepository InstitucionPostulanteRepo, IUsuariosRepository usuarioRepository, IGuiaPostulantePuntuacionPPCRepository guiaPPC,
-             IEvaluadorPremioRepository evaluadorPremioRepository, IEquiposRepository equipoEvaluadorRepopsitory, IEquipoEvaluadorRepository equipoEvaluadorRepository, IMemoriaGuiaPostulanteRepository memoriaGuiaPostulanteRepository, IGuiaPostulantePuntuacionRepository guiaPostulantePuntuacionRepository,
-            ICriteriosRepository ciCriterioRespository ,ISubCriterioRepository subCriterioRespository, IEvidenciasRepository evidenciaRepository)
+             IEvaluadorPremioRepository evaluadorPremioRepository, IEquiposRepository equipoRepository, IEquipoEvaluadorRepository equipoEvaluadorRepository, IMemoriaGuiaPostulanteRepository memoriaGuiaPostulanteRepository, IGuiaPostulantePuntuacionRepository guiaPostulantePuntuacionRepository,
+            ICriteriosRepository criterioRepository ,ISubCriterioRepository subCriterioRepository, IEvidenciasRepository evidenciaRepository)
         {
             this.guiapostulantesRepository = guiapostulantesRepo;
             this.PremioRepository = PremioRepo;
@@ -57,14 +57,14 @@ namespace ProyectoCalidad.WebUI.Controllers
             this.GuiaRepository = GuiaRepo;
             this.UsuarioRepository = usuarioRepository;
             this.EvaluadorPremioRepository = evaluadorPremioRepository;
-            this.EquipoEvaluadorRepopsitory = equipoEvaluadorRepopsitory;
+            this.EquipoRepository = equipoRepository;
             this.MemoriaGuiaPostulanteRepository = memoriaGuiaPostulanteRepository;
             this.GuiaPostulantePuntuacionRepository = guiaPostulantePuntuacionRepository;
             this.EvidenciaRepository = evidenciaRepository;
             this.GuiaPPC = guiaPPC;
-            this.CriterioRespository = ciCriterioRespository;
+            this.CriterioRepository = criterioRepository;
             this.EquipoEvaluadorRepository = equipoEvaluadorRepository;
-            this.SubCriterioRespository = subCriterioRespository;
+            this.SubCriterioRepository = subCriterioRepository;
         }
 
 
@@ -97,7 +97,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 {
 
                     EvaluadorPremio evaluador = EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id && x.PremioID == ip.PremioID);
-                    Equipos equipo = EquipoEvaluadorRepopsitory.Equipos.FirstOrDefault(x => x.EquipoID == evaluador.EquipoID);
+                    Equipos equipo = EquipoRepository.Equipos.FirstOrDefault(x => x.EquipoID == evaluador.EquipoID);
                     EquipoEvaluador equipoEvaluador = EquipoEvaluadorRepository.EquipoEvaluador.FirstOrDefault( x => x.InstitucionPostulanteID ==  InstitucionPostulanteID && x.EquipoID == equipo.EquipoID && x.Estado == true);
                     if (ip == null)
                     {
@@ -141,7 +141,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
                     var GuiaID = guiasa.Select(x => x.GuiaID).FirstOrDefault();
 
-                    var criterios = CriterioRespository.Criterios.Where(x => x.GuiaID == GuiaID).ToList();
+                    var criterios = CriterioRepository.Criterios.Where(x => x.GuiaID == GuiaID).ToList();
                     List<PuntuacionPostulantePPCModel> ListaPuntuacion = new List<PuntuacionPostulantePPCModel>();
                     foreach (var item in criterios)
                     {
@@ -151,7 +151,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                             {
                                 TotalPre = CriteriosPost.Where(x => x.CriterioID == item.CriterioID).Sum(x => x.PuntuacionPostulantePre),
                                 TotalPost = CriteriosPost.Where(x => x.CriterioID == item.CriterioID).Sum(x => x.PuntuacionPostulantePost),
-                                Criterio = CriterioRespository.Criterios.FirstOrDefault(x => x.CriterioID == item.CriterioID),
+                                Criterio = CriterioRepository.Criterios.FirstOrDefault(x => x.CriterioID == item.CriterioID),
                                 AtivarPost = false,
                             };
                             model.AtivarPost = model.TotalPre > 50;
@@ -224,7 +224,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 Estado = true,
                 GuiaPostulanteID = guiaPostulanteId.Value,
                 UserId = User.Identity.GetUserId(),
-                CriterioID = SubCriterioRespository.SubCriterios.FirstOrDefault(x => x.SubCriterioID == scId).CriterioID,
+                CriterioID = SubCriterioRepository.SubCriterios.FirstOrDefault(x => x.SubCriterioID == scId).CriterioID,
                 SubCriterioID = scId.GetValueOrDefault()
 
 
@@ -253,7 +253,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 Estado = true,
                 GuiaPostulanteID = guiaPostulanteId.Value,
                 UserId = User.Identity.GetUserId(),
-                CriterioID = SubCriterioRespository.SubCriterios.FirstOrDefault(x => x.SubCriterioID == scId).CriterioID,
+                CriterioID = SubCriterioRepository.SubCriterios.FirstOrDefault(x => x.SubCriterioID == scId).CriterioID,
                 SubCriterioID = scId.GetValueOrDefault()
 
 
@@ -293,7 +293,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
                     InstitucionPostulante ip = InstitucionPostulanteRepository.InstitucionPostulantes.FirstOrDefault(x => x.InstitucionPostulanteID == InstitucionPostulanteID);
                     EvaluadorPremio evaluador = EvaluadorPremioRepository.EvaluadoresPorPremio.Where(x => x.UsuarioID == user.Id).ToList().FirstOrDefault(x => ip == null || x.PremioID == ip.PremioID);
-                    Equipos equipo = EquipoEvaluadorRepopsitory.Equipos.FirstOrDefault(x => x.EquipoID == evaluador.EquipoID);
+                    Equipos equipo = EquipoRepository.Equipos.FirstOrDefault(x => x.EquipoID == evaluador.EquipoID);
                     
 
                     EquipoEvaluador ee = EquipoEvaluadorRepository.EquipoEvaluador.FirstOrDefault(x => x.InstitucionPostulanteID == InstitucionPostulanteID && x.EquipoID == equipo.EquipoID);
@@ -339,7 +339,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                     List<Criterio> crit = new List<Criterio>();
                     foreach (var item in guiasa.Select(x => x.CriterioID).Distinct())
                     {
-                        crit.Add(CriterioRespository.Criterios.FirstOrDefault(x => x.CriterioID == item));
+                        crit.Add(CriterioRepository.Criterios.FirstOrDefault(x => x.CriterioID == item));
                     }
                     ViewBag.criterios = crit;
                     var evaluadoresequipo = EvaluadorPremioRepository.EvaluadoresPorPremio.Where(x => x.EquipoID == equipo.EquipoID).ToList();

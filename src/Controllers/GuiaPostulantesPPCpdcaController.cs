@@ -25,13 +25,13 @@ namespace ProyectoCalidad.WebUI.Controllers
         private IGuiaRepository GuiaRepository;
         private IUsuariosRepository UsuarioRepository;
         private IEvaluadorPremioRepository EvaluadorPremioRepository;
-        private IEquiposRepository EquipoEvaluadorRepopsitory;
+        private IEquiposRepository EquipoRepository;
         private IEquipoEvaluadorRepository EquipoEvaluadorRepository;
         private IMemoriaGuiaPostulanteRepository MemoriaGuiaPostulanteRepository;
         private IGuiaPostulantePuntuacionRepository GuiaPostulantePuntuacionRepository;
         private IEvidenciasRepository EvidenciaRepository;
         private IEjemplosRepository EjemploRepository;
-        private ICriteriosRepository CriterioRespository;
+        private ICriteriosRepository CriterioRepository;
         private const int defaultPageSize = 10;
 
         EFDbContext db = new EFDbContext();
@@ -42,7 +42,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         public List<sp_CalcularPuntuacionSubCriteriosPostVisita> resultPostVisita;
         public List<sp_CalculoPuntuacion> resultCriterio;
 
-        public GuiaPostulantesPPCpdcaController(IGuiaRepository GuiaRepo, IGuiaPostulantesRepository guiapostulantesRepo, IPremioRepository PremioRepo, IEjemplosRepository ejemploRepository, IInstitucionPostulanteRepository InstitucionPostulanteRepo, IUsuariosRepository usuarioRepository, IEvaluadorPremioRepository evaluadorPremioRepository, IEquiposRepository equipoEvaluadorRepopsitory, IEquipoEvaluadorRepository equipoEvaluadorRepository, IMemoriaGuiaPostulanteRepository memoriaGuiaPostulanteRepository, IGuiaPostulantePuntuacionRepository guiaPostulantePuntuacionRepository, ICriteriosRepository ciCriterioRespository, IEvidenciasRepository evidenciaRepository)
+        public GuiaPostulantesPPCpdcaController(IGuiaRepository GuiaRepo, IGuiaPostulantesRepository guiapostulantesRepo, IPremioRepository PremioRepo, IEjemplosRepository ejemploRepository, IInstitucionPostulanteRepository InstitucionPostulanteRepo, IUsuariosRepository usuarioRepository, IEvaluadorPremioRepository evaluadorPremioRepository, IEquiposRepository equipoRepository, IEquipoEvaluadorRepository equipoEvaluadorRepository, IMemoriaGuiaPostulanteRepository memoriaGuiaPostulanteRepository, IGuiaPostulantePuntuacionRepository guiaPostulantePuntuacionRepository, ICriteriosRepository criterioRepository, IEvidenciasRepository evidenciaRepository)
         {
             this.guiapostulantesRepository = guiapostulantesRepo;
             this.PremioRepository = PremioRepo;
@@ -51,11 +51,11 @@ namespace ProyectoCalidad.WebUI.Controllers
             this.GuiaRepository = GuiaRepo;
             this.UsuarioRepository = usuarioRepository;
             this.EvaluadorPremioRepository = evaluadorPremioRepository;
-            this.EquipoEvaluadorRepopsitory = equipoEvaluadorRepopsitory;
+            this.EquipoRepository = equipoRepository;
             this.MemoriaGuiaPostulanteRepository = memoriaGuiaPostulanteRepository;
             this.GuiaPostulantePuntuacionRepository = guiaPostulantePuntuacionRepository;
             this.EvidenciaRepository = evidenciaRepository;
-            this.CriterioRespository = ciCriterioRespository;
+            this.CriterioRepository = criterioRepository;
             this.EquipoEvaluadorRepository = equipoEvaluadorRepository;
         }
 
@@ -79,7 +79,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                     if (user.Aspirante == false)
                     {
                         EvaluadorPremio evaluador = this.EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id && x.PremioID == ip.PremioID);
-                        Equipos equipo = this.EquipoEvaluadorRepopsitory.Equipos.FirstOrDefault(x => x.EquipoID == evaluador.EquipoID);
+                        Equipos equipo = this.EquipoRepository.Equipos.FirstOrDefault(x => x.EquipoID == evaluador.EquipoID);
                         EquipoEvaluador equipoEvaluador = EquipoEvaluadorRepository.EquipoEvaluador.FirstOrDefault(x => x.InstitucionPostulanteID == InstitucionPostulanteID && x.EquipoID == equipo.EquipoID && x.Estado == true);
 
                         if (ip == null)
@@ -145,7 +145,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                     {
                         InstitucionPostulante ip = this.InstitucionPostulanteRepository.InstitucionPostulantes.FirstOrDefault(x => x.InstitucionPostulanteID == InstitucionPostulanteID);
                         EvaluadorPremio evaluador = this.EvaluadorPremioRepository.EvaluadoresPorPremio.Where(x => x.UsuarioID == user.Id).ToList().FirstOrDefault(x => ip == null || x.PremioID == ip.PremioID);
-                        Equipos equipo = this.EquipoEvaluadorRepopsitory.Equipos.FirstOrDefault(x => x.EquipoID == evaluador.EquipoID);
+                        Equipos equipo = this.EquipoRepository.Equipos.FirstOrDefault(x => x.EquipoID == evaluador.EquipoID);
                         EquipoEvaluador equipoEvaluador = EquipoEvaluadorRepository.EquipoEvaluador.FirstOrDefault(x => x.InstitucionPostulanteID == InstitucionPostulanteID && x.EquipoID == equipo.EquipoID);
 
                         if (ip == null)
@@ -179,7 +179,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                         List<Criterio> criterios = new List<Criterio>();
                         foreach (var guiaID in criteriosInstitucion.Select(x => x.CriterioID).Distinct())
                         {
-                            criterios.Add(this.CriterioRespository.Criterios.FirstOrDefault(x => x.CriterioID == guiaID));
+                            criterios.Add(this.CriterioRepository.Criterios.FirstOrDefault(x => x.CriterioID == guiaID));
                         }
 
                         ViewBag.criterios = criterios;
