@@ -84,10 +84,10 @@ namespace ProyectoCalidad.WebUI.Controllers
             if (user.Role == "JURADO")
             {
 
-                var guiasa = guiapostulantesRepository.GuiaPostulantes
+                var guiaPostulantes = guiapostulantesRepository.GuiaPostulantes
                 .Where(x => x.PremioID == ip.PremioID && x.InstitucionPostulanteID == InstitucionPostulanteID)
                 .OrderBy(x => x.CriterioCodigo);
-                return View(guiasa);
+                return View(guiaPostulantes);
 
             }
 
@@ -127,11 +127,11 @@ namespace ProyectoCalidad.WebUI.Controllers
                     ViewBag.SPpuntuacionCriterio = resultCriterio;
 
 
-                    var guiasa = guiapostulantesRepository.GuiaPostulantes
+                    var guiaPostulantes = guiapostulantesRepository.GuiaPostulantes
                         .Where(x => x.PremioID == ip.PremioID && x.InstitucionPostulanteID == InstitucionPostulanteID)
                         .OrderBy(x => x.CriterioCodigo);
 
-                    List<GuiaPostulantePuntuacion> PGPInstitucion = GuiaPostulantePuntuacionRepository.GuiaPostulantePuntuacion.Where(x => x.InstitucionPostulanteID == InstitucionPostulanteID && x.Estado).ToList();
+                    List<GuiaPostulantePuntuacion> puntuacionesEquipo = GuiaPostulantePuntuacionRepository.GuiaPostulantePuntuacion.Where(x => x.InstitucionPostulanteID == InstitucionPostulanteID && x.Estado).ToList();
 
 
                     var CriteriosPost = GuiaPPC.Lista.Where(x => x.InstitucionPostulanteID == InstitucionPostulanteID);
@@ -139,7 +139,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
                     var evaluadoresequipo = EvaluadorPremioRepository.EvaluadoresPorPremio.Where(x => x.EquipoID == equipo.EquipoID).ToList();
 
-                    var GuiaID = guiasa.Select(x => x.GuiaID).FirstOrDefault();
+                    var GuiaID = guiaPostulantes.Select(x => x.GuiaID).FirstOrDefault();
 
                     var criterios = CriterioRepository.Criterios.Where(x => x.GuiaID == GuiaID).ToList();
                     List<PuntuacionPostulantePPCModel> ListaPuntuacion = new List<PuntuacionPostulantePPCModel>();
@@ -177,7 +177,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
 
 
-                return View(guiasa);
+                return View(guiaPostulantes);
                 }
                 else
                 {
@@ -280,10 +280,10 @@ namespace ProyectoCalidad.WebUI.Controllers
                 var ip = InstitucionPostulanteRepository.InstitucionPostulantes.FirstOrDefault(x => x.InstitucionPostulanteID == InstitucionPostulanteID);
 
 
-                var guiasa = guiapostulantesRepository.GuiaPostulantes
+                var guiaPostulantes = guiapostulantesRepository.GuiaPostulantes
                         .Where(x => x.PremioID == ip.PremioID && x.InstitucionPostulanteID == InstitucionPostulanteID)
                         .OrderBy(x => x.CriterioCodigo);
-                return View(guiasa);
+                return View(guiaPostulantes);
             }
 
             if (user.Role == "EVALUADOR-EXTERNO" || user.Role == "COORDINADOR-EVALUADOR-EXTERNO")
@@ -296,7 +296,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                     Equipos equipo = EquipoRepository.Equipos.FirstOrDefault(x => x.EquipoID == evaluador.EquipoID);
                     
 
-                    EquipoEvaluador ee = EquipoEvaluadorRepository.EquipoEvaluador.FirstOrDefault(x => x.InstitucionPostulanteID == InstitucionPostulanteID && x.EquipoID == equipo.EquipoID);
+                    EquipoEvaluador equipoEvaluador = EquipoEvaluadorRepository.EquipoEvaluador.FirstOrDefault(x => x.InstitucionPostulanteID == InstitucionPostulanteID && x.EquipoID == equipo.EquipoID);
 
 
                     if (ip == null)
@@ -329,38 +329,38 @@ namespace ProyectoCalidad.WebUI.Controllers
                     ViewBag.SPpuntuacionCriterio = resultCriterio;
 
 
-                    var guiasa = guiapostulantesRepository.GuiaPostulantes
+                    var guiaPostulantes = guiapostulantesRepository.GuiaPostulantes
                         .Where(x => x.PremioID == ip.PremioID && x.InstitucionPostulanteID == InstitucionPostulanteID)
                         .OrderBy(x => x.CriterioCodigo);
 
-                    List<GuiaPostulantePuntuacion> PGPInstitucion = GuiaPostulantePuntuacionRepository.GuiaPostulantePuntuacion.Where(x => x.EvaluadorID == evaluador.EvaluadorPremioID && x.InstitucionPostulanteID == InstitucionPostulanteID && x.Estado).ToList();
-                    List<GuiaPostulantePuntuacion> PGPInstitucion1 = GuiaPostulantePuntuacionRepository.GuiaPostulantePuntuacion.Where(x => x.InstitucionPostulanteID == InstitucionPostulanteID && x.Estado == true).ToList();
+                    List<GuiaPostulantePuntuacion> puntuacionesEvaluador = GuiaPostulantePuntuacionRepository.GuiaPostulantePuntuacion.Where(x => x.EvaluadorID == evaluador.EvaluadorPremioID && x.InstitucionPostulanteID == InstitucionPostulanteID && x.Estado).ToList();
+                    List<GuiaPostulantePuntuacion> puntuacionesEquipo = GuiaPostulantePuntuacionRepository.GuiaPostulantePuntuacion.Where(x => x.InstitucionPostulanteID == InstitucionPostulanteID && x.Estado == true).ToList();
 
                     List<Criterio> crit = new List<Criterio>();
-                    foreach (var item in guiasa.Select(x => x.CriterioID).Distinct())
+                    foreach (var item in guiaPostulantes.Select(x => x.CriterioID).Distinct())
                     {
                         crit.Add(CriterioRepository.Criterios.FirstOrDefault(x => x.CriterioID == item));
                     }
                     ViewBag.criterios = crit;
                     var evaluadoresequipo = EvaluadorPremioRepository.EvaluadoresPorPremio.Where(x => x.EquipoID == equipo.EquipoID).ToList();
-                    ViewBag.puntuacionesPorEvaluadores = PGPInstitucion1;
+                    ViewBag.puntuacionesPorEvaluadores = puntuacionesEquipo;
                     ViewBag.evaluador = evaluador;
-                    ViewBag.postvisita = ee.FormularioVisita;
+                    ViewBag.postvisita = equipoEvaluador.FormularioVisita;
                     ViewBag.CriterioSeleccionado = criterioSelecionado;
                     ViewBag.premio = PremioRepository.GetPremioGetById(ip.PremioID);
                     ViewBag.NombreIp = ip.InstitucionNombre;
-                    ViewBag.puntuacion = PGPInstitucion;
+                    ViewBag.puntuacion = puntuacionesEvaluador;
                     ViewBag.evaluadoresequipo = evaluadoresequipo;
 
 
-                    return View(guiasa);
+                    return View(guiaPostulantes);
                 }
             }
 
-            List<GuiaPostulantes> guiasa1 = guiapostulantesRepository.GuiaPostulantes
+            List<GuiaPostulantes> guiaPuntuada = guiapostulantesRepository.GuiaPostulantes
              .Where(x => x.InstitucionPostulanteID == InstitucionPostulanteID)
              .OrderBy(x => x.CriterioCodigo).ToList();
-            return View(guiasa1);
+            return View(guiaPuntuada);
         }
 
 
@@ -381,7 +381,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         [AllowAnonymous]
         public ActionResult SiguienteEjemplo(int guiaPostulanteID, int institucionPostulanteID, string criterioSelecionado)
         {
-            var uno = guiapostulantesRepository.GuiaPostulantes
+            var siguiente = guiapostulantesRepository.GuiaPostulantes
                 .Where(x => x.InstitucionPostulanteID == institucionPostulanteID)
                 .OrderBy(x => x.CriterioCodigo)
                 .ThenBy(x => x.SubCriterioCodigo)
@@ -389,17 +389,17 @@ namespace ProyectoCalidad.WebUI.Controllers
                 .SkipWhile(x => x.GuiaPostulanteID != guiaPostulanteID)
                 .Skip(1).FirstOrDefault() ?? guiapostulantesRepository.GuiaPostulantes.FirstOrDefault(x => x.GuiaPostulanteID == guiaPostulanteID);
                 
-            if(uno == null)
+            if(siguiente == null)
             {
                 return RedirectToAction("Index", new { InstitucionPostulanteID = institucionPostulanteID, criterioSelecionado = criterioSelecionado });
             }
 
-            return RedirectToAction("GenerarComentarios", new { id = uno.EjemploID, guiaPostulanteID = uno.GuiaPostulanteID, InstitucionPostulanteID = institucionPostulanteID, criterioSelecionado = uno.CriterioID });
+            return RedirectToAction("GenerarComentarios", new { id = siguiente.EjemploID, guiaPostulanteID = siguiente.GuiaPostulanteID, InstitucionPostulanteID = institucionPostulanteID, criterioSelecionado = siguiente.CriterioID });
         }
 
         public string GuardarAndSiguienteEjemplo(int guiaPostulanteID, int institucionPostulanteID, string criterioSelecionado)
         {
-            var uno = guiapostulantesRepository.GuiaPostulantes
+            var siguiente = guiapostulantesRepository.GuiaPostulantes
                             .Where(x => x.InstitucionPostulanteID == institucionPostulanteID)
                             .OrderBy(x => x.CriterioCodigo)
                             .ThenBy(x => x.SubCriterioCodigo)
@@ -407,12 +407,12 @@ namespace ProyectoCalidad.WebUI.Controllers
                             .SkipWhile(x => x.GuiaPostulanteID != guiaPostulanteID)
                             .Skip(1).FirstOrDefault() ?? guiapostulantesRepository.GuiaPostulantes.FirstOrDefault(x => x.GuiaPostulanteID == guiaPostulanteID);
 
-            if (uno == null)
+            if (siguiente == null)
             {
                 return Url.Action("Index", new { InstitucionPostulanteID = institucionPostulanteID, criterioSelecionado = criterioSelecionado });
             }
 
-            return Url.Action("GenerarComentarios", new { id = uno.EjemploID, guiaPostulanteID = uno.GuiaPostulanteID, InstitucionPostulanteID = institucionPostulanteID, criterioSelecionado = uno.CriterioID });
+            return Url.Action("GenerarComentarios", new { id = siguiente.EjemploID, guiaPostulanteID = siguiente.GuiaPostulanteID, InstitucionPostulanteID = institucionPostulanteID, criterioSelecionado = siguiente.CriterioID });
         }
 
         [AllowAnonymous]
@@ -426,16 +426,16 @@ namespace ProyectoCalidad.WebUI.Controllers
                 .ThenBy(x => x.EmeploCodigo).ToList();
             guiaPostulanteEjemplo.Reverse();
 
-            var dos = guiaPostulanteEjemplo
+            var anterior = guiaPostulanteEjemplo
                 .SkipWhile(x => x.GuiaPostulanteID != guiaPostulanteID)
                 .Skip(1).FirstOrDefault() ?? guiaPostulanteEjemplo.FirstOrDefault(x => x.GuiaPostulanteID == guiaPostulanteID);
 
-            if (dos == null)
+            if (anterior == null)
             {
                 return RedirectToAction("Index", new { InstitucionPostulanteID = institucionPostulanteID, criterioSelecionado = criterioSelecionado });
             }
 
-            return RedirectToAction("GenerarComentarios", new { id = dos.EjemploID, guiaPostulanteID = dos.GuiaPostulanteID, InstitucionPostulanteID = institucionPostulanteID, criterioSelecionado = dos.CriterioID });
+            return RedirectToAction("GenerarComentarios", new { id = anterior.EjemploID, guiaPostulanteID = anterior.GuiaPostulanteID, InstitucionPostulanteID = institucionPostulanteID, criterioSelecionado = anterior.CriterioID });
         }
 
         public ActionResult GenerarComentarios(int id, int guiaPostulanteID, int InstitucionPostulanteID, string criterioSeleccionado)
@@ -463,16 +463,16 @@ namespace ProyectoCalidad.WebUI.Controllers
                         .ThenBy(x => x.SubCriterioCodigo)
                         .ThenBy(x => x.EmeploCodigo).ToList();
 
-            var siguienteid = guia.SkipWhile(x => x.GuiaPostulanteID != guiaPostulanteID)
+            var siguiente = guia.SkipWhile(x => x.GuiaPostulanteID != guiaPostulanteID)
                 .Skip(1).FirstOrDefault();
 
             guia.Reverse();
             
-            var anteriorid = guia
+            var anterior = guia
                 .SkipWhile(x => x.GuiaPostulanteID != guiaPostulanteID)
                 .Skip(1).FirstOrDefault();
             
-            if(siguienteid != null)
+            if(siguiente != null)
             {
                 ViewBag.siguiente = true;
             } else
@@ -480,7 +480,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 ViewBag.siguiente = false;
             }
 
-            if (anteriorid != null)
+            if (anterior != null)
             {
                 ViewBag.anterior = true;
             } else
@@ -552,18 +552,18 @@ namespace ProyectoCalidad.WebUI.Controllers
                     var evaluador = EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id && x.PremioID == guia.PremioID);
 
                     comentariosListas = JsonConvert.DeserializeObject<List<ComentariosEvaluadoresViewModel>>(guia.Comentario);
-                    var comentar = comentariosListas.FirstOrDefault(x => x.EvaluadorID == evaluador.EvaluadorPremioID);
+                    var comentarioExistente = comentariosListas.FirstOrDefault(x => x.EvaluadorID == evaluador.EvaluadorPremioID);
 
-                    if (comentar != null)
+                    if (comentarioExistente != null)
                     {
-                        comentariosListas.Remove(comentar);
-                        comentar.EvaluadorID = evaluador.EvaluadorPremioID;
-                        comentar.EjemploID = model.EjemploID;
-                        comentar.GuiaPostulanteID = model.GuiaPostulanteID;
-                        comentar.Fortalezas = model.Fortalezas;
-                        comentar.InformRetorno = model.InformRetorno;
-                        comentar.PuntoDeVista = model.PuntoDeVista;
-                        comentariosListas.Add(comentar);
+                        comentariosListas.Remove(comentarioExistente);
+                        comentarioExistente.EvaluadorID = evaluador.EvaluadorPremioID;
+                        comentarioExistente.EjemploID = model.EjemploID;
+                        comentarioExistente.GuiaPostulanteID = model.GuiaPostulanteID;
+                        comentarioExistente.Fortalezas = model.Fortalezas;
+                        comentarioExistente.InformRetorno = model.InformRetorno;
+                        comentarioExistente.PuntoDeVista = model.PuntoDeVista;
+                        comentariosListas.Add(comentarioExistente);
 
                     }
                     else
@@ -607,18 +607,18 @@ namespace ProyectoCalidad.WebUI.Controllers
                 var user = UsuarioRepository.GetUsuariosById(User.Identity.GetUserId());
                 var evaluador = EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id && x.PremioID == guia.PremioID);
                 comentariosListas = JsonConvert.DeserializeObject<List<ComentariosEvaluadoresViewModel>>(guia.Comentario);
-                var comentar = comentariosListas.FirstOrDefault(x => x.EvaluadorID == evaluador.EvaluadorPremioID);
+                var comentarioExistente = comentariosListas.FirstOrDefault(x => x.EvaluadorID == evaluador.EvaluadorPremioID);
 
-                if (comentar != null)
+                if (comentarioExistente != null)
                 {
-                    comentariosListas.Remove(comentar);
-                    comentar.EvaluadorID = evaluador.EvaluadorPremioID;
-                    comentar.EjemploID = model.EjemploID;
-                    comentar.GuiaPostulanteID = model.GuiaPostulanteID;
-                    comentar.Fortalezas = model.Fortalezas;
-                    comentar.InformRetorno = model.InformRetorno;
-                    comentar.PuntoDeVista = model.PuntoDeVista;
-                    comentariosListas.Add(comentar);
+                    comentariosListas.Remove(comentarioExistente);
+                    comentarioExistente.EvaluadorID = evaluador.EvaluadorPremioID;
+                    comentarioExistente.EjemploID = model.EjemploID;
+                    comentarioExistente.GuiaPostulanteID = model.GuiaPostulanteID;
+                    comentarioExistente.Fortalezas = model.Fortalezas;
+                    comentarioExistente.InformRetorno = model.InformRetorno;
+                    comentarioExistente.PuntoDeVista = model.PuntoDeVista;
+                    comentariosListas.Add(comentarioExistente);
 
                 }
                 else
@@ -733,7 +733,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             string archivo = Path.GetFileName(EvidenciaRepository.GetEvidenciaById(id).RutaEvidencia);
 
             string path = Server.MapPath("~/Evidencias/");
-            string fileExitsPath = path + archivo;
+            string filePath = path + archivo;
 
             if (System.IO.File.Exists(path + archivo))
             {
@@ -742,11 +742,11 @@ namespace ProyectoCalidad.WebUI.Controllers
                 if (extension.ToLower() == ".jpg" || extension.ToLower() == ".png")
                 {
                     Response.AddHeader("Content-Disposition", "inline; filename=" + archivo);
-                    return File(fileExitsPath, "image/jpeg");
+                    return File(filePath, "image/jpeg");
                 }
                 else {
                     Response.AddHeader("Content-Disposition", "inline; filename=" + archivo);
-                    return File(fileExitsPath, "application/pdf");
+                    return File(filePath, "application/pdf");
                 }
                
             }
@@ -945,8 +945,8 @@ namespace ProyectoCalidad.WebUI.Controllers
 
         private void PoblarPremioDropDownList(object premioSeleccionado = null)
         {
-            IQueryable<Premio> PremioqQry = guiapostulantesRepository.Premio.Where(e => e.Estado == true).OrderBy(e => e.Descripcion);
-            ViewBag.PremioID = new SelectList(PremioqQry, "PremioID", "Descripcion", premioSeleccionado);
+            IQueryable<Premio> PremioQry = guiapostulantesRepository.Premio.Where(e => e.Estado == true).OrderBy(e => e.Descripcion);
+            ViewBag.PremioID = new SelectList(PremioQry, "PremioID", "Descripcion", premioSeleccionado);
         }
 
         private void PoblarEjemploDropDownList(object ejemploSeleccionado = null)
