@@ -164,12 +164,12 @@ namespace ProyectoCalidad.WebUI.Controllers
 
                     var guiaPostulantePuntuacion = GuiaPostulantePuntuacionRepository.GuiaPostulantePuntuacion.Where(x => x.EvaluadorID == evaluador.EvaluadorPremioID && x.InstitucionPostulanteID == InstitucionPostulanteID && x.Estado == true).ToList();
                     var guiaPostulantePuntuacionevaluadores = GuiaPostulantePuntuacionRepository.GuiaPostulantePuntuacion.Where(x => x.InstitucionPostulanteID == InstitucionPostulanteID && x.Estado == true).ToList();
-                    List<Criterio> criterioss = new List<Criterio>();
+                    List<Criterio> criterios = new List<Criterio>();
                      foreach (int i in list.Select(x=>x.CriterioID).Distinct()) 
                      { 
-                           criterioss.Add(CriterioRepository.Criterios.FirstOrDefault(x=>x.CriterioID ==i)); 
+                           criterios.Add(CriterioRepository.Criterios.FirstOrDefault(x=>x.CriterioID ==i)); 
                      }
-                        ViewBag.criterios = criterioss;
+                        ViewBag.criterios = criterios;
                     var evaluadoresEquipo = EvaluadorPremioRepository.EvaluadoresPorPremio.Where(x => x.EquipoID == equipo.EquipoID).ToList();
                     ViewBag.puntuacionesPorEvaluadores = guiaPostulantePuntuacionevaluadores;
                     ViewBag.evaluador = evaluador;
@@ -536,12 +536,12 @@ namespace ProyectoCalidad.WebUI.Controllers
                                         Extension = Path.GetExtension(evidencia.FileName)
                                     };
                                     var extension = Path.GetExtension(evidencia.FileName);
-                                    var uniqueFileNames = Guid.NewGuid().ToString();
+                                    var uniqueFileName = Guid.NewGuid().ToString();
                                     if (extension.ToUpper() == ".JPG" || extension.ToUpper() == ".JPEG" || extension.ToUpper() == ".PNG" || extension.ToUpper() == ".DOC" || extension.ToUpper() == ".DOCX" || extension.ToUpper() == ".PDF" || extension.ToUpper() == ".MP4" || extension.ToUpper() == ".MEPG-4")
                                     {
-                                        var Path2 = Server.MapPath("~/Evidencias/" + ip.InstitucionNombre);
-                                        Directory.CreateDirectory(Path2);
-                                        nombreArchivo = Path.Combine(Path2 + "/" + uniqueFileNames + "_" + filePath.FileName);
+                                        var carpetaEvidencias = Server.MapPath("~/Evidencias/" + ip.InstitucionNombre);
+                                        Directory.CreateDirectory(carpetaEvidencias);
+                                        nombreArchivo = Path.Combine(carpetaEvidencias + "/" + uniqueFileName + "_" + filePath.FileName);
                                         guiapostulante.Evidencia = nombreArchivo;
                                         evidencia.SaveAs(nombreArchivo);
                                     }

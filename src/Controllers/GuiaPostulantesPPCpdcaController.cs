@@ -86,11 +86,11 @@ namespace ProyectoCalidad.WebUI.Controllers
                         {
                             return RedirectToAction("Index", "InstitucionPostulante", new { premioId = evaluador.PremioID, mensaje = "Solicitud Inválida", texto = "No se pudo encontrar la insitución seleccionada, ID?", tipo = "error" });
                         }
-                        MemoriaGuiaPostulante m = MemoriaGuiaPostulanteRepository.GetMemoriaByPostulanteId(ip.InstitucionPostulanteID);
+                        MemoriaGuiaPostulante memoria = MemoriaGuiaPostulanteRepository.GetMemoriaByPostulanteId(ip.InstitucionPostulanteID);
 
-                        if (m != null)
+                        if (memoria != null)
                         {
-                            if (System.IO.File.Exists(Server.MapPath("~/Memorias/" + m.RutaMemoria)))
+                            if (System.IO.File.Exists(Server.MapPath("~/Memorias/" + memoria.RutaMemoria)))
                             {
                                 ViewBag.memoria = true;
                             }
@@ -105,7 +105,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                         ViewBag.SPpuntuacionCriterio = resultCriterio;
 
                         var criteriosInstitucion = guiapostulantesRepository.GuiaPostulantes.Where(x => x.PremioID == ip.PremioID && x.InstitucionPostulanteID == InstitucionPostulanteID).OrderBy(x => x.CriterioCodigo);
-                        List<GuiaPostulantePuntuacion> puntuacionesDelEvalAActual = GuiaPostulantePuntuacionRepository.GuiaPostulantePuntuacion.Where(x => x.EvaluadorID == evaluador.EvaluadorPremioID && x.InstitucionPostulanteID == InstitucionPostulanteID && x.Estado == true).ToList();
+                        List<GuiaPostulantePuntuacion> puntuacionesDelEvaluadorActual = GuiaPostulantePuntuacionRepository.GuiaPostulantePuntuacion.Where(x => x.EvaluadorID == evaluador.EvaluadorPremioID && x.InstitucionPostulanteID == InstitucionPostulanteID && x.Estado == true).ToList();
                         List<GuiaPostulantePuntuacion> puntuacionesDelEquipo = GuiaPostulantePuntuacionRepository.GuiaPostulantePuntuacion.Where(x => x.InstitucionPostulanteID == InstitucionPostulanteID && x.Estado == true).ToList();
                         IEnumerable<EvaluadorPremio> evaluadoresEquipo = EvaluadorPremioRepository.EvaluadoresPorPremio.Where(x => x.EquipoID == equipo.EquipoID).ToList();
 
@@ -115,7 +115,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
                         ViewBag.CriterioSeleccionado = criterioSelecionado;
                         ViewBag.premio = this.PremioRepository.GetPremioGetById(ip.PremioID);
-                        ViewBag.puntuacion = puntuacionesDelEvalAActual;
+                        ViewBag.puntuacion = puntuacionesDelEvaluadorActual;
                         ViewBag.evaluadoresequipo = evaluadoresEquipo;
                         return View(criteriosInstitucion);
                     }
@@ -152,11 +152,11 @@ namespace ProyectoCalidad.WebUI.Controllers
                         {
                             return RedirectToAction("Index", "InstitucionPostulante", new { premioId = evaluador.PremioID, mensaje = "Solicitud Inválida", texto = "No se pudo encontrar la insitución seleccionada, ID?", tipo = "error" });
                         }
-                        MemoriaGuiaPostulante m = MemoriaGuiaPostulanteRepository.GetMemoriaByPostulanteId(ip.InstitucionPostulanteID);
+                        MemoriaGuiaPostulante memoria = MemoriaGuiaPostulanteRepository.GetMemoriaByPostulanteId(ip.InstitucionPostulanteID);
 
-                        if (m != null)
+                        if (memoria != null)
                         {
-                            if (System.IO.File.Exists(Server.MapPath("~/Memorias/" + m.RutaMemoria)))
+                            if (System.IO.File.Exists(Server.MapPath("~/Memorias/" + memoria.RutaMemoria)))
                             {
                                 ViewBag.memoria = true;
                             }
@@ -173,13 +173,13 @@ namespace ProyectoCalidad.WebUI.Controllers
                         ViewBag.SPpuntuacionCriterio = resultCriterio;
 
                         var criteriosInstitucion = guiapostulantesRepository.GuiaPostulantes.Where(x => x.PremioID == ip.PremioID && x.InstitucionPostulanteID == InstitucionPostulanteID).OrderBy(x => x.CriterioCodigo);
-                        List<GuiaPostulantePuntuacion> puntuacionesDelEvalAActual = GuiaPostulantePuntuacionRepository.GuiaPostulantePuntuacion.Where(x => x.EvaluadorID == evaluador.EvaluadorPremioID && x.InstitucionPostulanteID == InstitucionPostulanteID && x.Estado == true).ToList();
+                        List<GuiaPostulantePuntuacion> puntuacionesDelEvaluadorActual = GuiaPostulantePuntuacionRepository.GuiaPostulantePuntuacion.Where(x => x.EvaluadorID == evaluador.EvaluadorPremioID && x.InstitucionPostulanteID == InstitucionPostulanteID && x.Estado == true).ToList();
                         List<GuiaPostulantePuntuacion> puntuacionesDelEquipo = GuiaPostulantePuntuacionRepository.GuiaPostulantePuntuacion.Where(x => x.InstitucionPostulanteID == InstitucionPostulanteID && x.Estado == true).ToList();
 
                         List<Criterio> criterios = new List<Criterio>();
-                        foreach (var guiaID in criteriosInstitucion.Select(x => x.CriterioID).Distinct())
+                        foreach (var idCriterio in criteriosInstitucion.Select(x => x.CriterioID).Distinct())
                         {
-                            criterios.Add(this.CriterioRepository.Criterios.FirstOrDefault(x => x.CriterioID == guiaID));
+                            criterios.Add(this.CriterioRepository.Criterios.FirstOrDefault(x => x.CriterioID == idCriterio));
                         }
 
                         ViewBag.criterios = criterios;
@@ -193,7 +193,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                         ViewBag.premio = this.PremioRepository.GetPremioGetById(ip.PremioID);
                         ViewBag.NombreIp = ip.InstitucionNombre;
 
-                        ViewBag.puntuacion = puntuacionesDelEvalAActual;
+                        ViewBag.puntuacion = puntuacionesDelEvaluadorActual;
                         ViewBag.evaluadoresequipo = evaluadoresEquipo;
 
                         return View(criteriosInstitucion);
@@ -511,10 +511,10 @@ namespace ProyectoCalidad.WebUI.Controllers
 
             if (System.IO.File.Exists(filePath + file))
             {
-                string extencion = Path.GetExtension(file);
-                extencion = extencion.ToLower();
+                string extension = Path.GetExtension(file);
+                extension = extension.ToLower();
 
-                if (extencion.ToLower() == ".jpg" || extencion.ToLower() == ".png")
+                if (extension.ToLower() == ".jpg" || extension.ToLower() == ".png")
                 {
                     Response.AddHeader("Content-Disposition", "inline; filename=" + file);
                     return File(pathToFile, "image/jpeg");
@@ -600,9 +600,9 @@ namespace ProyectoCalidad.WebUI.Controllers
                                     FilePath file = new FilePath();
                                     file.FileName = Path.GetFileName(evidencia.FileName);
                                     file.Extension = Path.GetExtension(evidencia.FileName);
-                                    string mime = System.IO.Path.GetExtension(evidencia.FileName);
+                                    string extension = System.IO.Path.GetExtension(evidencia.FileName);
 
-                                    if (mime.ToUpper() == ".JPG" || mime.ToUpper() == ".JPEG" || mime.ToUpper() == ".PNG" || mime.ToUpper() == ".DOC" || mime.ToUpper() == ".DOCX" || mime.ToUpper() == ".PDF" || mime.ToUpper() == ".MP4" || mime.ToUpper() == ".MEPG-4")
+                                    if (extension.ToUpper() == ".JPG" || extension.ToUpper() == ".JPEG" || extension.ToUpper() == ".PNG" || extension.ToUpper() == ".DOC" || extension.ToUpper() == ".DOCX" || extension.ToUpper() == ".PDF" || extension.ToUpper() == ".MP4" || extension.ToUpper() == ".MEPG-4")
                                     {
                                         var directoryPath = Server.MapPath("~/Evidencias/" + ip.InstitucionNombre);
                                         System.IO.Directory.CreateDirectory(directoryPath);
