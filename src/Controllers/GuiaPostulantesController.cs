@@ -446,7 +446,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             {
                 string extension = Path.GetExtension(archivo);
                 extension = extension.ToLower();
-                if (extension.ToLower() == ".jpg" || extension.ToLower() == ".png")
+                if (extension == ".jpg" || extension == ".png")
                 {
                     Response.AddHeader("Content-Disposition", "inline; filename=" + archivo);
                     return File(filePath, "image/jpeg");

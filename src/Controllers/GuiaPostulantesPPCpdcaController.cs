@@ -514,7 +514,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 string extension = Path.GetExtension(file);
                 extension = extension.ToLower();
 
-                if (extension.ToLower() == ".jpg" || extension.ToLower() == ".png")
+                if (extension == ".jpg" || extension == ".png")
                 {
                     Response.AddHeader("Content-Disposition", "inline; filename=" + file);
                     return File(pathToFile, "image/jpeg");
