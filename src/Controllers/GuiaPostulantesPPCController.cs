@@ -152,9 +152,9 @@ namespace ProyectoCalidad.WebUI.Controllers
                                 TotalPre = CriteriosPost.Where(x => x.CriterioID == item.CriterioID).Sum(x => x.PuntuacionPostulantePre),
                                 TotalPost = CriteriosPost.Where(x => x.CriterioID == item.CriterioID).Sum(x => x.PuntuacionPostulantePost),
                                 Criterio = CriterioRepository.Criterios.FirstOrDefault(x => x.CriterioID == item.CriterioID),
-                                AtivarPost = false,
+                                ActivarPost = false,
                             };
-                            model.AtivarPost = model.TotalPre > 50;
+                            model.ActivarPost = model.TotalPre > 50;
                             ListaPuntuacion.Add(model);
 
                         }

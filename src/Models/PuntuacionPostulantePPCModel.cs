@@ -4,7 +4,7 @@ using System.Web;
 namespace ProyectoCalidad.WebUI.Models
 {
     /// <summary>
-    /// Scores a criterion before and after; AtivarPost tells the view whether the after total
+    /// Scores a criterion before and after; ActivarPost tells the view whether the after total
     /// applies.
     /// </summary>
     public class PuntuacionPostulantePPCModel
@@ -12,7 +12,7 @@ namespace ProyectoCalidad.WebUI.Models
         public int TotalPre { get; set; }
         public int TotalPost { get; set; }
 
-        public bool AtivarPost { get; set; }
+        public bool ActivarPost { get; set; }
 
         public virtual Criterio Criterio { get; set; }
     }

@@ -10,7 +10,7 @@ namespace ProyectoCalidad.WebUI.Models
     {
         public int Total { get; set; }
 
-        public virtual Criterio Crirterios { get; set; }
+        public virtual Criterio Criterios { get; set; }
     }
 
 
@@ -25,7 +25,7 @@ namespace ProyectoCalidad.WebUI.Models
         public int? CriterioID { get; set; }
         public string CriterioCodigo { get; set; }
 
-        public virtual Criterio Crirterios { get; set; }
+        public virtual Criterio Criterios { get; set; }
 
         public int? SubCriterioID { get; set; }
         public string SubCriterioCodigo { get; set; }
