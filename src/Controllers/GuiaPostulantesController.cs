@@ -504,7 +504,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             PoblarGuiasDropDownList(guiapostulante.GuiaID);
             PoblarPremioDropDownList(guiapostulante.PremioID);
             PoblarEjemploDropDownList(guiapostulante.EjemploID);
-            PoblarEquipoPostulancionesDropDownList(guiapostulante.EquipoEvaluadorID);
+            PoblarEquipoPostulacionesDropDownList(guiapostulante.EquipoEvaluadorID);
             PoblarPremioPersonaDropDownList(guiapostulante.PremioPersonaID);
             return View(guiapostulante);
         }
@@ -562,7 +562,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                             PoblarGuiasDropDownList(guiapostulante.GuiaID);
                             PoblarPremioDropDownList(guiapostulante.PremioID);
                             PoblarEjemploDropDownList(guiapostulante.EjemploID);
-                            PoblarEquipoPostulancionesDropDownList(guiapostulante.EquipoEvaluadorID);
+                            PoblarEquipoPostulacionesDropDownList(guiapostulante.EquipoEvaluadorID);
                             PoblarPremioPersonaDropDownList(guiapostulante.PremioPersonaID);
                             return View(guiapostulante);
                         }
@@ -573,7 +573,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                         PoblarGuiasDropDownList(guiapostulante.GuiaID);
                         PoblarPremioDropDownList(guiapostulante.PremioID);
                         PoblarEjemploDropDownList(guiapostulante.EjemploID);
-                        PoblarEquipoPostulancionesDropDownList(guiapostulante.EquipoEvaluadorID);
+                        PoblarEquipoPostulacionesDropDownList(guiapostulante.EquipoEvaluadorID);
                         PoblarPremioPersonaDropDownList(guiapostulante.PremioPersonaID);
                         TempData["message"] = string.Format("El tipo de imagen seleccionado no es permitigo, por favor seleccione un tipo de imagen: JPG O PNG");
                         return View(guiapostulante);
@@ -591,7 +591,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 PoblarGuiasDropDownList(guiapostulante.GuiaID);
                 PoblarPremioDropDownList(guiapostulante.PremioID);
                 PoblarEjemploDropDownList(guiapostulante.EjemploID);
-                PoblarEquipoPostulancionesDropDownList(guiapostulante.EquipoEvaluadorID);
+                PoblarEquipoPostulacionesDropDownList(guiapostulante.EquipoEvaluadorID);
                 PoblarPremioPersonaDropDownList(guiapostulante.PremioPersonaID);
                 TempData["message"] = string.Format("Ha sucedido un inconveniente al intentar actualizar el Criterio");
                 return View(guiapostulante);
@@ -602,7 +602,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             PoblarGuiasDropDownList();
             PoblarPremioDropDownList();
             PoblarEjemploDropDownList();
-            PoblarEquipoPostulancionesDropDownList();
+            PoblarEquipoPostulacionesDropDownList();
             PoblarPremioPersonaDropDownList();
             ViewBag.FechaCreada = DateTime.Now.ToString();
             ViewBag.FechaModificada = DateTime.Now.ToString();
@@ -632,13 +632,13 @@ namespace ProyectoCalidad.WebUI.Controllers
                                select d;
             ViewBag.EjemploID = new SelectList(ejemploQuery, "EjemploID", "Descripcion", ejemploSeleccionado);
         }
-        private void PoblarEquipoPostulancionesDropDownList(object EquipoEvaluadorSeleccionado = null)
+        private void PoblarEquipoPostulacionesDropDownList(object EquipoEvaluadorSeleccionado = null)
         {
             var EquipoEvaluadorQuery = from d in guiapostulantesRepository.EquipoEvaluador
                                        where d.Estado == true
                                        orderby d.EquipoEvaluadorID
                                        select d;
-            ViewBag.EquipoPostulancionesID = new SelectList(EquipoEvaluadorQuery, "EquipoEvaluadorID", "EquipoEvaluadorID", EquipoEvaluadorSeleccionado);
+            ViewBag.EquipoPostulacionesID = new SelectList(EquipoEvaluadorQuery, "EquipoEvaluadorID", "EquipoEvaluadorID", EquipoEvaluadorSeleccionado);
         }
         private void PoblarPremioPersonaDropDownList(object premioPersonaSeleccionado = null)
         {

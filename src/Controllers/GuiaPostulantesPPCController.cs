@@ -812,7 +812,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             PoblarGuiasDropDownList(guiapostulante.GuiaID);
             PoblarPremioDropDownList(guiapostulante.PremioID);
             PoblarEjemploDropDownList(guiapostulante.EjemploID);
-            PoblarEquipoPostulancionesDropDownList(guiapostulante.EquipoEvaluadorID);
+            PoblarEquipoPostulacionesDropDownList(guiapostulante.EquipoEvaluadorID);
             PoblarPremioPersonaDropDownList(guiapostulante.PremioPersonaID);
 
             return View(guiapostulante);
@@ -878,7 +878,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                             PoblarGuiasDropDownList(guiapostulante.GuiaID);
                             PoblarPremioDropDownList(guiapostulante.PremioID);
                             PoblarEjemploDropDownList(guiapostulante.EjemploID);
-                            PoblarEquipoPostulancionesDropDownList(guiapostulante.EquipoEvaluadorID);
+                            PoblarEquipoPostulacionesDropDownList(guiapostulante.EquipoEvaluadorID);
                             PoblarPremioPersonaDropDownList(guiapostulante.PremioPersonaID);
 
                             return View(guiapostulante);
@@ -891,7 +891,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                         PoblarGuiasDropDownList(guiapostulante.GuiaID);
                         PoblarPremioDropDownList(guiapostulante.PremioID);
                         PoblarEjemploDropDownList(guiapostulante.EjemploID);
-                        PoblarEquipoPostulancionesDropDownList(guiapostulante.EquipoEvaluadorID);
+                        PoblarEquipoPostulacionesDropDownList(guiapostulante.EquipoEvaluadorID);
                         PoblarPremioPersonaDropDownList(guiapostulante.PremioPersonaID);
 
                         TempData["message"] = string.Format("El tipo de imagen seleccionado no es permitigo, por favor seleccione un tipo de imagen: JPG O PNG");
@@ -913,7 +913,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 PoblarGuiasDropDownList(guiapostulante.GuiaID);
                 PoblarPremioDropDownList(guiapostulante.PremioID);
                 PoblarEjemploDropDownList(guiapostulante.EjemploID);
-                PoblarEquipoPostulancionesDropDownList(guiapostulante.EquipoEvaluadorID);
+                PoblarEquipoPostulacionesDropDownList(guiapostulante.EquipoEvaluadorID);
                 PoblarPremioPersonaDropDownList(guiapostulante.PremioPersonaID);
 
                 TempData["message"] = string.Format("Ha sucedido un inconveniente al intentar actualizar el Criterio");
@@ -926,7 +926,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             PoblarGuiasDropDownList();
             PoblarPremioDropDownList();
             PoblarEjemploDropDownList();
-            PoblarEquipoPostulancionesDropDownList();
+            PoblarEquipoPostulacionesDropDownList();
             PoblarPremioPersonaDropDownList();
 
             ViewBag.FechaCreada = DateTime.Now.ToString();
@@ -955,10 +955,10 @@ namespace ProyectoCalidad.WebUI.Controllers
             ViewBag.EjemploID = new SelectList(EjemploQry, "EjemploID", "Descripcion", ejemploSeleccionado);
         }
 
-        private void PoblarEquipoPostulancionesDropDownList(object EquipoEvaluadorSeleccionado = null)
+        private void PoblarEquipoPostulacionesDropDownList(object EquipoEvaluadorSeleccionado = null)
         {
             IQueryable<EquipoEvaluador> EquipoInstitucionQry = guiapostulantesRepository.EquipoEvaluador.Where(e => e.Estado == true).OrderBy(e => e.EquipoEvaluadorID);
-            ViewBag.EquipoPostulancionesID = new SelectList(EquipoInstitucionQry, "EquipoEvaluadorID", "EquipoEvaluadorID", EquipoEvaluadorSeleccionado);
+            ViewBag.EquipoPostulacionesID = new SelectList(EquipoInstitucionQry, "EquipoEvaluadorID", "EquipoEvaluadorID", EquipoEvaluadorSeleccionado);
         }
 
         private void PoblarPremioPersonaDropDownList(object premioPersonaSeleccionado = null)

@@ -570,7 +570,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             this.PoblarGuiasDropDownList(guiapostulantes.GuiaID);
             this.PoblarPremioDropDownList(guiapostulantes.PremioID);
             this.PoblarEjemploDropDownList(guiapostulantes.EjemploID);
-            this.PoblarEquipoPostulancionesDropDownList(guiapostulantes.EquipoEvaluadorID);
+            this.PoblarEquipoPostulacionesDropDownList(guiapostulantes.EquipoEvaluadorID);
             this.PoblarPremioPersonaDropDownList(guiapostulantes.PremioPersonaID);
             return View(guiapostulantes);
         }
@@ -630,7 +630,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                             this.PoblarGuiasDropDownList(guiapostulante.GuiaID);
                             this.PoblarPremioDropDownList(guiapostulante.PremioID);
                             this.PoblarEjemploDropDownList(guiapostulante.EjemploID);
-                            this.PoblarEquipoPostulancionesDropDownList(guiapostulante.EquipoEvaluadorID);
+                            this.PoblarEquipoPostulacionesDropDownList(guiapostulante.EquipoEvaluadorID);
                             this.PoblarPremioPersonaDropDownList(guiapostulante.PremioPersonaID);
                             return View(guiapostulante);
                         }
@@ -641,7 +641,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                         this.PoblarGuiasDropDownList(guiapostulante.GuiaID);
                         this.PoblarPremioDropDownList(guiapostulante.PremioID);
                         this.PoblarEjemploDropDownList(guiapostulante.EjemploID);
-                        this.PoblarEquipoPostulancionesDropDownList(guiapostulante.EquipoEvaluadorID);
+                        this.PoblarEquipoPostulacionesDropDownList(guiapostulante.EquipoEvaluadorID);
                         this.PoblarPremioPersonaDropDownList(guiapostulante.PremioPersonaID);
                         TempData["message"] = string.Format("El tipo de imagen seleccionado no es permitigo, por favor seleccione un tipo de imagen: JPG O PNG");
                         return View(guiapostulante);
@@ -658,7 +658,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 this.PoblarGuiasDropDownList(guiapostulante.GuiaID);
                 this.PoblarPremioDropDownList(guiapostulante.PremioID);
                 this.PoblarEjemploDropDownList(guiapostulante.EjemploID);
-                this.PoblarEquipoPostulancionesDropDownList(guiapostulante.EquipoEvaluadorID);
+                this.PoblarEquipoPostulacionesDropDownList(guiapostulante.EquipoEvaluadorID);
                 this.PoblarPremioPersonaDropDownList(guiapostulante.PremioPersonaID);
                 TempData["message"] = string.Format("Ha sucedido un inconveniente al intentar actualizar el Criterio");
                 return View(guiapostulante);
@@ -670,7 +670,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             this.PoblarGuiasDropDownList();
             this.PoblarPremioDropDownList();
             this.PoblarEjemploDropDownList();
-            this.PoblarEquipoPostulancionesDropDownList();
+            this.PoblarEquipoPostulacionesDropDownList();
             this.PoblarPremioPersonaDropDownList();
 
             ViewBag.FechaCreada = System.DateTime.Now.ToString();
@@ -702,13 +702,13 @@ namespace ProyectoCalidad.WebUI.Controllers
                                 select e;
             ViewBag.EjemploID = new SelectList(ejemplosQuery, "EjemploID", "Descripcion", ejemploSeleccionado);
         }
-        private void PoblarEquipoPostulancionesDropDownList(object EquipoEvaluadorSeleccionado = null)
+        private void PoblarEquipoPostulacionesDropDownList(object EquipoEvaluadorSeleccionado = null)
         {
             var equipoQuery = from e in guiapostulantesRepository.EquipoEvaluador
                               where e.Estado == true
                               orderby e.EquipoEvaluadorID
                               select e;
-            ViewBag.EquipoPostulancionesID = new SelectList(equipoQuery, "EquipoEvaluadorID", "EquipoEvaluadorID", EquipoEvaluadorSeleccionado);
+            ViewBag.EquipoPostulacionesID = new SelectList(equipoQuery, "EquipoEvaluadorID", "EquipoEvaluadorID", EquipoEvaluadorSeleccionado);
         }
         private void PoblarPremioPersonaDropDownList(object premioPersonaSeleccionado = null)
         {
