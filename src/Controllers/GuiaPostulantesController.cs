@@ -28,20 +28,20 @@ namespace ProyectoCalidad.WebUI.Controllers
         private IGuiaRepository GuiaRepository;
         private IUsuariosRepository UsuarioRepository;
         private IEvaluadorPremioRepository EvaluadorPremioRepository;
-        private IEquiposRepository EquipoEvaluadorRepopsitory;
+        private IEquiposRepository EquipoRepository;
         private IEquipoEvaluadorRepository EquipoEvaluadorRepository;
         private IMemoriaGuiaPostulanteRepository MemoriaGuiaPostulanteRepository;
         private IGuiaPostulantePuntuacionRepository GuiaPostulantePuntuacionRepository;
         private IEvidenciasRepository EvidenciaRepository;
         private IEjemplosRepository EjemploRepository;
-        private ICriteriosRepository CriterioRespository;
+        private ICriteriosRepository CriterioRepository;
         private EFDbContext db = new EFDbContext();
         private const int defaultPageSize = 10;
         public int PageSize = 4;
 
         public GuiaPostulantesController(IGuiaRepository GuiaRepo, IGuiaPostulantesRepository guiapostulantesRepo, IPremioRepository PremioRepo, IEjemplosRepository ejemploRepository, IInstitucionPostulanteRepository InstitucionPostulanteRepo, 
-            IUsuariosRepository usuarioRepository, IEvaluadorPremioRepository evaluadorPremioRepository, IEquiposRepository equipoEvaluadorRepopsitory, IEquipoEvaluadorRepository equipoEvaluadorRepository,
-            IMemoriaGuiaPostulanteRepository memoriaGuiaPostulanteRepository, IGuiaPostulantePuntuacionRepository guiaPostulantePuntuacionRepository, ICriteriosRepository ciCriterioRespository, IEvidenciasRepository evidenciaRepository)
+            IUsuariosRepository usuarioRepository, IEvaluadorPremioRepository evaluadorPremioRepository, IEquiposRepository equipoRepository, IEquipoEvaluadorRepository equipoEvaluadorRepository,
+            IMemoriaGuiaPostulanteRepository memoriaGuiaPostulanteRepository, IGuiaPostulantePuntuacionRepository guiaPostulantePuntuacionRepository, ICriteriosRepository criterioRepository, IEvidenciasRepository evidenciaRepository)
         {
             guiapostulantesRepository = guiapostulantesRepo;
             PremioRepository = PremioRepo;
@@ -50,11 +50,11 @@ namespace ProyectoCalidad.WebUI.Controllers
             GuiaRepository = GuiaRepo;
             UsuarioRepository = usuarioRepository;
             EvaluadorPremioRepository = evaluadorPremioRepository;
-            EquipoEvaluadorRepopsitory = equipoEvaluadorRepopsitory;
+            EquipoRepository = equipoRepository;
             MemoriaGuiaPostulanteRepository = memoriaGuiaPostulanteRepository;
             GuiaPostulantePuntuacionRepository = guiaPostulantePuntuacionRepository;
             EvidenciaRepository = evidenciaRepository;
-            CriterioRespository = ciCriterioRespository;
+            CriterioRepository = criterioRepository;
             EquipoEvaluadorRepository = equipoEvaluadorRepository;
         }
         // GET: GuiaPostulantes
@@ -75,7 +75,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 if (!user.Aspirante)
                 {
                     var evaluador = EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id && x.PremioID == ip.PremioID);
-                    var equipo = EquipoEvaluadorRepopsitory.Equipos.FirstOrDefault(x => x.EquipoID == evaluador.EquipoID);
+                    var equipo = EquipoRepository.Equipos.FirstOrDefault(x => x.EquipoID == evaluador.EquipoID);
                     var equipoevaluador= EquipoEvaluadorRepository.EquipoEvaluador.FirstOrDefault(x => x.InstitucionPostulanteID == InstitucionPostulanteID && x.EquipoID == equipo.EquipoID && x.Estado == true);
                     if (ip == null)
                     {
@@ -135,7 +135,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 {
                     var ip = InstitucionPostulanteRepository.InstitucionPostulantes.FirstOrDefault(x => x.InstitucionPostulanteID == InstitucionPostulanteID);
                     var evaluador = EvaluadorPremioRepository.EvaluadoresPorPremio.Where(x => x.UsuarioID == user.Id).ToList().FirstOrDefault(x => ip == null || x.PremioID == ip.PremioID);
-                    var equipo = EquipoEvaluadorRepopsitory.Equipos.FirstOrDefault(x => x.EquipoID == evaluador.EquipoID);
+                    var equipo = EquipoRepository.Equipos.FirstOrDefault(x => x.EquipoID == evaluador.EquipoID);
                     var equipoevaluador = EquipoEvaluadorRepository.EquipoEvaluador.FirstOrDefault(x => x.InstitucionPostulanteID == InstitucionPostulanteID && x.EquipoID == equipo.EquipoID);
                     if (ip == null)
                     {
@@ -164,12 +164,12 @@ namespace ProyectoCalidad.WebUI.Controllers
 
                     var guiaPostulantePuntuacion = GuiaPostulantePuntuacionRepository.GuiaPostulantePuntuacion.Where(x => x.EvaluadorID == evaluador.EvaluadorPremioID && x.InstitucionPostulanteID == InstitucionPostulanteID && x.Estado == true).ToList();
                     var guiaPostulantePuntuacionevaluadores = GuiaPostulantePuntuacionRepository.GuiaPostulantePuntuacion.Where(x => x.InstitucionPostulanteID == InstitucionPostulanteID && x.Estado == true).ToList();
-                    List<Criterio> criterioss = new List<Criterio>();
+                    List<Criterio> criterios = new List<Criterio>();
                      foreach (int i in list.Select(x=>x.CriterioID).Distinct()) 
                      { 
-                           criterioss.Add(CriterioRespository.Criterios.FirstOrDefault(x=>x.CriterioID ==i)); 
+                           criterios.Add(CriterioRepository.Criterios.FirstOrDefault(x=>x.CriterioID ==i)); 
                      }
-                        ViewBag.criterios = criterioss;
+                        ViewBag.criterios = criterios;
                     var evaluadoresEquipo = EvaluadorPremioRepository.EvaluadoresPorPremio.Where(x => x.EquipoID == equipo.EquipoID).ToList();
                     ViewBag.puntuacionesPorEvaluadores = guiaPostulantePuntuacionevaluadores;
                     ViewBag.evaluador = evaluador;
@@ -446,7 +446,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             {
                 string extension = Path.GetExtension(archivo);
                 extension = extension.ToLower();
-                if (extension.ToLower() == ".jpg" || extension.ToLower() == ".png")
+                if (extension == ".jpg" || extension == ".png")
                 {
                     Response.AddHeader("Content-Disposition", "inline; filename=" + archivo);
                     return File(filePath, "image/jpeg");
@@ -499,14 +499,12 @@ namespace ProyectoCalidad.WebUI.Controllers
         {
             GuiaPostulantes guiapostulante = guiapostulantesRepository.GuiaPostulantes
              .FirstOrDefault(p => p.GuiaPostulanteID == id);
-            var FechaCreada = DateTime.Now.ToString();
-            ViewBag.FechaCreada = FechaCreada;
-            var FechaModificada = DateTime.Now.ToString();
-            ViewBag.FechaModificada = FechaModificada;
+            ViewBag.FechaCreada = DateTime.Now.ToString();
+            ViewBag.FechaModificada = DateTime.Now.ToString();
             PoblarGuiasDropDownList(guiapostulante.GuiaID);
             PoblarPremioDropDownList(guiapostulante.PremioID);
             PoblarEjemploDropDownList(guiapostulante.EjemploID);
-            PoblarEquipoPostulancionesDropDownList(guiapostulante.EquipoEvaluadorID);
+            PoblarEquipoPostulacionesDropDownList(guiapostulante.EquipoEvaluadorID);
             PoblarPremioPersonaDropDownList(guiapostulante.PremioPersonaID);
             return View(guiapostulante);
         }
@@ -538,12 +536,12 @@ namespace ProyectoCalidad.WebUI.Controllers
                                         Extension = Path.GetExtension(evidencia.FileName)
                                     };
                                     var extension = Path.GetExtension(evidencia.FileName);
-                                    var uniqueFileNames = Guid.NewGuid().ToString();
+                                    var uniqueFileName = Guid.NewGuid().ToString();
                                     if (extension.ToUpper() == ".JPG" || extension.ToUpper() == ".JPEG" || extension.ToUpper() == ".PNG" || extension.ToUpper() == ".DOC" || extension.ToUpper() == ".DOCX" || extension.ToUpper() == ".PDF" || extension.ToUpper() == ".MP4" || extension.ToUpper() == ".MEPG-4")
                                     {
-                                        var Path2 = Server.MapPath("~/Evidencias/" + ip.InstitucionNombre);
-                                        Directory.CreateDirectory(Path2);
-                                        nombreArchivo = Path.Combine(Path2 + "/" + uniqueFileNames + "_" + filePath.FileName);
+                                        var carpetaEvidencias = Server.MapPath("~/Evidencias/" + ip.InstitucionNombre);
+                                        Directory.CreateDirectory(carpetaEvidencias);
+                                        nombreArchivo = Path.Combine(carpetaEvidencias + "/" + uniqueFileName + "_" + filePath.FileName);
                                         guiapostulante.Evidencia = nombreArchivo;
                                         evidencia.SaveAs(nombreArchivo);
                                     }
@@ -564,7 +562,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                             PoblarGuiasDropDownList(guiapostulante.GuiaID);
                             PoblarPremioDropDownList(guiapostulante.PremioID);
                             PoblarEjemploDropDownList(guiapostulante.EjemploID);
-                            PoblarEquipoPostulancionesDropDownList(guiapostulante.EquipoEvaluadorID);
+                            PoblarEquipoPostulacionesDropDownList(guiapostulante.EquipoEvaluadorID);
                             PoblarPremioPersonaDropDownList(guiapostulante.PremioPersonaID);
                             return View(guiapostulante);
                         }
@@ -575,7 +573,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                         PoblarGuiasDropDownList(guiapostulante.GuiaID);
                         PoblarPremioDropDownList(guiapostulante.PremioID);
                         PoblarEjemploDropDownList(guiapostulante.EjemploID);
-                        PoblarEquipoPostulancionesDropDownList(guiapostulante.EquipoEvaluadorID);
+                        PoblarEquipoPostulacionesDropDownList(guiapostulante.EquipoEvaluadorID);
                         PoblarPremioPersonaDropDownList(guiapostulante.PremioPersonaID);
                         TempData["message"] = string.Format("El tipo de imagen seleccionado no es permitigo, por favor seleccione un tipo de imagen: JPG O PNG");
                         return View(guiapostulante);
@@ -593,7 +591,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 PoblarGuiasDropDownList(guiapostulante.GuiaID);
                 PoblarPremioDropDownList(guiapostulante.PremioID);
                 PoblarEjemploDropDownList(guiapostulante.EjemploID);
-                PoblarEquipoPostulancionesDropDownList(guiapostulante.EquipoEvaluadorID);
+                PoblarEquipoPostulacionesDropDownList(guiapostulante.EquipoEvaluadorID);
                 PoblarPremioPersonaDropDownList(guiapostulante.PremioPersonaID);
                 TempData["message"] = string.Format("Ha sucedido un inconveniente al intentar actualizar el Criterio");
                 return View(guiapostulante);
@@ -604,12 +602,10 @@ namespace ProyectoCalidad.WebUI.Controllers
             PoblarGuiasDropDownList();
             PoblarPremioDropDownList();
             PoblarEjemploDropDownList();
-            PoblarEquipoPostulancionesDropDownList();
+            PoblarEquipoPostulacionesDropDownList();
             PoblarPremioPersonaDropDownList();
-            var FechaCreada = DateTime.Now.ToString();
-            ViewBag.FechaCreada = FechaCreada;
-            var FechaModificada = DateTime.Now.ToString();
-            ViewBag.FechaModificada = FechaModificada;
+            ViewBag.FechaCreada = DateTime.Now.ToString();
+            ViewBag.FechaModificada = DateTime.Now.ToString();
             return View("EditarGuiaPostulante", new GuiaPostulantes());
         }
         private void PoblarGuiasDropDownList(object guiaSeleccionado = null)
@@ -636,13 +632,13 @@ namespace ProyectoCalidad.WebUI.Controllers
                                select d;
             ViewBag.EjemploID = new SelectList(ejemploQuery, "EjemploID", "Descripcion", ejemploSeleccionado);
         }
-        private void PoblarEquipoPostulancionesDropDownList(object EquipoEvaluadorSeleccionado = null)
+        private void PoblarEquipoPostulacionesDropDownList(object EquipoEvaluadorSeleccionado = null)
         {
             var EquipoEvaluadorQuery = from d in guiapostulantesRepository.EquipoEvaluador
                                        where d.Estado == true
                                        orderby d.EquipoEvaluadorID
                                        select d;
-            ViewBag.EquipoPostulancionesID = new SelectList(EquipoEvaluadorQuery, "EquipoEvaluadorID", "EquipoEvaluadorID", EquipoEvaluadorSeleccionado);
+            ViewBag.EquipoPostulacionesID = new SelectList(EquipoEvaluadorQuery, "EquipoEvaluadorID", "EquipoEvaluadorID", EquipoEvaluadorSeleccionado);
         }
         private void PoblarPremioPersonaDropDownList(object premioPersonaSeleccionado = null)
         {

@@ -25,13 +25,13 @@ namespace ProyectoCalidad.WebUI.Controllers
         private IGuiaRepository GuiaRepository;
         private IUsuariosRepository UsuarioRepository;
         private IEvaluadorPremioRepository EvaluadorPremioRepository;
-        private IEquiposRepository EquipoEvaluadorRepopsitory;
+        private IEquiposRepository EquipoRepository;
         private IEquipoEvaluadorRepository EquipoEvaluadorRepository;
         private IMemoriaGuiaPostulanteRepository MemoriaGuiaPostulanteRepository;
         private IGuiaPostulantePuntuacionRepository GuiaPostulantePuntuacionRepository;
         private IEvidenciasRepository EvidenciaRepository;
         private IEjemplosRepository EjemploRepository;
-        private ICriteriosRepository CriterioRespository;
+        private ICriteriosRepository CriterioRepository;
         private const int defaultPageSize = 10;
 
         EFDbContext db = new EFDbContext();
@@ -42,7 +42,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         public List<sp_CalcularPuntuacionSubCriteriosPostVisita> resultPostVisita;
         public List<sp_CalculoPuntuacion> resultCriterio;
 
-        public GuiaPostulantesPPCpdcaController(IGuiaRepository GuiaRepo, IGuiaPostulantesRepository guiapostulantesRepo, IPremioRepository PremioRepo, IEjemplosRepository ejemploRepository, IInstitucionPostulanteRepository InstitucionPostulanteRepo, IUsuariosRepository usuarioRepository, IEvaluadorPremioRepository evaluadorPremioRepository, IEquiposRepository equipoEvaluadorRepopsitory, IEquipoEvaluadorRepository equipoEvaluadorRepository, IMemoriaGuiaPostulanteRepository memoriaGuiaPostulanteRepository, IGuiaPostulantePuntuacionRepository guiaPostulantePuntuacionRepository, ICriteriosRepository ciCriterioRespository, IEvidenciasRepository evidenciaRepository)
+        public GuiaPostulantesPPCpdcaController(IGuiaRepository GuiaRepo, IGuiaPostulantesRepository guiapostulantesRepo, IPremioRepository PremioRepo, IEjemplosRepository ejemploRepository, IInstitucionPostulanteRepository InstitucionPostulanteRepo, IUsuariosRepository usuarioRepository, IEvaluadorPremioRepository evaluadorPremioRepository, IEquiposRepository equipoRepository, IEquipoEvaluadorRepository equipoEvaluadorRepository, IMemoriaGuiaPostulanteRepository memoriaGuiaPostulanteRepository, IGuiaPostulantePuntuacionRepository guiaPostulantePuntuacionRepository, ICriteriosRepository criterioRepository, IEvidenciasRepository evidenciaRepository)
         {
             this.guiapostulantesRepository = guiapostulantesRepo;
             this.PremioRepository = PremioRepo;
@@ -51,11 +51,11 @@ namespace ProyectoCalidad.WebUI.Controllers
             this.GuiaRepository = GuiaRepo;
             this.UsuarioRepository = usuarioRepository;
             this.EvaluadorPremioRepository = evaluadorPremioRepository;
-            this.EquipoEvaluadorRepopsitory = equipoEvaluadorRepopsitory;
+            this.EquipoRepository = equipoRepository;
             this.MemoriaGuiaPostulanteRepository = memoriaGuiaPostulanteRepository;
             this.GuiaPostulantePuntuacionRepository = guiaPostulantePuntuacionRepository;
             this.EvidenciaRepository = evidenciaRepository;
-            this.CriterioRespository = ciCriterioRespository;
+            this.CriterioRepository = criterioRepository;
             this.EquipoEvaluadorRepository = equipoEvaluadorRepository;
         }
 
@@ -79,18 +79,18 @@ namespace ProyectoCalidad.WebUI.Controllers
                     if (user.Aspirante == false)
                     {
                         EvaluadorPremio evaluador = this.EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id && x.PremioID == ip.PremioID);
-                        Equipos equipo = this.EquipoEvaluadorRepopsitory.Equipos.FirstOrDefault(x => x.EquipoID == evaluador.EquipoID);
+                        Equipos equipo = this.EquipoRepository.Equipos.FirstOrDefault(x => x.EquipoID == evaluador.EquipoID);
                         EquipoEvaluador equipoEvaluador = EquipoEvaluadorRepository.EquipoEvaluador.FirstOrDefault(x => x.InstitucionPostulanteID == InstitucionPostulanteID && x.EquipoID == equipo.EquipoID && x.Estado == true);
 
                         if (ip == null)
                         {
                             return RedirectToAction("Index", "InstitucionPostulante", new { premioId = evaluador.PremioID, mensaje = "Solicitud Inválida", texto = "No se pudo encontrar la insitución seleccionada, ID?", tipo = "error" });
                         }
-                        MemoriaGuiaPostulante m = MemoriaGuiaPostulanteRepository.GetMemoriaByPostulanteId(ip.InstitucionPostulanteID);
+                        MemoriaGuiaPostulante memoria = MemoriaGuiaPostulanteRepository.GetMemoriaByPostulanteId(ip.InstitucionPostulanteID);
 
-                        if (m != null)
+                        if (memoria != null)
                         {
-                            if (System.IO.File.Exists(Server.MapPath("~/Memorias/" + m.RutaMemoria)))
+                            if (System.IO.File.Exists(Server.MapPath("~/Memorias/" + memoria.RutaMemoria)))
                             {
                                 ViewBag.memoria = true;
                             }
@@ -105,7 +105,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                         ViewBag.SPpuntuacionCriterio = resultCriterio;
 
                         var criteriosInstitucion = guiapostulantesRepository.GuiaPostulantes.Where(x => x.PremioID == ip.PremioID && x.InstitucionPostulanteID == InstitucionPostulanteID).OrderBy(x => x.CriterioCodigo);
-                        List<GuiaPostulantePuntuacion> puntuacionesDelEvalAActual = GuiaPostulantePuntuacionRepository.GuiaPostulantePuntuacion.Where(x => x.EvaluadorID == evaluador.EvaluadorPremioID && x.InstitucionPostulanteID == InstitucionPostulanteID && x.Estado == true).ToList();
+                        List<GuiaPostulantePuntuacion> puntuacionesDelEvaluadorActual = GuiaPostulantePuntuacionRepository.GuiaPostulantePuntuacion.Where(x => x.EvaluadorID == evaluador.EvaluadorPremioID && x.InstitucionPostulanteID == InstitucionPostulanteID && x.Estado == true).ToList();
                         List<GuiaPostulantePuntuacion> puntuacionesDelEquipo = GuiaPostulantePuntuacionRepository.GuiaPostulantePuntuacion.Where(x => x.InstitucionPostulanteID == InstitucionPostulanteID && x.Estado == true).ToList();
                         IEnumerable<EvaluadorPremio> evaluadoresEquipo = EvaluadorPremioRepository.EvaluadoresPorPremio.Where(x => x.EquipoID == equipo.EquipoID).ToList();
 
@@ -115,7 +115,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
                         ViewBag.CriterioSeleccionado = criterioSelecionado;
                         ViewBag.premio = this.PremioRepository.GetPremioGetById(ip.PremioID);
-                        ViewBag.puntuacion = puntuacionesDelEvalAActual;
+                        ViewBag.puntuacion = puntuacionesDelEvaluadorActual;
                         ViewBag.evaluadoresequipo = evaluadoresEquipo;
                         return View(criteriosInstitucion);
                     }
@@ -145,18 +145,18 @@ namespace ProyectoCalidad.WebUI.Controllers
                     {
                         InstitucionPostulante ip = this.InstitucionPostulanteRepository.InstitucionPostulantes.FirstOrDefault(x => x.InstitucionPostulanteID == InstitucionPostulanteID);
                         EvaluadorPremio evaluador = this.EvaluadorPremioRepository.EvaluadoresPorPremio.Where(x => x.UsuarioID == user.Id).ToList().FirstOrDefault(x => ip == null || x.PremioID == ip.PremioID);
-                        Equipos equipo = this.EquipoEvaluadorRepopsitory.Equipos.FirstOrDefault(x => x.EquipoID == evaluador.EquipoID);
+                        Equipos equipo = this.EquipoRepository.Equipos.FirstOrDefault(x => x.EquipoID == evaluador.EquipoID);
                         EquipoEvaluador equipoEvaluador = EquipoEvaluadorRepository.EquipoEvaluador.FirstOrDefault(x => x.InstitucionPostulanteID == InstitucionPostulanteID && x.EquipoID == equipo.EquipoID);
 
                         if (ip == null)
                         {
                             return RedirectToAction("Index", "InstitucionPostulante", new { premioId = evaluador.PremioID, mensaje = "Solicitud Inválida", texto = "No se pudo encontrar la insitución seleccionada, ID?", tipo = "error" });
                         }
-                        MemoriaGuiaPostulante m = MemoriaGuiaPostulanteRepository.GetMemoriaByPostulanteId(ip.InstitucionPostulanteID);
+                        MemoriaGuiaPostulante memoria = MemoriaGuiaPostulanteRepository.GetMemoriaByPostulanteId(ip.InstitucionPostulanteID);
 
-                        if (m != null)
+                        if (memoria != null)
                         {
-                            if (System.IO.File.Exists(Server.MapPath("~/Memorias/" + m.RutaMemoria)))
+                            if (System.IO.File.Exists(Server.MapPath("~/Memorias/" + memoria.RutaMemoria)))
                             {
                                 ViewBag.memoria = true;
                             }
@@ -173,13 +173,13 @@ namespace ProyectoCalidad.WebUI.Controllers
                         ViewBag.SPpuntuacionCriterio = resultCriterio;
 
                         var criteriosInstitucion = guiapostulantesRepository.GuiaPostulantes.Where(x => x.PremioID == ip.PremioID && x.InstitucionPostulanteID == InstitucionPostulanteID).OrderBy(x => x.CriterioCodigo);
-                        List<GuiaPostulantePuntuacion> puntuacionesDelEvalAActual = GuiaPostulantePuntuacionRepository.GuiaPostulantePuntuacion.Where(x => x.EvaluadorID == evaluador.EvaluadorPremioID && x.InstitucionPostulanteID == InstitucionPostulanteID && x.Estado == true).ToList();
+                        List<GuiaPostulantePuntuacion> puntuacionesDelEvaluadorActual = GuiaPostulantePuntuacionRepository.GuiaPostulantePuntuacion.Where(x => x.EvaluadorID == evaluador.EvaluadorPremioID && x.InstitucionPostulanteID == InstitucionPostulanteID && x.Estado == true).ToList();
                         List<GuiaPostulantePuntuacion> puntuacionesDelEquipo = GuiaPostulantePuntuacionRepository.GuiaPostulantePuntuacion.Where(x => x.InstitucionPostulanteID == InstitucionPostulanteID && x.Estado == true).ToList();
 
                         List<Criterio> criterios = new List<Criterio>();
-                        foreach (var guiaID in criteriosInstitucion.Select(x => x.CriterioID).Distinct())
+                        foreach (var idCriterio in criteriosInstitucion.Select(x => x.CriterioID).Distinct())
                         {
-                            criterios.Add(this.CriterioRespository.Criterios.FirstOrDefault(x => x.CriterioID == guiaID));
+                            criterios.Add(this.CriterioRepository.Criterios.FirstOrDefault(x => x.CriterioID == idCriterio));
                         }
 
                         ViewBag.criterios = criterios;
@@ -193,7 +193,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                         ViewBag.premio = this.PremioRepository.GetPremioGetById(ip.PremioID);
                         ViewBag.NombreIp = ip.InstitucionNombre;
 
-                        ViewBag.puntuacion = puntuacionesDelEvalAActual;
+                        ViewBag.puntuacion = puntuacionesDelEvaluadorActual;
                         ViewBag.evaluadoresequipo = evaluadoresEquipo;
 
                         return View(criteriosInstitucion);
@@ -511,10 +511,10 @@ namespace ProyectoCalidad.WebUI.Controllers
 
             if (System.IO.File.Exists(filePath + file))
             {
-                string extencion = Path.GetExtension(file);
-                extencion = extencion.ToLower();
+                string extension = Path.GetExtension(file);
+                extension = extension.ToLower();
 
-                if (extencion.ToLower() == ".jpg" || extencion.ToLower() == ".png")
+                if (extension == ".jpg" || extension == ".png")
                 {
                     Response.AddHeader("Content-Disposition", "inline; filename=" + file);
                     return File(pathToFile, "image/jpeg");
@@ -565,14 +565,12 @@ namespace ProyectoCalidad.WebUI.Controllers
         {
             // aqui llega el codigo del postulante
             GuiaPostulantes guiapostulantes = guiapostulantesRepository.GuiaPostulantes.FirstOrDefault(p => p.GuiaPostulanteID == id);
-            var date = System.DateTime.Now.ToString();
-            ViewBag.FechaCreada = date;
-            var date2 = System.DateTime.Now.ToString();
-            ViewBag.FechaModificada = date2;
+            ViewBag.FechaCreada = System.DateTime.Now.ToString();
+            ViewBag.FechaModificada = System.DateTime.Now.ToString();
             this.PoblarGuiasDropDownList(guiapostulantes.GuiaID);
             this.PoblarPremioDropDownList(guiapostulantes.PremioID);
             this.PoblarEjemploDropDownList(guiapostulantes.EjemploID);
-            this.PoblarEquipoPostulancionesDropDownList(guiapostulantes.EquipoEvaluadorID);
+            this.PoblarEquipoPostulacionesDropDownList(guiapostulantes.EquipoEvaluadorID);
             this.PoblarPremioPersonaDropDownList(guiapostulantes.PremioPersonaID);
             return View(guiapostulantes);
         }
@@ -602,9 +600,9 @@ namespace ProyectoCalidad.WebUI.Controllers
                                     FilePath file = new FilePath();
                                     file.FileName = Path.GetFileName(evidencia.FileName);
                                     file.Extension = Path.GetExtension(evidencia.FileName);
-                                    string mime = System.IO.Path.GetExtension(evidencia.FileName);
+                                    string extension = System.IO.Path.GetExtension(evidencia.FileName);
 
-                                    if (mime.ToUpper() == ".JPG" || mime.ToUpper() == ".JPEG" || mime.ToUpper() == ".PNG" || mime.ToUpper() == ".DOC" || mime.ToUpper() == ".DOCX" || mime.ToUpper() == ".PDF" || mime.ToUpper() == ".MP4" || mime.ToUpper() == ".MEPG-4")
+                                    if (extension.ToUpper() == ".JPG" || extension.ToUpper() == ".JPEG" || extension.ToUpper() == ".PNG" || extension.ToUpper() == ".DOC" || extension.ToUpper() == ".DOCX" || extension.ToUpper() == ".PDF" || extension.ToUpper() == ".MP4" || extension.ToUpper() == ".MEPG-4")
                                     {
                                         var directoryPath = Server.MapPath("~/Evidencias/" + ip.InstitucionNombre);
                                         System.IO.Directory.CreateDirectory(directoryPath);
@@ -632,7 +630,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                             this.PoblarGuiasDropDownList(guiapostulante.GuiaID);
                             this.PoblarPremioDropDownList(guiapostulante.PremioID);
                             this.PoblarEjemploDropDownList(guiapostulante.EjemploID);
-                            this.PoblarEquipoPostulancionesDropDownList(guiapostulante.EquipoEvaluadorID);
+                            this.PoblarEquipoPostulacionesDropDownList(guiapostulante.EquipoEvaluadorID);
                             this.PoblarPremioPersonaDropDownList(guiapostulante.PremioPersonaID);
                             return View(guiapostulante);
                         }
@@ -643,7 +641,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                         this.PoblarGuiasDropDownList(guiapostulante.GuiaID);
                         this.PoblarPremioDropDownList(guiapostulante.PremioID);
                         this.PoblarEjemploDropDownList(guiapostulante.EjemploID);
-                        this.PoblarEquipoPostulancionesDropDownList(guiapostulante.EquipoEvaluadorID);
+                        this.PoblarEquipoPostulacionesDropDownList(guiapostulante.EquipoEvaluadorID);
                         this.PoblarPremioPersonaDropDownList(guiapostulante.PremioPersonaID);
                         TempData["message"] = string.Format("El tipo de imagen seleccionado no es permitigo, por favor seleccione un tipo de imagen: JPG O PNG");
                         return View(guiapostulante);
@@ -660,7 +658,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 this.PoblarGuiasDropDownList(guiapostulante.GuiaID);
                 this.PoblarPremioDropDownList(guiapostulante.PremioID);
                 this.PoblarEjemploDropDownList(guiapostulante.EjemploID);
-                this.PoblarEquipoPostulancionesDropDownList(guiapostulante.EquipoEvaluadorID);
+                this.PoblarEquipoPostulacionesDropDownList(guiapostulante.EquipoEvaluadorID);
                 this.PoblarPremioPersonaDropDownList(guiapostulante.PremioPersonaID);
                 TempData["message"] = string.Format("Ha sucedido un inconveniente al intentar actualizar el Criterio");
                 return View(guiapostulante);
@@ -672,13 +670,11 @@ namespace ProyectoCalidad.WebUI.Controllers
             this.PoblarGuiasDropDownList();
             this.PoblarPremioDropDownList();
             this.PoblarEjemploDropDownList();
-            this.PoblarEquipoPostulancionesDropDownList();
+            this.PoblarEquipoPostulacionesDropDownList();
             this.PoblarPremioPersonaDropDownList();
 
-            var date = System.DateTime.Now.ToString();
-            ViewBag.FechaCreada = date;
-            var date2 = System.DateTime.Now.ToString();
-            ViewBag.FechaModificada = date2;
+            ViewBag.FechaCreada = System.DateTime.Now.ToString();
+            ViewBag.FechaModificada = System.DateTime.Now.ToString();
             return View("EditarGuiaPostulante", new GuiaPostulantes());
         }
 
@@ -706,13 +702,13 @@ namespace ProyectoCalidad.WebUI.Controllers
                                 select e;
             ViewBag.EjemploID = new SelectList(ejemplosQuery, "EjemploID", "Descripcion", ejemploSeleccionado);
         }
-        private void PoblarEquipoPostulancionesDropDownList(object EquipoEvaluadorSeleccionado = null)
+        private void PoblarEquipoPostulacionesDropDownList(object EquipoEvaluadorSeleccionado = null)
         {
             var equipoQuery = from e in guiapostulantesRepository.EquipoEvaluador
                               where e.Estado == true
                               orderby e.EquipoEvaluadorID
                               select e;
-            ViewBag.EquipoPostulancionesID = new SelectList(equipoQuery, "EquipoEvaluadorID", "EquipoEvaluadorID", EquipoEvaluadorSeleccionado);
+            ViewBag.EquipoPostulacionesID = new SelectList(equipoQuery, "EquipoEvaluadorID", "EquipoEvaluadorID", EquipoEvaluadorSeleccionado);
         }
         private void PoblarPremioPersonaDropDownList(object premioPersonaSeleccionado = null)
         {
