@@ -20,14 +20,14 @@ namespace ProyectoCalidad.WebUI.Controllers
 {
     public class EstadoActividadController : Controller
     {
-        private IEstadoActividadRepository estodActividadRepository;
+        private IEstadoActividadRepository estadoActividadRepository;
 
         const int defaultPageSize = 10;
         public int PageSize = 4;
 
         public EstadoActividadController(IEstadoActividadRepository estadoActividadRepo)
         {
-            this.estodActividadRepository = estadoActividadRepo;
+            this.estadoActividadRepository = estadoActividadRepo;
         }
 
         public ViewResult Index(int?page, string Busqueda)
@@ -41,7 +41,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
             string id = User.Identity.GetUserId();
 
-            var Estado = this.estodActividadRepository.EstadoActividad.OrderBy(a => a.Descripcion);
+            var Estado = this.estadoActividadRepository.EstadoActividad.OrderBy(a => a.Descripcion);
             if (!String.IsNullOrEmpty(Busqueda))
             {
                 Estado = Estado.Where(a => a.Descripcion.ToUpper().Contains(Busqueda.ToUpper())).OrderByDescending(a => a.Descripcion);
@@ -53,7 +53,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
         public ViewResult EditarEstadoActividad(int estadoActividadID)
         {
-            var estadoActividadRepo = this.estodActividadRepository.EstadoActividad.FirstOrDefault(p => p.EstadoActividadID == estadoActividadID);
+            var estadoActividadRepo = this.estadoActividadRepository.EstadoActividad.FirstOrDefault(p => p.EstadoActividadID == estadoActividadID);
             string now = DateTime.Now.ToString();
             ViewBag.FechaCreada = now;
             string time = DateTime.Now.ToString();
@@ -68,7 +68,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             if (ModelState.IsValid)
             {
                 
-                estodActividadRepository.GuardarEstadoActividad(estadoActividad);
+                estadoActividadRepository.GuardarEstadoActividad(estadoActividad);
                 TempData["message"] = string.Format("El {0} ha sido actualizado correctamente", estadoActividad.Descripcion);
 
                 return RedirectToAction("Index");
@@ -97,7 +97,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             if (ModelState.IsValid)
             {
                 
-                estodActividadRepository.InactivarEstadoActividad(estadoActividadID);
+                estadoActividadRepository.InactivarEstadoActividad(estadoActividadID);
                 TempData["message"] = string.Format("El Estado {0} ha sido actualizada correctamente", estadoActividadID);
             }
             else
