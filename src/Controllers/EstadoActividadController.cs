@@ -53,13 +53,13 @@ namespace ProyectoCalidad.WebUI.Controllers
 
         public ViewResult EditarEstadoActividad(int estadoActividadID)
         {
-            var estadoActividadRepo = this.estadoActividadRepository.EstadoActividad.FirstOrDefault(p => p.EstadoActividadID == estadoActividadID);
+            var estadoActividad = this.estadoActividadRepository.EstadoActividad.FirstOrDefault(p => p.EstadoActividadID == estadoActividadID);
             string now = DateTime.Now.ToString();
             ViewBag.FechaCreada = now;
             string time = DateTime.Now.ToString();
             ViewBag.FechaModificada = time;
             
-            return View(estadoActividadRepo);
+            return View(estadoActividad);
         }
 
         [HttpPost]
