@@ -54,10 +54,8 @@ namespace ProyectoCalidad.WebUI.Controllers
         public ViewResult EditarEstadoActividad(int estadoActividadID)
         {
             var estadoActividad = this.estadoActividadRepository.EstadoActividad.FirstOrDefault(p => p.EstadoActividadID == estadoActividadID);
-            string now = DateTime.Now.ToString();
-            ViewBag.FechaCreada = now;
-            string time = DateTime.Now.ToString();
-            ViewBag.FechaModificada = time;
+            ViewBag.FechaCreada = DateTime.Now.ToString();
+            ViewBag.FechaModificada = DateTime.Now.ToString();
             
             return View(estadoActividad);
         }
@@ -83,10 +81,8 @@ namespace ProyectoCalidad.WebUI.Controllers
 
         public ViewResult CrearEstadoActividad()
         {
-            string now = DateTime.Now.ToString();
-            ViewBag.FechaCreada = now;
-            string time = DateTime.Now.ToString();
-            ViewBag.FechaModificada = time;
+            ViewBag.FechaCreada = DateTime.Now.ToString();
+            ViewBag.FechaModificada = DateTime.Now.ToString();
             return View("EditarEstadoActividad", new EstadoActividad());
         }
 
