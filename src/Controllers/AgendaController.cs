@@ -363,11 +363,11 @@ namespace ProyectoCalidad.WebUI.Controllers
         // Convert string and time to date
         private DateTime convertirFecha(DateTime fecha, string hora)
         {
-            var culturaPuertorico = new CultureInfo("es-DO");
+            var culturaDominicana = new CultureInfo("es-DO");
 
-            var newFecha = fecha.Date.ToString("dd/MM/yyyy", culturaPuertorico) + ' ' + hora;
+            var newFecha = fecha.Date.ToString("dd/MM/yyyy", culturaDominicana) + ' ' + hora;
 
-            return DateTime.Parse(newFecha, culturaPuertorico);
+            return DateTime.Parse(newFecha, culturaDominicana);
         }
 
 
