@@ -22,7 +22,7 @@ namespace ProyectoCalidad.WebUI.Controllers
     {
         private readonly IPremioRepository premioRepository;
         private readonly IGuiaRepository guiaRepository;
-        private readonly IEvidenciasRepository evidenciasoRepository;
+        private readonly IEvidenciasRepository evidenciasRepository;
         private readonly IEquipoEvaluadorRepository EquipoEvaluadorRepository;
         private readonly IInstitucionPostulanteRepository institucionPostulanteRepository;
         private readonly IJuradoRepository JuradoRepository;
@@ -55,7 +55,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
             this.premioRepository = premioRepo;
             this.guiaRepository = GuiaRepo;
-            this.evidenciasoRepository = evidenRepo;
+            this.evidenciasRepository = evidenRepo;
             this.EquipoEvaluadorRepository = equipoEvaluadorrepo;
             this.institucionPostulanteRepository = instpostu;
             this.tipoPremioRepository = tipoPremio;
@@ -649,7 +649,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         [HttpPost]
         public ViewResult Evidencias(string periodo, int institucionPostulanteID, int ejemploID)
         {
-            var s = evidenciasoRepository.Evidencias
+            var s = evidenciasRepository.Evidencias
                 .Where(i => i.InstitucionPostulanteID == institucionPostulanteID).Where(i => i.EjemploID == ejemploID);
             return View(s);
         }
