@@ -439,7 +439,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 }
             }
 
-            ViewBag.inciales = ev;
+            ViewBag.iniciales = ev;
             ViewBag.ip = InstitucionPostulanteRepository.GetInstitucionPostulanteById(institucionId);
 
             return View(model);
