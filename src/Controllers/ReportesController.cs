@@ -466,9 +466,8 @@ namespace ProyectoCalidad.WebUI.Controllers
                     {
                         sp_CalculoPuntuacion(premioID, i.InstitucionPostulanteID);
                         var model = new ReporteTotalPorInstitucion();
-                        List<sp_CalculoPuntuacion> Punt = Puntuacion;
                         int total = 0;
-                        foreach (var x in Punt)
+                        foreach (var x in Puntuacion)
                         {
                             total += Convert.ToInt32(x.PuntuacionTotal);
                         }
@@ -491,9 +490,8 @@ namespace ProyectoCalidad.WebUI.Controllers
                         {
                             sp_CalculoPuntuacion(premioID, ip2);
                             var model = new ReporteTotalPorInstitucion();
-                            List<sp_CalculoPuntuacion> Punt = Puntuacion;
                             int total = 0;
-                            foreach (var x in Punt)
+                            foreach (var x in Puntuacion)
                             {
                                 total += Convert.ToInt32(x.PuntuacionTotal);
                             }
@@ -514,9 +512,8 @@ namespace ProyectoCalidad.WebUI.Controllers
                 {
                     sp_CalculoPuntuacion(premioID, ip);
                     var model = new ReporteTotalPorInstitucion();
-                    List<sp_CalculoPuntuacion> Punt = Puntuacion;
                     decimal total = 0;
-                    foreach (var x in Punt)
+                    foreach (var x in Puntuacion)
                     {
                         total += Math.Floor(x.PuntuacionTotal);
                     }
