@@ -680,37 +680,37 @@ namespace ProyectoCalidad.WebUI.Controllers
         private void PuntuacionesTotalesSubCriterios(int premioId, int institucionId)
         {
             db.Database.SqlQuery<sp_CalcularPuntuacionSubCriterios>("sp_CalcularPuntuacionSubCriterios");
-            var aa = new NpgsqlParameter("@premioID", premioId);
-            var bb = new NpgsqlParameter("@institucionid", institucionId);
+            var premioIdParam = new NpgsqlParameter("@premioID", premioId);
+            var institucionIdParam = new NpgsqlParameter("@institucionid", institucionId);
             resultadoPreliminar = db.Database.SqlQuery<sp_CalcularPuntuacionSubCriterios>
-                ("EXEC sp_CalcularPuntuacionSubCriterios @premioID, @institucionid", aa, bb).ToList();
+                ("EXEC sp_CalcularPuntuacionSubCriterios @premioID, @institucionid", premioIdParam, institucionIdParam).ToList();
         }
 
         private void sp_CalculoPuntuacion(int premioId, int institucionId)
         {
             db.Database.SqlQuery<sp_CalculoPuntuacion>("sp_CalculoPuntuacion");
-            var aa = new NpgsqlParameter("@premioID", premioId);
-            var bb = new NpgsqlParameter("@institucionid", institucionId);
+            var premioIdParam = new NpgsqlParameter("@premioID", premioId);
+            var institucionIdParam = new NpgsqlParameter("@institucionid", institucionId);
             Puntuacion = db.Database.SqlQuery<sp_CalculoPuntuacion>
-                ("EXEC sp_CalcularPuntuacion @premioID, @institucionid", aa, bb).ToList();
+                ("EXEC sp_CalcularPuntuacion @premioID, @institucionid", premioIdParam, institucionIdParam).ToList();
         }
 
         private void CalcularPuntuacionTotalEvaluador(int premioId, int institucionId)
         {
             db.Database.SqlQuery<sp_CalcularPuntuacionTotalEvaluador>("sp_CalcularPuntuacionTotalEvaluador");
-            var aa = new NpgsqlParameter("@premioID", premioId);
-            var bb = new NpgsqlParameter("@institucionid", institucionId);
+            var premioIdParam = new NpgsqlParameter("@premioID", premioId);
+            var institucionIdParam = new NpgsqlParameter("@institucionid", institucionId);
             db.Database.CommandTimeout = 180;
             calculoTotalEvaluador = db.Database.SqlQuery<sp_CalcularPuntuacionTotalEvaluador>
-                ("EXEC sp_CalcularPuntuacionTotalEvaluador @premioID, @institucionid", aa, bb).ToList();
+                ("EXEC sp_CalcularPuntuacionTotalEvaluador @premioID, @institucionid", premioIdParam, institucionIdParam).ToList();
         }
 
         private void PuntuacionesTotalesPremio(int premioId)
         {
             db.Database.SqlQuery<sp_CalcularPuntuacionPremio>("sp_CalcularPuntuacionPremio");
-            var aa = new NpgsqlParameter("@premioID", premioId);
+            var premioIdParam = new NpgsqlParameter("@premioID", premioId);
             resultado = db.Database.SqlQuery<sp_CalcularPuntuacionPremio>
-                ("EXEC sp_CalcularPuntuacionPremio @premioID", aa).ToList();
+                ("EXEC sp_CalcularPuntuacionPremio @premioID", premioIdParam).ToList();
         }
 
     }
