@@ -279,10 +279,10 @@ namespace ProyectoCalidad.WebUI.Controllers
                     }
                 }
 
-                List<InstitucionPostulante> ipIds = InstitucionPostulanteRepository.InstitucionPostulantes.Where(x => x.PremioID == PremioID).ToList();
+                List<InstitucionPostulante> institucionesPremio = InstitucionPostulanteRepository.InstitucionPostulantes.Where(x => x.PremioID == PremioID).ToList();
                 var puntuacionTotal = new List<PuntuacionTotalPorInstitucion>();
 
-                foreach(var item in ipIds.ToList())
+                foreach(var item in institucionesPremio.ToList())
                 {
                     var ul = InstitucionPostulanteRepository.GetInstitucionPostulanteById(item.InstitucionPostulanteID);
                     sp_CalculoPuntuacion(item.PremioID, item.InstitucionPostulanteID);
@@ -295,13 +295,13 @@ namespace ProyectoCalidad.WebUI.Controllers
                 }
 
                 ViewBag.puntuacionTotal = puntuacionTotal;
-                return View(ipIds);
+                return View(institucionesPremio);
             }
 
             if (PremioID.HasValue)
             {
-                IQueryable<InstitucionPostulante> ipIds = InstitucionPostulanteRepository.InstitucionPostulantes.Where(x => x.PremioID == PremioID);
-                return View(ipIds);
+                IQueryable<InstitucionPostulante> institucionesPremio = InstitucionPostulanteRepository.InstitucionPostulantes.Where(x => x.PremioID == PremioID);
+                return View(institucionesPremio);
             }
 
             return View(ip);
