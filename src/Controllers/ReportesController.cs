@@ -282,7 +282,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 List<InstitucionPostulante> institucionesPremio = InstitucionPostulanteRepository.InstitucionPostulantes.Where(x => x.PremioID == PremioID).ToList();
                 var puntuacionTotal = new List<PuntuacionTotalPorInstitucion>();
 
-                foreach(var item in institucionesPremio.ToList())
+                foreach(var item in institucionesPremio)
                 {
                     var ul = InstitucionPostulanteRepository.GetInstitucionPostulanteById(item.InstitucionPostulanteID);
                     sp_CalculoPuntuacion(item.PremioID, item.InstitucionPostulanteID);
