@@ -145,7 +145,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             }
             // Of all jury rows for this user, only the one with the highest PremioID is used, so a
             // member of several editions sees only the most recent one.
-            Jurado jurado = (Jurado)JuradoRepository.Jurado.OrderByDescending(x => x.PremioID).FirstOrDefault(x => x.UsuarioId == user.Id);
+            Jurado jurado = JuradoRepository.Jurado.OrderByDescending(x => x.PremioID).FirstOrDefault(x => x.UsuarioId == user.Id);
             if (jurado != null)
             {
                 // The active list is narrowed to that single edition; if it is no longer active,
@@ -168,7 +168,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
             // Users who are neither ADMIN nor jury fall back to their latest secretary assignment,
             // with the same highest-PremioID rule as jury members.
-            Secretaria secretaria = (Secretaria)SecretariaRepository.Secretarias.OrderByDescending(x => x.PremioID).FirstOrDefault(x => x.UsuarioID == user.Id);
+            Secretaria secretaria = SecretariaRepository.Secretarias.OrderByDescending(x => x.PremioID).FirstOrDefault(x => x.UsuarioID == user.Id);
             if (secretaria != null)
             {
                 IEnumerable<Premio> premios = db.Premio.Include(p => p.TipoPremio).Where(p => p.Estado == true && secretaria.PremioID == p.PremioID).ToList();
@@ -263,7 +263,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 return PartialView(items);
             }
 
-            Secretaria secretaria = (Secretaria)SecretariaRepository.Secretarias.OrderByDescending(x => x.PremioID).FirstOrDefault(x => x.UsuarioID == user.Id);
+            Secretaria secretaria = SecretariaRepository.Secretarias.OrderByDescending(x => x.PremioID).FirstOrDefault(x => x.UsuarioID == user.Id);
             if (secretaria != null)
             {
                 var items = premios.Where(x => x.PremioID == secretaria.PremioID).ToList();
@@ -292,7 +292,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             // other roles see every active edition.
             if (user.Role == "JURADO")
             {
-                Jurado jurado = (Jurado)JuradoRepository.Jurado.FirstOrDefault(x => x.UsuarioId == user.Id);
+                Jurado jurado = JuradoRepository.Jurado.FirstOrDefault(x => x.UsuarioId == user.Id);
                 // ViewBag.jurado is set even when null so the view can tell that no assignment was
                 // found.
                 ViewBag.jurado = jurado;
@@ -305,7 +305,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
             if (user.Role == "SECRETARIA-JURADO")
             {
-                Secretaria secretaria = (Secretaria)SecretariaRepository.Secretarias.OrderByDescending(x => x.PremioID).FirstOrDefault(x => x.UsuarioID == user.Id);
+                Secretaria secretaria = SecretariaRepository.Secretarias.OrderByDescending(x => x.PremioID).FirstOrDefault(x => x.UsuarioID == user.Id);
                 // As with jurado, ViewBag.secretaria is set before the null check so the view
                 // always receives the lookup result.
                 ViewBag.secretaria = secretaria;
