@@ -209,10 +209,10 @@ namespace ProyectoCalidad.WebUI.Controllers
 
                 foreach (var id in guiaIds)
                 {
-                    var premioGuiaId =
+                    var premioGuiaExistente =
                         premioGuia.FirstOrDefault(p => p.GuiaID == id);
 
-                    if (premioGuiaId == null)
+                    if (premioGuiaExistente == null)
                     {
                         var guia = new PremioGuia
                         {
@@ -227,9 +227,9 @@ namespace ProyectoCalidad.WebUI.Controllers
                     }
                     else
                     {
-                        premioGuiaId.Estado = true;
-                        nuevasGuias.Add(premioGuiaId);
-                        PremioGuiaRepository.GuardarPremioGuia(premioGuiaId);
+                        premioGuiaExistente.Estado = true;
+                        nuevasGuias.Add(premioGuiaExistente);
+                        PremioGuiaRepository.GuardarPremioGuia(premioGuiaExistente);
                     }
                 }
 
