@@ -50,7 +50,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
         public ReportesController(IPremioRepository premioRepo, IGuiaRepository GuiaRepo, IEvidenciasRepository evidenRepo, IEquipoEvaluadorRepository equipoEvaluadorrepo, IEvaluadorPremioRepository evaluadorPremio, IInstitucionPostulanteRepository instpostu, IJuradoRepository juradoRepository, ITipoPremioRepository tipoPremio, IHistoriapremioRepository historiapre,
             IGuiaPostulantesRepository guiapostu, IEjemplosRepository ejemplore, ICategoriaReconocimientoRepository catereco, IGuiaPostulantePuntuacionPimpRepository guiaPostulantePuntuacionPimpRepository, IUsuariosRepository usuarioRepository, IGuiaPostulantePuntuacionRepository  guiaPostulantePuntuacionRepository,
-            IInstitucionPostulanteRepository isInstitucionPostulanteRepository, IJuradoInstitucionRepository juradoInstitucionRepository,  IInstitucionPublicaRepository institucionPublicaRepository, IEquiposRepository equipoRepository)
+            IInstitucionPostulanteRepository institucionPostulanteRepo, IJuradoInstitucionRepository juradoInstitucionRepository,  IInstitucionPublicaRepository institucionPublicaRepository, IEquiposRepository equipoRepository)
         {
 
             this.premioRepository = premioRepo;
@@ -65,7 +65,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             this.EvaluadorRepository = evaluadorPremio;
             this.categoriaReconocimientoRepository = catereco;
             this.UsuarioRepository = usuarioRepository;
-            this.InstitucionPostulanteRepository = isInstitucionPostulanteRepository;
+            this.InstitucionPostulanteRepository = institucionPostulanteRepo;
             this.JuradoRepository = juradoRepository;
             this.JuradoInstitucionRepository = juradoInstitucionRepository;
             this.InstitucionPublicaRepository = institucionPublicaRepository;
