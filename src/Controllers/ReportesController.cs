@@ -538,7 +538,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             if (evaluadorID != null)
             {
                 EvaluadorPremio evaluador = EvaluadorRepository.GetEvaluadorPremioById(evaluadorID);
-                var asignadas = EquipoEvaluadorRepository.GetEquipoEvaluadorByEquioIDActivo(evaluador.EquipoID).Select(eq => eq.InstitucionPostulanteID).ToList();
+                var asignadas = EquipoEvaluadorRepository.GetEquipoEvaluadorByEquipoIDActivo(evaluador.EquipoID).Select(eq => eq.InstitucionPostulanteID).ToList();
                 institucion = institucion.Where(x => asignadas.Contains(x.InstitucionPostulanteID)).ToList();
                 foreach (InstitucionPostulante ip in institucion)
                 {

@@ -8,7 +8,7 @@ namespace ProyectoCalidad.Domain.Abstract
     {
         IQueryable<EquipoEvaluador> EquipoEvaluador { get; }
         EquipoEvaluador GetEquipoEvaluadorById(int equipoEvaluadorId);
-        IEnumerable<EquipoEvaluador> GetEquipoEvaluadorByEquioIDActivo(int? equipoId);
+        IEnumerable<EquipoEvaluador> GetEquipoEvaluadorByEquipoIDActivo(int? equipoId);
         IEnumerable<EquipoEvaluador> ListingEquipoEvaluadorByInstitucionesPostulantes(int institucionPostulanteId);
         void GuardarEquipoEvaluador(EquipoEvaluador equipoEvaluador, string userId);
         void RemoveEquipoEvaluador(int equipoEvaluadorId, string userId);

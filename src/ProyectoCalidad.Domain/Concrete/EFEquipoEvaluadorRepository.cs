@@ -13,7 +13,7 @@ namespace ProyectoCalidad.Domain.Concrete
 
         public EquipoEvaluador GetEquipoEvaluadorById(int equipoEvaluadorId) => context.EquipoEvaluador.Find(equipoEvaluadorId);
 
-        public IEnumerable<EquipoEvaluador> GetEquipoEvaluadorByEquioIDActivo(int? equipoId) =>
+        public IEnumerable<EquipoEvaluador> GetEquipoEvaluadorByEquipoIDActivo(int? equipoId) =>
             context.EquipoEvaluador.Where(e => e.EquipoID == equipoId && e.Estado).ToList();
 
         public IEnumerable<EquipoEvaluador> ListingEquipoEvaluadorByInstitucionesPostulantes(int institucionPostulanteId) =>
