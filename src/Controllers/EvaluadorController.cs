@@ -188,7 +188,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                     evaluador.EquipoID = null;
                     try
                     {
-                        EvaluadorPremioRepository.GuardarEvaluadorPermio(evaluador, User.Identity.GetUserId());
+                        EvaluadorPremioRepository.GuardarEvaluadorPremio(evaluador, User.Identity.GetUserId());
                     }
                     catch (Exception ex)
                     {
@@ -317,12 +317,12 @@ namespace ProyectoCalidad.WebUI.Controllers
             {
                 if (evaluadorPremio == null) // sino existe inserta si existe actualiza
                 {
-                    EvaluadorPremioRepository.GuardarEvaluadorPermio(model, User.Identity.GetUserId());
+                    EvaluadorPremioRepository.GuardarEvaluadorPremio(model, User.Identity.GetUserId());
 
                 }
                 else
                 {
-                    EvaluadorPremioRepository.GuardarEvaluadorPermio(evaluadorPremio, User.Identity.GetUserId());
+                    EvaluadorPremioRepository.GuardarEvaluadorPremio(evaluadorPremio, User.Identity.GetUserId());
                 }
                 
                         var usuario = UsuarioRepository.GetUsuariosById(UsuarioID);
@@ -526,7 +526,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 UsuarioRepository.GuardarUsuarios(usuario);
                 try
                 {
-                    EvaluadorPremioRepository.GuardarEvaluadorPermio(EvaluadorPremio, User.Identity.GetUserId());
+                    EvaluadorPremioRepository.GuardarEvaluadorPremio(EvaluadorPremio, User.Identity.GetUserId());
 
                 }
                 catch (Exception ex)

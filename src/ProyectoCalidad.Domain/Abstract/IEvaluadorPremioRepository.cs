@@ -8,7 +8,7 @@ namespace ProyectoCalidad.Domain.Abstract
     {
         IQueryable<EvaluadorPremio> EvaluadoresPorPremio { get; }
         EvaluadorPremio GetEvaluadorPremioById(int? evaluadorPremioId);
-        void GuardarEvaluadorPermio(EvaluadorPremio evaluadorPremio, string userId);
+        void GuardarEvaluadorPremio(EvaluadorPremio evaluadorPremio, string userId);
         void InactivarEvaluadorPremio(int evaluadorPremioId, string userId);
         List<Premio> EvaluadoresInternosPremio(string usuarioId);
         List<Premio> EvaluadoresExternosPremio(string usuarioId);

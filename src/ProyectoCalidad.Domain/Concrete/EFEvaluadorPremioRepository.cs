@@ -14,7 +14,7 @@ namespace ProyectoCalidad.Domain.Concrete
         public EvaluadorPremio GetEvaluadorPremioById(int? evaluadorPremioId) =>
             context.EvaluadorPremio.FirstOrDefault(e => e.EvaluadorPremioID == evaluadorPremioId);
 
-        public void GuardarEvaluadorPermio(EvaluadorPremio evaluadorPremio, string userId)
+        public void GuardarEvaluadorPremio(EvaluadorPremio evaluadorPremio, string userId)
         {
             EvaluadorPremio dbEntry = evaluadorPremio.EvaluadorPremioID == 0 ? null : context.EvaluadorPremio.Find(evaluadorPremio.EvaluadorPremioID);
             if (dbEntry == null) context.EvaluadorPremio.Add(evaluadorPremio);
