@@ -283,7 +283,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             
             if (ModelState.IsValid)
             {
-                eventoCategoriaRepository.GuardarCateogria(newCat);
+                eventoCategoriaRepository.GuardarCategoria(newCat);
             }
 
            

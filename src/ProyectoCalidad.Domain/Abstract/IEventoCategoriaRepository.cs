@@ -6,6 +6,6 @@ namespace ProyectoCalidad.Domain.Abstract
     public interface IEventoCategoriaRepository
     {
         IQueryable<EventoCategoria> Categorias { get; }
-        void GuardarCateogria(EventoCategoria categoria);
+        void GuardarCategoria(EventoCategoria categoria);
     }
 }

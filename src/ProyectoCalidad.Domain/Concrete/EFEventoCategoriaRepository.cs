@@ -10,7 +10,7 @@ namespace ProyectoCalidad.Domain.Concrete
 
         public IQueryable<EventoCategoria> Categorias => context.EventoCategoria;
 
-        public void GuardarCateogria(EventoCategoria categoria)
+        public void GuardarCategoria(EventoCategoria categoria)
         {
             EventoCategoria dbEntry = categoria.EventoCategoriaID == 0 ? null : context.EventoCategoria.Find(categoria.EventoCategoriaID);
             if (dbEntry == null) context.EventoCategoria.Add(categoria);
