@@ -8,6 +8,6 @@ namespace ProyectoCalidad.Domain.Abstract
     {
         IQueryable<InstitucionPremio> Instituciones { get; }
         InstitucionPremio GetInstitucionById(int id);
-        void GuardarInsitucion(InstitucionPremio institucion);
+        void GuardarInstitucion(InstitucionPremio institucion);
     }
 }

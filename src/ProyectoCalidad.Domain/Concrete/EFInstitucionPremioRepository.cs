@@ -12,7 +12,7 @@ namespace ProyectoCalidad.Domain.Concrete
 
         public InstitucionPremio GetInstitucionById(int id) => context.InstitucionPremio.Find(id);
 
-        public void GuardarInsitucion(InstitucionPremio institucion)
+        public void GuardarInstitucion(InstitucionPremio institucion)
         {
             InstitucionPremio dbEntry = institucion.InstitucionPremioID == 0 ? null : context.InstitucionPremio.Find(institucion.InstitucionPremioID);
             if (dbEntry == null) context.InstitucionPremio.Add(institucion);

@@ -123,7 +123,7 @@ namespace WebPublico.WebUI.Controllers
                 }
 
                 institucionPremio.UserID = User.Identity.GetUserId();
-                InstitucionPremioRepository.GuardarInsitucion(institucionPremio);
+                InstitucionPremioRepository.GuardarInstitucion(institucionPremio);
                 PremioRepository.GetPremioGetById(institucionPremio.PremioID);
                 GuiaPostulantes guiapostulantes = new GuiaPostulantes();
                 InstitucionPremioRepository.Dispose();
