@@ -6,7 +6,7 @@ namespace ProyectoCalidad.Domain.Abstract
 {
     public interface IRegistroOrganismoRepository : IDisposable
     {
-        IQueryable<RegistroOrganismo> RegitroOrganismoLista { get; }
+        IQueryable<RegistroOrganismo> RegistroOrganismoLista { get; }
         RegistroOrganismo GetrRegistroOrganismoById(int id);
         void GuardarRegistroOrganismo(RegistroOrganismo registro);
         void CambiarEstadoOrganismo(int registroOrganismoId, string estado, string userId);

@@ -8,7 +8,7 @@ namespace ProyectoCalidad.Domain.Concrete
     {
         private EFDbContext context = new EFDbContext();
 
-        public IQueryable<RegistroOrganismo> RegitroOrganismoLista => context.RegistroOrganismo;
+        public IQueryable<RegistroOrganismo> RegistroOrganismoLista => context.RegistroOrganismo;
 
         public RegistroOrganismo GetrRegistroOrganismoById(int id) => context.RegistroOrganismo.Find(id);
 

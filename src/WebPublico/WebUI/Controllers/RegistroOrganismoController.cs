@@ -63,7 +63,7 @@ namespace WebPublico.WebUI.Controllers
         public ActionResult Index(string mensaje, string texto)
         {
 
-            var model = RegistroOrganismoRepository.RegitroOrganismoLista.Where(
+            var model = RegistroOrganismoRepository.RegistroOrganismoLista.Where(
                 x => x.Estado == "PENDIENTE-VALIDACION" ||
                      x.Estado == "RECHAZADA").ToList();
 
