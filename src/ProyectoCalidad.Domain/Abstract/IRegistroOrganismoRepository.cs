@@ -7,7 +7,7 @@ namespace ProyectoCalidad.Domain.Abstract
     public interface IRegistroOrganismoRepository : IDisposable
     {
         IQueryable<RegistroOrganismo> RegistroOrganismoLista { get; }
-        RegistroOrganismo GetrRegistroOrganismoById(int id);
+        RegistroOrganismo GetRegistroOrganismoById(int id);
         void GuardarRegistroOrganismo(RegistroOrganismo registro);
         void CambiarEstadoOrganismo(int registroOrganismoId, string estado, string userId);
     }

@@ -10,7 +10,7 @@ namespace ProyectoCalidad.Domain.Concrete
 
         public IQueryable<RegistroOrganismo> RegistroOrganismoLista => context.RegistroOrganismo;
 
-        public RegistroOrganismo GetrRegistroOrganismoById(int id) => context.RegistroOrganismo.Find(id);
+        public RegistroOrganismo GetRegistroOrganismoById(int id) => context.RegistroOrganismo.Find(id);
 
         public void GuardarRegistroOrganismo(RegistroOrganismo registro)
         {

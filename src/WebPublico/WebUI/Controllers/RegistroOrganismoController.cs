@@ -87,7 +87,7 @@ namespace WebPublico.WebUI.Controllers
 
         public ActionResult EditarRegistroOrganismo(int registroOrganismoID)
         {
-            RegistroOrganismo registroOrganismo = RegistroOrganismoRepository.GetrRegistroOrganismoById(registroOrganismoID);
+            RegistroOrganismo registroOrganismo = RegistroOrganismoRepository.GetRegistroOrganismoById(registroOrganismoID);
 
             if (registroOrganismo == null)
             {
@@ -196,7 +196,7 @@ namespace WebPublico.WebUI.Controllers
             string mensaje;
             string texto = "";
 
-            RegistroOrganismo registroOrganismo = RegistroOrganismoRepository.GetrRegistroOrganismoById(organismoId);
+            RegistroOrganismo registroOrganismo = RegistroOrganismoRepository.GetRegistroOrganismoById(organismoId);
 
             if (registroOrganismo == null)
             {
@@ -256,7 +256,7 @@ namespace WebPublico.WebUI.Controllers
                 string mensaje;
                 string texto = "";
 
-                RegistroOrganismo organismo = RegistroOrganismoRepository.GetrRegistroOrganismoById(registroOrganismoID);
+                RegistroOrganismo organismo = RegistroOrganismoRepository.GetRegistroOrganismoById(registroOrganismoID);
 
                 if (organismo == null)
                 {
