@@ -28,7 +28,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         private readonly IJuradoRepository JuradoRepository;
         private readonly IEvaluadorPremioRepository EvaluadorRepository;
         private readonly ITipoPremioRepository tipoPremioRepository;
-        private readonly IHistoriapremioRepository historiapremioRepository;
+        private readonly IHistoriaPremioRepository historiapremioRepository;
         private readonly IGuiaPostulantesRepository guiaPostulantesRepository;
         private readonly IEjemplosRepository ejemplosRepository;
         private readonly ICategoriaReconocimientoRepository categoriaReconocimientoRepository;
@@ -48,7 +48,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         List<sp_CalculoPuntuacion> Puntuacion = new List<sp_CalculoPuntuacion>();
         public int PageSize = 4;
 
-        public ReportesController(IPremioRepository premioRepo, IGuiaRepository GuiaRepo, IEvidenciasRepository evidenRepo, IEquipoEvaluadorRepository equipoEvaluadorrepo, IEvaluadorPremioRepository evaluadorPremio, IInstitucionPostulanteRepository instpostu, IJuradoRepository juradoRepository, ITipoPremioRepository tipoPremio, IHistoriapremioRepository historiapre,
+        public ReportesController(IPremioRepository premioRepo, IGuiaRepository GuiaRepo, IEvidenciasRepository evidenRepo, IEquipoEvaluadorRepository equipoEvaluadorrepo, IEvaluadorPremioRepository evaluadorPremio, IInstitucionPostulanteRepository instpostu, IJuradoRepository juradoRepository, ITipoPremioRepository tipoPremio, IHistoriaPremioRepository historiapre,
             IGuiaPostulantesRepository guiapostu, IEjemplosRepository ejemplore, ICategoriaReconocimientoRepository catereco, IGuiaPostulantePuntuacionPimpRepository guiaPostulantePuntuacionPimpRepository, IUsuariosRepository usuarioRepository, IGuiaPostulantePuntuacionRepository  guiaPostulantePuntuacionRepository,
             IInstitucionPostulanteRepository isInstitucionPostulanteRepository, IJuradoInstitucionRepository juradoInstitucionRepository,  IInstitucionPublicaRepository institucionPublicaRepository, IEquiposRepository equipoRepository)
         {

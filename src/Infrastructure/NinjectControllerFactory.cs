@@ -87,7 +87,7 @@ namespace ProyectoCalidad.WebUI.Infrastructure
             ninjectKernel.Bind<IMunicipioRepository>().To<EFMunicipioRepository>();
             ninjectKernel.Bind<IJuradoInstitucionRepository>().To<EFJuradoInstitucionRepository>();
             ninjectKernel.Bind<IMessagesRepository>().To<EFMessageRepository>();
-            ninjectKernel.Bind<IHistoriapremioRepository>().To<EFHistoriaPremioRepository>();
+            ninjectKernel.Bind<IHistoriaPremioRepository>().To<EFHistoriaPremioRepository>();
             ninjectKernel.Bind<IGuiaPostulantePuntuacionPimpRepository>().To<EFGuiaPostulantePuntuacionPimpRepository>();
             ninjectKernel.Bind<ICategoriaReconocimientoRepository>().To<EFCategoriaReconocimientoRepository>();
             ninjectKernel.Bind<ISecretariaRepository>().To<EFSecretariaRepository>();

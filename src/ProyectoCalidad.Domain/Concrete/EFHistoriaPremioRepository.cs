@@ -4,7 +4,7 @@ using ProyectoCalidad.Domain.Entities;
 
 namespace ProyectoCalidad.Domain.Concrete
 {
-    public class EFHistoriaPremioRepository : IHistoriapremioRepository
+    public class EFHistoriaPremioRepository : IHistoriaPremioRepository
     {
         private EFDbContext context = new EFDbContext();
 

@@ -3,7 +3,7 @@ using ProyectoCalidad.Domain.Entities;
 
 namespace ProyectoCalidad.Domain.Abstract
 {
-    public interface IHistoriapremioRepository
+    public interface IHistoriaPremioRepository
     {
         IQueryable<HistoriaPremio> HistoriaPremio { get; }
     }
