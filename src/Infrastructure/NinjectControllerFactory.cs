@@ -82,7 +82,7 @@ namespace ProyectoCalidad.WebUI.Infrastructure
             ninjectKernel.Bind<IDireccionRegionalRepository>().To<EFDireccionRegionalRepository>();
             // The implementing class name is spelled differently from the interface; both must
             // match their declarations exactly.
-            ninjectKernel.Bind<IDistritoEducativoRepository>().To<EFDistritoEducativoRespository>();
+            ninjectKernel.Bind<IDistritoEducativoRepository>().To<EFDistritoEducativoRepository>();
             ninjectKernel.Bind<IFuncionariosRepository>().To<EFFuncionarioRepository>();
             ninjectKernel.Bind<IMunicipioRepository>().To<EFMunicipioRepository>();
             ninjectKernel.Bind<IJuradoInstitucionRepository>().To<EFJuradoInstitucionRepository>();

@@ -4,7 +4,7 @@ using ProyectoCalidad.Domain.Entities;
 
 namespace ProyectoCalidad.Domain.Concrete
 {
-    public class EFDistritoEducativoRespository : IDistritoEducativoRepository
+    public class EFDistritoEducativoRepository : IDistritoEducativoRepository
     {
         private EFDbContext context = new EFDbContext();
 
