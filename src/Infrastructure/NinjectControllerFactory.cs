@@ -80,8 +80,6 @@ namespace ProyectoCalidad.WebUI.Infrastructure
             ninjectKernel.Bind<ISRSRepository>().To<EFSRSRepository>();
             ninjectKernel.Bind<IDPSRepository>().To<EFDPSRepository>();
             ninjectKernel.Bind<IDireccionRegionalRepository>().To<EFDireccionRegionalRepository>();
-            // The implementing class name is spelled differently from the interface; both must
-            // match their declarations exactly.
             ninjectKernel.Bind<IDistritoEducativoRepository>().To<EFDistritoEducativoRepository>();
             ninjectKernel.Bind<IFuncionariosRepository>().To<EFFuncionarioRepository>();
             ninjectKernel.Bind<IMunicipioRepository>().To<EFMunicipioRepository>();
