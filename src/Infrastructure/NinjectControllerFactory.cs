@@ -80,14 +80,12 @@ namespace ProyectoCalidad.WebUI.Infrastructure
             ninjectKernel.Bind<ISRSRepository>().To<EFSRSRepository>();
             ninjectKernel.Bind<IDPSRepository>().To<EFDPSRepository>();
             ninjectKernel.Bind<IDireccionRegionalRepository>().To<EFDireccionRegionalRepository>();
-            // The implementing class name is spelled differently from the interface; both must
-            // match their declarations exactly.
-            ninjectKernel.Bind<IDistritoEducativoRepository>().To<EFDistritoEducativoRespository>();
+            ninjectKernel.Bind<IDistritoEducativoRepository>().To<EFDistritoEducativoRepository>();
             ninjectKernel.Bind<IFuncionariosRepository>().To<EFFuncionarioRepository>();
             ninjectKernel.Bind<IMunicipioRepository>().To<EFMunicipioRepository>();
             ninjectKernel.Bind<IJuradoInstitucionRepository>().To<EFJuradoInstitucionRepository>();
             ninjectKernel.Bind<IMessagesRepository>().To<EFMessageRepository>();
-            ninjectKernel.Bind<IHistoriapremioRepository>().To<EFHistoriaPremioRepository>();
+            ninjectKernel.Bind<IHistoriaPremioRepository>().To<EFHistoriaPremioRepository>();
             ninjectKernel.Bind<IGuiaPostulantePuntuacionPimpRepository>().To<EFGuiaPostulantePuntuacionPimpRepository>();
             ninjectKernel.Bind<ICategoriaReconocimientoRepository>().To<EFCategoriaReconocimientoRepository>();
             ninjectKernel.Bind<ISecretariaRepository>().To<EFSecretariaRepository>();

@@ -8,9 +8,9 @@ namespace ProyectoCalidad.Domain.Concrete
     {
         private EFDbContext context = new EFDbContext();
 
-        public IQueryable<RegistroOrganismo> RegitroOrganismoLista => context.RegistroOrganismo;
+        public IQueryable<RegistroOrganismo> RegistroOrganismoLista => context.RegistroOrganismo;
 
-        public RegistroOrganismo GetrRegistroOrganismoById(int id) => context.RegistroOrganismo.Find(id);
+        public RegistroOrganismo GetRegistroOrganismoById(int id) => context.RegistroOrganismo.Find(id);
 
         public void GuardarRegistroOrganismo(RegistroOrganismo registro)
         {
