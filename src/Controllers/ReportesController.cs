@@ -22,13 +22,13 @@ namespace ProyectoCalidad.WebUI.Controllers
     {
         private readonly IPremioRepository premioRepository;
         private readonly IGuiaRepository guiaRepository;
-        private readonly IEvidenciasRepository evidenciasoRepository;
+        private readonly IEvidenciasRepository evidenciasRepository;
         private readonly IEquipoEvaluadorRepository EquipoEvaluadorRepository;
         private readonly IInstitucionPostulanteRepository institucionPostulanteRepository;
         private readonly IJuradoRepository JuradoRepository;
         private readonly IEvaluadorPremioRepository EvaluadorRepository;
         private readonly ITipoPremioRepository tipoPremioRepository;
-        private readonly IHistoriapremioRepository historiapremioRepository;
+        private readonly IHistoriaPremioRepository historiapremioRepository;
         private readonly IGuiaPostulantesRepository guiaPostulantesRepository;
         private readonly IEjemplosRepository ejemplosRepository;
         private readonly ICategoriaReconocimientoRepository categoriaReconocimientoRepository;
@@ -48,14 +48,14 @@ namespace ProyectoCalidad.WebUI.Controllers
         List<sp_CalculoPuntuacion> Puntuacion = new List<sp_CalculoPuntuacion>();
         public int PageSize = 4;
 
-        public ReportesController(IPremioRepository premioRepo, IGuiaRepository GuiaRepo, IEvidenciasRepository evidenRepo, IEquipoEvaluadorRepository equipoEvaluadorrepo, IEvaluadorPremioRepository evaluadorPremio, IInstitucionPostulanteRepository instpostu, IJuradoRepository juradoRepository, ITipoPremioRepository tipoPremio, IHistoriapremioRepository historiapre,
+        public ReportesController(IPremioRepository premioRepo, IGuiaRepository GuiaRepo, IEvidenciasRepository evidenRepo, IEquipoEvaluadorRepository equipoEvaluadorrepo, IEvaluadorPremioRepository evaluadorPremio, IInstitucionPostulanteRepository instpostu, IJuradoRepository juradoRepository, ITipoPremioRepository tipoPremio, IHistoriaPremioRepository historiapre,
             IGuiaPostulantesRepository guiapostu, IEjemplosRepository ejemplore, ICategoriaReconocimientoRepository catereco, IGuiaPostulantePuntuacionPimpRepository guiaPostulantePuntuacionPimpRepository, IUsuariosRepository usuarioRepository, IGuiaPostulantePuntuacionRepository  guiaPostulantePuntuacionRepository,
-            IInstitucionPostulanteRepository isInstitucionPostulanteRepository, IJuradoInstitucionRepository juradoInstitucionRepository,  IInstitucionPublicaRepository institucionPublicaRepository, IEquiposRepository equipoRepository)
+            IInstitucionPostulanteRepository institucionPostulanteRepo, IJuradoInstitucionRepository juradoInstitucionRepository,  IInstitucionPublicaRepository institucionPublicaRepository, IEquiposRepository equipoRepository)
         {
 
             this.premioRepository = premioRepo;
             this.guiaRepository = GuiaRepo;
-            this.evidenciasoRepository = evidenRepo;
+            this.evidenciasRepository = evidenRepo;
             this.EquipoEvaluadorRepository = equipoEvaluadorrepo;
             this.institucionPostulanteRepository = instpostu;
             this.tipoPremioRepository = tipoPremio;
@@ -65,7 +65,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             this.EvaluadorRepository = evaluadorPremio;
             this.categoriaReconocimientoRepository = catereco;
             this.UsuarioRepository = usuarioRepository;
-            this.InstitucionPostulanteRepository = isInstitucionPostulanteRepository;
+            this.InstitucionPostulanteRepository = institucionPostulanteRepo;
             this.JuradoRepository = juradoRepository;
             this.JuradoInstitucionRepository = juradoInstitucionRepository;
             this.InstitucionPublicaRepository = institucionPublicaRepository;
@@ -279,10 +279,10 @@ namespace ProyectoCalidad.WebUI.Controllers
                     }
                 }
 
-                List<InstitucionPostulante> ipIds = InstitucionPostulanteRepository.InstitucionPostulantes.Where(x => x.PremioID == PremioID).ToList();
+                List<InstitucionPostulante> institucionesPremio = InstitucionPostulanteRepository.InstitucionPostulantes.Where(x => x.PremioID == PremioID).ToList();
                 var puntuacionTotal = new List<PuntuacionTotalPorInstitucion>();
 
-                foreach(var item in ipIds.ToList())
+                foreach(var item in institucionesPremio)
                 {
                     var ul = InstitucionPostulanteRepository.GetInstitucionPostulanteById(item.InstitucionPostulanteID);
                     sp_CalculoPuntuacion(item.PremioID, item.InstitucionPostulanteID);
@@ -295,13 +295,13 @@ namespace ProyectoCalidad.WebUI.Controllers
                 }
 
                 ViewBag.puntuacionTotal = puntuacionTotal;
-                return View(ipIds);
+                return View(institucionesPremio);
             }
 
             if (PremioID.HasValue)
             {
-                IQueryable<InstitucionPostulante> ipIds = InstitucionPostulanteRepository.InstitucionPostulantes.Where(x => x.PremioID == PremioID);
-                return View(ipIds);
+                IQueryable<InstitucionPostulante> institucionesPremio = InstitucionPostulanteRepository.InstitucionPostulantes.Where(x => x.PremioID == PremioID);
+                return View(institucionesPremio);
             }
 
             return View(ip);
@@ -439,7 +439,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 }
             }
 
-            ViewBag.inciales = ev;
+            ViewBag.iniciales = ev;
             ViewBag.ip = InstitucionPostulanteRepository.GetInstitucionPostulanteById(institucionId);
 
             return View(model);
@@ -466,9 +466,8 @@ namespace ProyectoCalidad.WebUI.Controllers
                     {
                         sp_CalculoPuntuacion(premioID, i.InstitucionPostulanteID);
                         var model = new ReporteTotalPorInstitucion();
-                        List<sp_CalculoPuntuacion> Punt = Puntuacion;
                         int total = 0;
-                        foreach (var x in Punt)
+                        foreach (var x in Puntuacion)
                         {
                             total += Convert.ToInt32(x.PuntuacionTotal);
                         }
@@ -491,9 +490,8 @@ namespace ProyectoCalidad.WebUI.Controllers
                         {
                             sp_CalculoPuntuacion(premioID, ip2);
                             var model = new ReporteTotalPorInstitucion();
-                            List<sp_CalculoPuntuacion> Punt = Puntuacion;
                             int total = 0;
-                            foreach (var x in Punt)
+                            foreach (var x in Puntuacion)
                             {
                                 total += Convert.ToInt32(x.PuntuacionTotal);
                             }
@@ -514,9 +512,8 @@ namespace ProyectoCalidad.WebUI.Controllers
                 {
                     sp_CalculoPuntuacion(premioID, ip);
                     var model = new ReporteTotalPorInstitucion();
-                    List<sp_CalculoPuntuacion> Punt = Puntuacion;
                     decimal total = 0;
-                    foreach (var x in Punt)
+                    foreach (var x in Puntuacion)
                     {
                         total += Math.Floor(x.PuntuacionTotal);
                     }
@@ -538,7 +535,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             if (evaluadorID != null)
             {
                 EvaluadorPremio evaluador = EvaluadorRepository.GetEvaluadorPremioById(evaluadorID);
-                var asignadas = EquipoEvaluadorRepository.GetEquipoEvaluadorByEquioIDActivo(evaluador.EquipoID).Select(eq => eq.InstitucionPostulanteID).ToList();
+                var asignadas = EquipoEvaluadorRepository.GetEquipoEvaluadorByEquipoIDActivo(evaluador.EquipoID).Select(eq => eq.InstitucionPostulanteID).ToList();
                 institucion = institucion.Where(x => asignadas.Contains(x.InstitucionPostulanteID)).ToList();
                 foreach (InstitucionPostulante ip in institucion)
                 {
@@ -649,7 +646,7 @@ namespace ProyectoCalidad.WebUI.Controllers
         [HttpPost]
         public ViewResult Evidencias(string periodo, int institucionPostulanteID, int ejemploID)
         {
-            var s = evidenciasoRepository.Evidencias
+            var s = evidenciasRepository.Evidencias
                 .Where(i => i.InstitucionPostulanteID == institucionPostulanteID).Where(i => i.EjemploID == ejemploID);
             return View(s);
         }
@@ -683,37 +680,37 @@ namespace ProyectoCalidad.WebUI.Controllers
         private void PuntuacionesTotalesSubCriterios(int premioId, int institucionId)
         {
             db.Database.SqlQuery<sp_CalcularPuntuacionSubCriterios>("sp_CalcularPuntuacionSubCriterios");
-            var aa = new NpgsqlParameter("@premioID", premioId);
-            var bb = new NpgsqlParameter("@institucionid", institucionId);
+            var premioIdParam = new NpgsqlParameter("@premioID", premioId);
+            var institucionIdParam = new NpgsqlParameter("@institucionid", institucionId);
             resultadoPreliminar = db.Database.SqlQuery<sp_CalcularPuntuacionSubCriterios>
-                ("EXEC sp_CalcularPuntuacionSubCriterios @premioID, @institucionid", aa, bb).ToList();
+                ("EXEC sp_CalcularPuntuacionSubCriterios @premioID, @institucionid", premioIdParam, institucionIdParam).ToList();
         }
 
         private void sp_CalculoPuntuacion(int premioId, int institucionId)
         {
             db.Database.SqlQuery<sp_CalculoPuntuacion>("sp_CalculoPuntuacion");
-            var aa = new NpgsqlParameter("@premioID", premioId);
-            var bb = new NpgsqlParameter("@institucionid", institucionId);
+            var premioIdParam = new NpgsqlParameter("@premioID", premioId);
+            var institucionIdParam = new NpgsqlParameter("@institucionid", institucionId);
             Puntuacion = db.Database.SqlQuery<sp_CalculoPuntuacion>
-                ("EXEC sp_CalcularPuntuacion @premioID, @institucionid", aa, bb).ToList();
+                ("EXEC sp_CalcularPuntuacion @premioID, @institucionid", premioIdParam, institucionIdParam).ToList();
         }
 
         private void CalcularPuntuacionTotalEvaluador(int premioId, int institucionId)
         {
             db.Database.SqlQuery<sp_CalcularPuntuacionTotalEvaluador>("sp_CalcularPuntuacionTotalEvaluador");
-            var aa = new NpgsqlParameter("@premioID", premioId);
-            var bb = new NpgsqlParameter("@institucionid", institucionId);
+            var premioIdParam = new NpgsqlParameter("@premioID", premioId);
+            var institucionIdParam = new NpgsqlParameter("@institucionid", institucionId);
             db.Database.CommandTimeout = 180;
             calculoTotalEvaluador = db.Database.SqlQuery<sp_CalcularPuntuacionTotalEvaluador>
-                ("EXEC sp_CalcularPuntuacionTotalEvaluador @premioID, @institucionid", aa, bb).ToList();
+                ("EXEC sp_CalcularPuntuacionTotalEvaluador @premioID, @institucionid", premioIdParam, institucionIdParam).ToList();
         }
 
         private void PuntuacionesTotalesPremio(int premioId)
         {
             db.Database.SqlQuery<sp_CalcularPuntuacionPremio>("sp_CalcularPuntuacionPremio");
-            var aa = new NpgsqlParameter("@premioID", premioId);
+            var premioIdParam = new NpgsqlParameter("@premioID", premioId);
             resultado = db.Database.SqlQuery<sp_CalcularPuntuacionPremio>
-                ("EXEC sp_CalcularPuntuacionPremio @premioID", aa).ToList();
+                ("EXEC sp_CalcularPuntuacionPremio @premioID", premioIdParam).ToList();
         }
 
     }

@@ -6,8 +6,8 @@ namespace ProyectoCalidad.Domain.Abstract
 {
     public interface IRegistroOrganismoRepository : IDisposable
     {
-        IQueryable<RegistroOrganismo> RegitroOrganismoLista { get; }
-        RegistroOrganismo GetrRegistroOrganismoById(int id);
+        IQueryable<RegistroOrganismo> RegistroOrganismoLista { get; }
+        RegistroOrganismo GetRegistroOrganismoById(int id);
         void GuardarRegistroOrganismo(RegistroOrganismo registro);
         void CambiarEstadoOrganismo(int registroOrganismoId, string estado, string userId);
     }
